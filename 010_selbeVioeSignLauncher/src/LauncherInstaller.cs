@@ -8,7 +8,6 @@ using System.Xml;
 using System.Windows.Forms;
 using Microsoft.Win32;
 using System.IO;
-using selbeVio.eSign.Launcher.Settings;
 
 namespace selbeVio.eSign.Launcher
 {

@@ -1,5 +1,4 @@
 using System.Net.Http;
-using selbeVio.Common.Models.RestAPI;
 using IdentityModel.Client;
 using IdentityModel.OidcClient;
 using IdentityModel.OidcClient.Browser;

@@ -13,7 +13,8 @@ namespace selbeVio.Common.ClientTools
             Unknown = -1,
             eSign = 22,
             Scan = 27,
-            eReceipt = 23
+            eReceipt = 23,
+            eSignClient
         }
 
         [DllImport("shell32.dll", SetLastError = true)]

@@ -224,7 +224,6 @@ namespace selbeVio.Common.ClientTools
                     RedirectUri = Options.ssoOptions.redirectUri,
                     Scope = "openid profile email",
                     Policy = policy,
-                    DisablePushedAuthorization = true,
                 };
 
 
