@@ -1,0 +1,9 @@
+using Xunit;
+namespace selbeVio.Tests.Launcher
+{
+    public class SmokeTests
+    {
+        [Fact]
+        public void Runs() => Assert.Equal(3, 1 + 2);
+    }
+}
