@@ -10,7 +10,7 @@ using System.Windows.Forms;
 using selbeVio.Common.FormLibrary;
 using selbeVio.Common.FormLibrary.Enumerations;
 using selbeVio.Common.FormLibrary.Models;
-using selbeVio.Common.FormLibrary.Signature;
+using static selbeVio.Common.FormLibrary.Signature;
 using selbeVio.Common.Utilities;
 using Newtonsoft.Json;
 

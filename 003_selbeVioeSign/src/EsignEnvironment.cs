@@ -23,7 +23,8 @@ namespace selbeVio.eSign
             /// Tested with ContainsLicenseStatus, for example Valid | DiagnosticsRequested (34)
             /// contains both Valid and DiagnosticsRequested.
             /// </summary>
-            DiagnosticsRequested = 32
+            DiagnosticsRequested = 32,
+            Diagnostics = DiagnosticsRequested
         }
 
         public enum QAMode

@@ -15,13 +15,10 @@ using O2S.Components.PDF4NET.Core;
 using O2S.Components.PDF4NET.Utilities;
 using selbeVio.Common.Utilities;
 using selbeVio.Common.ImageProcessing;
-using selbeVio.Common.ImageProcessing.FaxDecoderWrapper;
 using selbeVio.Common.Models;
 using selbeVio.Common.FormLibrary;
 using selbeVio.Common.FormLibrary.Enumerations;
-using selbeVio.Common.FormLibrary.Enumerations.ApplicationFormsEnumerations;
 using selbeVio.SignatureAcquisition.Common;
-using eSignLibrary;
 
 namespace selbeVio.eSign
 {

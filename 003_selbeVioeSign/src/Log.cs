@@ -9,6 +9,12 @@ namespace selbeVio.eSign
 {
     public class Log
    {
+      // The level names the files use, as the int levels WriteEntry and LogFile.Write take:
+      // 1 errors and warnings, 2 method entry and exit, 3 details.
+      public static class Severity { public const int Warn = 1, Information = 2, Debug = 3; }
+      public static class SeverityType { public const int Critical = 1, Debug = 2, Information = 3; }
+      public static class LogLevel { public const int Trace = 2, Detail = 3; }
+
       public static event DiagnosticsSentEventHandler DiagnosticsSent;
       public delegate void DiagnosticsSentEventHandler(object sender, ClientDiagnostics.SendDiagnosticsCompleteEventArgs e);
 
@@ -132,5 +138,15 @@ namespace selbeVio.eSign
 
          Logger.Write(1, message.ToString());
       }
+   }
+
+   public static class LogLevel { public const int Verbose = 2, Additional = 3, Max = 3; }
+   public static class LogLevels { public const int logFULLDEBUG = 2, logDEBUG = 3; }
+   public static class ClientQALevel { public const EsignEnvironment.QAMode None = EsignEnvironment.QAMode.Disabled; }
+   public enum ClientType { PackageUploader }
+
+   public static class ProcessorType
+   {
+      public static bool Is64BitOperatingSystem() => Environment.Is64BitOperatingSystem;
    }
 }

@@ -399,6 +399,12 @@ namespace selbeVio.eSign
 			}
 		}
 
+		public void Write(Exception exception, string message, Splat.LogLevel logLevel) => Write($"{message}: {exception}", logLevel);
+
+		public void Write(string message, Type type, Splat.LogLevel logLevel) => Write($"{type.Name}: {message}", logLevel);
+
+		public void Write(Exception exception, string message, Type type, Splat.LogLevel logLevel) => Write($"{type.Name}: {message}: {exception}", logLevel);
+
 		public void Dispose()
 		{
 			lock (Gate)

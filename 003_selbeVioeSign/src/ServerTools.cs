@@ -17,7 +17,6 @@ using System.Web;
 using selbeVio.Common.FormLibrary.Models;
 using selbeVio.Common.Models;
 using selbeVio.Common.Utilities;
-using selbeVio.eSign.Controls;
 using System.Net.Http.Headers;
 using selbeVio.eSign.Properties;
 using System.IO.Compression;

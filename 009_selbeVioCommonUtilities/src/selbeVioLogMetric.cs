@@ -13,8 +13,12 @@ namespace selbeVio.Common.Utilities
         /// </summary>
         [Description("[Metric]")]
         PrefixAll,
+        [Description("[Metric]")]
+        PUTLOG = PrefixAll,
         [Description("[eSignLoadBegin]")]
         StartEsignLoad,
+        [Description("[eSignLoadBegin]")]
+        AppLaunched = StartEsignLoad,
         [Description("[eSignLoadEnd]")]
         EndEsignLoad,
         [Description("[CheckServiceBegin]")]
@@ -25,15 +29,23 @@ namespace selbeVio.Common.Utilities
         [Description("[FormUpdateBegin]")]
 
         StartFormUpdate,
+        [Description("[FormUpdateBegin]")]
+        LoadForms = StartFormUpdate,
         [Description("[FormUpdateEnd]")]
 
         EndFormUpdate,
+        [Description("[FormUpdateEnd]")]
+        LoadFormsComplete = EndFormUpdate,
         [Description("[SaveDataToDiskBegin]")]
 
         StartSaveData,
+        [Description("[SaveDataToDiskBegin]")]
+        FileWriteStart = StartSaveData,
         [Description("[SaveDataToDiskEnd]")]
 
         EndSaveData,
+        [Description("[SaveDataToDiskEnd]")]
+        FileWriteEnd = EndSaveData,
         [Description("[CreateFinalPDFBegin]")]
 
         StartCreatePdf,
@@ -71,7 +83,11 @@ namespace selbeVio.Common.Utilities
 
         PageCount,
         [Description("[FormsRefreshed]")]
-        FormsRefreshed
+        FormsRefreshed,
+        [Description("[FormsRefreshed]")]
+        FormsUpdated = FormsRefreshed,
+        [Description("[DocumentCompleteBegin]")]
+        StartDocumentComplete
     }
 
     /// <summary>
