@@ -47,6 +47,11 @@ namespace selbeVio.Common.ClientTools {
 			CloseLog();
 		}
 
+		// Syslog severities, most urgent first; a LogFile's level keeps the priorities up to it.
+		public enum Priority { Emergency, Alert, Critical, Error, Warning, Notice, Information }
+
+		public void Write(Priority priority, string msg) => Write((int)priority, msg);
+
 		public void Write(int level, string msg) {
 			if (level <= m_Level) {
 				try {
