@@ -207,10 +207,9 @@ namespace eSignPrinterInstaller
 			}
 			catch (Exception ex)
 			{
-				// mLog is still null if setup failed before logging was created, so this write can
-				// throw in place of the original exception.
-				mLog.Write(LogLevel.LOG_ERROR, string.Format("ERROR: An unexpected exception occurred in BeforeInstall(): {0}", ex.Message));
-				mLog.Write(LogLevel.LOG_ERROR, ex.StackTrace);
+				// mLog is still null if setup failed before logging was created; nothing is logged then.
+				mLog?.Write(LogLevel.LOG_ERROR, string.Format("ERROR: An unexpected exception occurred in BeforeInstall(): {0}", ex.Message));
+				mLog?.Write(LogLevel.LOG_ERROR, ex.StackTrace);
 
 				throw new InstallException(string.Format("Unexpected exception in BeforeInstall(): {0}", ex.Message), ex.InnerException);
 			}

@@ -122,11 +122,9 @@ namespace eReceiptPrinterInstaller
             }
             catch (Exception ex)
             {
-                // If SetupInstallationPath throws, mLog is still null and this Write fails, so the
-                // exception raised is a NullReferenceException instead of the InstallException
-                // below.
-                mLog.Write(LogFile.Priority.Emergency, string.Format("ERROR: An unexpected exception occurred in BeforeInstall(): {0}", ex.Message));
-                mLog.Write(LogFile.Priority.Emergency, ex.StackTrace);
+                // If SetupInstallationPath throws, mLog is still null and nothing is logged.
+                mLog?.Write(LogFile.Priority.Emergency, string.Format("ERROR: An unexpected exception occurred in BeforeInstall(): {0}", ex.Message));
+                mLog?.Write(LogFile.Priority.Emergency, ex.StackTrace);
                 // Only the inner exception is passed on, so when ex has none the original
                 // exception and its stack survive only in the log written above.
                 throw new InstallException(string.Format("Unexpected exception in BeforeInstall(): {0}", ex.Message), ex.InnerException);
