@@ -33,6 +33,12 @@ namespace selbeVio.eSign
 		private const string SelbevioEsignApplicationName = "Selbevio eSign";
 		private const string EsignEXEName = "selbeVio.eSign.exe";
 		
+		[STAThread]
+		public static void Main(string[] args)
+		{
+			new Program().Run(args);
+		}
+
 		public Program()
 		{
 
