@@ -248,7 +248,7 @@ namespace selbeVio.Common.ClientTools
                         {
                             // Adapters with the same address overwrite one another, keeping the
                             // last one's traffic.
-                            stats[network.GetPhysicalAddress().ToString()] = network.GetIPStatistics().BytesSent + network.GetIPStatistics().BytesReceived;
+                            stats[network.GetPhysicalAddress().ToString()] = network.GetIPv4Statistics().BytesSent + network.GetIPv4Statistics().BytesReceived;
                         }
                     }
                 }
