@@ -114,7 +114,7 @@ namespace selbeVio.Common.ClientTools
             {
                 adLogin = false,
                 invalidCredentials = false,
-                ssoOptions = ClientConnectionScope.SSOSettings
+                ssoOptions = ClientConnectionScope.SSOSettings ?? new SSOModel()
             };
 
             LoginForm loginForm = new LoginForm(options);
