@@ -1,4 +1,3 @@
-using selbeVio.Common.FormLibrary.Classes;
 using selbeVio.Common.FormLibrary.Models;
 using Leadtools;
 using Leadtools.ImageProcessing.Core;

@@ -1,6 +1,5 @@
 using selbeVio.Common.BarcodeAnalysis;
 using selbeVio.Common.BarcodeProcessing;
-using selbeVio.Common.FormLibrary.Classes;
 using selbeVio.Common.FormLibrary.Enumerations;
 using selbeVio.Common.FormLibrary.Models;
 using selbeVio.Common.ImageProcessing;

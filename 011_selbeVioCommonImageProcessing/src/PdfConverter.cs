@@ -5,7 +5,6 @@ using System.Drawing.Imaging;
 using System.Drawing;
 
 using O2S.Components.PDF4NET;
-using O2S.Components.PDF4NET.Graphics.Shapes;
 using O2S.Components.PDFRender4NET;
 using O2S.Components.PDF4NET.Content;
 using O2S.Components.PDFRender4NET.Printing;
