@@ -86,6 +86,21 @@ namespace Atalasoft.Barcoding.Reading
             using (Bitmap part = image.Bitmap.Clone(area, image.Bitmap.PixelFormat))
             {
                 Read(part, formats, options, area, found);
+                if (formats.Contains(BarcodeFormat.DATA_MATRIX))
+                {
+                    // ZXing finds a Data Matrix only near the middle of what it reads, so each
+                    // square block of ink is read again on its own.
+                    foreach (Rectangle block in InkBlocks(part))
+                    {
+                        Rectangle around = Rectangle.Intersect(Rectangle.Inflate(block, 16, 16), new Rectangle(Point.Empty, part.Size));
+                        using (Bitmap blockImage = part.Clone(around, part.PixelFormat))
+                        {
+                            var blockFound = new List<BarCode>();
+                            Read(blockImage, new List<BarcodeFormat> { BarcodeFormat.DATA_MATRIX }, options, new Rectangle(area.X + around.X, area.Y + around.Y, around.Width, around.Height), blockFound);
+                            found.AddRange(blockFound.Where(b => !found.Any(f => f.DataString == b.DataString && f.BoundingRect.IntersectsWith(b.BoundingRect))));
+                        }
+                    }
+                }
             }
             return found.ToArray();
         }
@@ -115,6 +130,59 @@ namespace Atalasoft.Barcoding.Reading
                     Symbology = symbology,
                     ReadDirection = direction
                 });
+            }
+        }
+
+        /// <summary>Bounds of the joined dark areas (in 8 pixel cells) that are about square.</summary>
+        private static IEnumerable<Rectangle> InkBlocks(Bitmap bitmap)
+        {
+            const int cell = 8;
+            byte[] grey = new BitmapLuminanceSource(bitmap).Matrix;
+            int columns = (bitmap.Width + cell - 1) / cell, rows = (bitmap.Height + cell - 1) / cell;
+            var dark = new bool[columns * rows];
+            for (int i = 0; i < grey.Length; i++)
+            {
+                if (grey[i] < 128)
+                {
+                    dark[i / bitmap.Width / cell * columns + i % bitmap.Width / cell] = true;
+                }
+            }
+            var seen = new bool[dark.Length];
+            for (int start = 0; start < dark.Length; start++)
+            {
+                if (!dark[start] || seen[start])
+                {
+                    continue;
+                }
+                int left = columns, top = rows, right = -1, bottom = -1;
+                var next = new Stack<int>();
+                next.Push(start);
+                seen[start] = true;
+                while (next.Count > 0)
+                {
+                    int c = next.Pop(), x = c % columns, y = c / columns;
+                    left = Math.Min(left, x);
+                    right = Math.Max(right, x);
+                    top = Math.Min(top, y);
+                    bottom = Math.Max(bottom, y);
+                    for (int ny = Math.Max(0, y - 1); ny <= Math.Min(rows - 1, y + 1); ny++)
+                    {
+                        for (int nx = Math.Max(0, x - 1); nx <= Math.Min(columns - 1, x + 1); nx++)
+                        {
+                            int n = ny * columns + nx;
+                            if (dark[n] && !seen[n])
+                            {
+                                seen[n] = true;
+                                next.Push(n);
+                            }
+                        }
+                    }
+                }
+                int width = right - left + 1, height = bottom - top + 1;
+                if (width >= 2 && height >= 2 && width <= 2 * height && height <= 2 * width)
+                {
+                    yield return new Rectangle(left * cell, top * cell, width * cell, height * cell);
+                }
             }
         }
 
