@@ -11,6 +11,8 @@ namespace selbeVio.SignatureAcquisition.Common
         VerifastSignatureSystem = 2,
         Touch = 3,
         Remote = 4,
-        TopazTablet = 5
+        TopazTablet = 5,
+        Topaz = TopazSignatureSystem,
+        Verifast = VerifastSignatureSystem
     }
 }
