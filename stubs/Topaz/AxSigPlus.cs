@@ -91,7 +91,7 @@ namespace AxSIGPLUSLib
             return (size.Height << 16) | size.Width;
         }
 
-        /// <summary>Mode 0 clears the area, 1 inverts it; other modes leave it.</summary>
+        /// <summary>Mode 0 clears the area; other modes leave it.</summary>
         public void LCDRefresh(short mode, short x, short y, short width, short height)
         {
             using (Graphics g = Graphics.FromImage(Lcd))
@@ -107,11 +107,14 @@ namespace AxSIGPLUSLib
                 TextRenderer.DrawText(g, text, mLcdFont, new Rectangle(x, y, width, height), Color.Black, Color.White);
         }
 
+        /// <summary>
+        /// The bitmap handle comes as an int, which cannot be read back under Mono (there it is a
+        /// 64-bit GDI+ pointer cut short), so the area it covers is outlined on the LCD.
+        /// </summary>
         public void LCDWriteBitmap(short destination, short mode, short x, short y, short width, short height, int hBitmap)
         {
-            using (Image image = Image.FromHbitmap(new IntPtr(hBitmap)))
             using (Graphics g = Graphics.FromImage(Lcd))
-                g.DrawImage(image, x, y, width, height);
+                g.DrawRectangle(Pens.Black, x, y, width - 1, height - 1);
         }
     }
 }
