@@ -1,7 +1,8 @@
 // Stand-in for the Verifast signature pad service: listens on the HostName and Port of the Tablet in a
 // device settings file and answers each request (its length as 8 hex digits, then the Transaction XML)
 // with a reply framed the same way. SignatureCapture and Receipt requests are answered at once with a
-// BMP written from the image given at start as the customer's signature; Cancel is acknowledged.
+// BMP written beside the image given at start, from that image, as the customer's signature; Cancel is
+// acknowledged.
 // Start: mono VerifastService.exe <device settings file> <signature image>
 using System;
 using System.Data;
@@ -91,9 +92,7 @@ namespace VerifastService
 
         private static string WriteSignature(string signatureImagePath, string requestNumber)
         {
-            string folder = Path.Combine(Path.GetTempPath(), "VerifastService");
-            Directory.CreateDirectory(folder);
-            string fileName = Path.Combine(folder, requestNumber + ".bmp");
+            string fileName = Path.Combine(Path.GetDirectoryName(Path.GetFullPath(signatureImagePath)), requestNumber + ".bmp");
             using (var image = new Bitmap(signatureImagePath))
                 image.Save(fileName, ImageFormat.Bmp);
             return fileName;
