@@ -1,4 +1,4 @@
-namespace selbeVio.eSign
+namespace selbeVio.eSign.Models
 {
     /// <summary>
     /// Values start at 1, so default(AttributeDataType), which is 0, matches no member.

@@ -1,3 +1,5 @@
+using selbeVio.eSign.Models;
+
 namespace selbeVio.eSign
 {
     public class PackageAttributeModel

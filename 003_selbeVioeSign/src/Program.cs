@@ -25,6 +25,9 @@ namespace selbeVio.eSign
 {
     public class Program : WindowsFormsApplicationBase
 	{
+		// The client's Log, not the application framework's Log property.
+		private new class Log : selbeVio.eSign.Log { }
+
 		private static ServerConfiguration ServerConfig;
 
 		// Registry info

@@ -653,13 +653,13 @@ namespace selbeVio.eSign
                 {
                     skip = FormsetSignatureSkipSetting;
                 }
-                else if (mActiveArea.ZoneSetting == Signature.SignatureZoneSetting.Requred)
+                else if (mActiveArea.ZoneSetting == Signature.SignatureZoneSetting.Required)
                 {
-                    skip = true;
+                    skip = false;
                 }
                 else if (mActiveArea.ZoneSetting == Signature.SignatureZoneSetting.Optional)
                 {
-                    skip = false;
+                    skip = true;
                 }
             }
             else

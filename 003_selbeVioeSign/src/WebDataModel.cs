@@ -1,4 +1,5 @@
 using selbeVio.Common.BarcodeAnalysis;
+using selbeVio.Common.FormLibrary.Models;
 using System.Collections.Generic;
 using selbeVio.SignatureAcquisition;
 

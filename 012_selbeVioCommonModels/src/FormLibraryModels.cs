@@ -104,6 +104,7 @@ namespace selbeVio.Common.FormLibrary.Models
     public class FormSetFormModel : FormModel
     {
         public bool keyForm { get; set; }
+        public bool required { get; set; }
         public int pageOrderNumber { get; set; }
         public bool beginNewDocument { get; set; }
     }
