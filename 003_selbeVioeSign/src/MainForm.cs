@@ -447,7 +447,6 @@ namespace selbeVio.eSign
             if (!mUploadShutDown)
             {
                 e.Cancel = true;
-                Enabled = false;
                 PageStatusLabel.Text = $"Closing: {EsignEnvironment.PackageManager.PackagesWaitingForTransfer()} packages wait for the upload";
                 EsignEnvironment.PackageManager.OnBackgroundShutdown += () =>
                 {
@@ -473,7 +472,8 @@ namespace selbeVio.eSign
             CompleteToolStripButton = new ToolStripButton("Complete", null, async (s, e) => await FinishPackageAsync(false)) { Name = "CompleteToolStripButton" };
             HoldToolStripButton = new ToolStripButton("Hold", null, async (s, e) => await FinishPackageAsync(true)) { Name = "HoldToolStripButton" };
             StatusToolStripButton = new ToolStripButton("Upload Status", null, (s, e) => ShowTransferStatus()) { Name = "StatusToolStripButton" };
-            MainToolStrip = new ToolStrip(SignToolStripButton, PagesToolStripButton, PreviousToolStripButton, NextToolStripButton, CompleteToolStripButton, HoldToolStripButton, StatusToolStripButton) { Name = "MainToolStrip" };
+            MainToolStrip = new ToolStrip { Name = "MainToolStrip" };
+            MainToolStrip.Items.AddRange(new ToolStripItem[] { SignToolStripButton, PagesToolStripButton, PreviousToolStripButton, NextToolStripButton, CompleteToolStripButton, HoldToolStripButton, StatusToolStripButton });
             PagePictureBox = new PictureBox { Name = "PagePictureBox", SizeMode = PictureBoxSizeMode.AutoSize };
             PagePictureBox.MouseClick += PagePictureBox_MouseClick;
             PagePanel = new Panel { Name = "PagePanel", Dock = DockStyle.Fill, AutoScroll = true };

@@ -94,6 +94,7 @@ namespace selbeVio.eSign.PackageUploader
 
         private async Task TransferLoopAsync()
         {
+            mLogger.Write(Log.LogLevel.Trace, "Enter TransferManager.TransferLoopAsync");
             while (!mShutdownRequested)
             {
                 bool failing = false;
@@ -117,6 +118,7 @@ namespace selbeVio.eSign.PackageUploader
                 mWake.WaitOne(RetryInterval);
             }
 
+            mLogger.Write(Log.LogLevel.Trace, "Exit TransferManager.TransferLoopAsync");
             Raise(() => OnTransferShutdown?.Invoke());
         }
 

@@ -1,0 +1,158 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using selbeVio.Common.ClientTools;
+using selbeVio.eSign;
+using Xunit;
+
+namespace selbeVio.Tests.Client
+{
+    /// <summary>
+    /// The client as a user starts it: the server stand-in on a free loopback port with a copy of
+    /// its sample data, the client's per-user folders and its server configuration in temp folders,
+    /// and the client's Program run on a UI thread of its own.
+    /// </summary>
+    internal sealed class ClientSession : IDisposable
+    {
+        private static readonly string Bin = AppDomain.CurrentDomain.BaseDirectory;
+        private static readonly string ServerConfigurationPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "selbeVio.Net", "ServerConfiguration.xml");
+        private readonly string mOldDataHome = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
+        private readonly string mOldServerConfiguration;
+        private static readonly FieldInfo InvokeControl = typeof(WindowsFormsSynchronizationContext).GetField("invoke_control", BindingFlags.Static | BindingFlags.NonPublic);
+        private object mOldInvokeControl;
+        private Process mServer;
+        private Thread mProgramThread;
+
+        internal readonly string Root = Path.Combine(Path.GetTempPath(), "client-" + Guid.NewGuid().ToString("N"));
+        internal string Data => Path.Combine(Root, "server");
+        internal string ServerUrl { get; }
+        internal string ServerLog => File.ReadAllText(Path.Combine(Root, "server.log"));
+
+        internal ClientSession(bool startServer = true)
+        {
+            Directory.CreateDirectory(Root);
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Root, "data"));
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            ServerUrl = $"http://127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}";
+            listener.Stop();
+
+            mOldServerConfiguration = File.Exists(ServerConfigurationPath) ? File.ReadAllText(ServerConfigurationPath) : null;
+            Directory.CreateDirectory(Path.GetDirectoryName(ServerConfigurationPath));
+            File.WriteAllText(ServerConfigurationPath, $"<ServerConfiguration ServerUrl=\"{ServerUrl}/\"/>");
+
+            // The client's state is process-wide: each session starts from a client never run.
+            ServerTools.ServerConnectionStatus = ServerTools.ConnectionMode.Unknown;
+            ClientConnectionScope.UserId = ClientConnectionScope.Password = null;
+            ClientConnectionScope.SSOSettings = null;
+            ClientConnectionScope.SupressLoginForm = false;
+            EsignEnvironment.QALevel = EsignEnvironment.QAMode.Disabled;
+
+            CopyFolder(Path.Combine(Bin, "..", "..", "..", "..", "..", "stubs", "EsignServer", "data"), Data);
+            if (startServer)
+            {
+                var start = new ProcessStartInfo("mono", $"\"{Path.Combine(Bin, "EsignServer.exe")}\" {ServerUrl.Split(':').Last()} \"{Data}\"")
+                {
+                    UseShellExecute = false,
+                    RedirectStandardOutput = true
+                };
+                mServer = Process.Start(start);
+                var log = new StreamWriter(Path.Combine(Root, "server.log")) { AutoFlush = true };
+                mServer.OutputDataReceived += (sender, e) => { lock (log) log.WriteLine(e.Data); };
+                mServer.BeginOutputReadLine();
+                WaitFor(() => ServerLog.Contains("stand-in on"));
+            }
+        }
+
+        internal static void CopyFolder(string from, string to)
+        {
+            Directory.CreateDirectory(to);
+            foreach (var file in Directory.GetFiles(from))
+                File.Copy(file, Path.Combine(to, Path.GetFileName(file)));
+            foreach (var folder in Directory.GetDirectories(from))
+                CopyFolder(folder, Path.Combine(to, Path.GetFileName(folder)));
+        }
+
+        /// <summary>Runs the client's Main with the command line, as the entry assembly.</summary>
+        internal void Start(string commandLine)
+        {
+            mProgramThread = new Thread(() =>
+            {
+                // Mono posts every WinForms synchronization context's work through one control, made
+                // on the first UI thread of the process: each client run gets it on its own thread.
+                var invokeControl = new Control();
+                invokeControl.CreateControl();
+                mOldInvokeControl = InvokeControl.GetValue(null);
+                InvokeControl.SetValue(null, invokeControl);
+                AppDomain.CurrentDomain.ExecuteAssembly(Path.Combine(Bin, "selbeVio.eSign.exe"), new[] { commandLine });
+            });
+            mProgramThread.SetApartmentState(ApartmentState.STA);
+            mProgramThread.Start();
+        }
+
+        /// <summary>The open window of the type that the condition accepts, once it is shown.</summary>
+        internal static T WaitForForm<T>(Func<T, bool> condition = null) where T : Form
+        {
+            T form = null;
+            WaitFor(() => (form = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible && (condition == null || condition(f)))) != null);
+            return form;
+        }
+
+        /// <summary>The caption of the message box that is open, after pressing its first button.</summary>
+        internal static string AnswerMessageBox()
+        {
+            Form box = WaitForForm<Form>(f => f.GetType().Name == "MessageBoxForm");
+            string caption = null;
+            box.Invoke((Action)(() =>
+            {
+                caption = box.Text;
+                box.Controls.OfType<Button>().First().PerformClick();
+            }));
+            return caption;
+        }
+
+        internal static void WaitFor(Func<bool> condition, int seconds = 30)
+        {
+            var end = DateTime.Now.AddSeconds(seconds);
+            while (!condition())
+            {
+                Assert.True(DateTime.Now < end, "Timed out waiting; open: " + string.Join(", ", Application.OpenForms.Cast<Form>().Select(f => f.GetType().FullName + ":" + f.Visible)));
+                Thread.Sleep(50);
+            }
+        }
+
+        /// <summary>Closes the main window, as the user does, and waits for the client to end.</summary>
+        internal void Close()
+        {
+            MainForm main = WaitForForm<MainForm>();
+            main.Invoke((Action)main.Close);
+            Assert.True(mProgramThread.Join(TimeSpan.FromSeconds(30)), "The client did not end");
+        }
+
+        public void Dispose()
+        {
+            if (mProgramThread != null && mProgramThread.IsAlive)
+            {
+                foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
+                    form.BeginInvoke((Action)form.Dispose);
+                mProgramThread.Join(TimeSpan.FromSeconds(10));
+            }
+            if (mOldInvokeControl != null)
+                InvokeControl.SetValue(null, mOldInvokeControl);
+            if (mServer != null && !mServer.HasExited)
+                mServer.Kill();
+            if (mOldServerConfiguration == null)
+                File.Delete(ServerConfigurationPath);
+            else
+                File.WriteAllText(ServerConfigurationPath, mOldServerConfiguration);
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", mOldDataHome);
+            Directory.Delete(Root, true);
+        }
+    }
+}
