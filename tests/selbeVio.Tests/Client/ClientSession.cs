@@ -6,6 +6,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using selbeVio.Common.ClientTools;
 using selbeVio.eSign;
@@ -82,15 +83,42 @@ namespace selbeVio.Tests.Client
         /// <summary>Runs the client's Main with the command line, as the entry assembly.</summary>
         internal void Start(string commandLine)
         {
+            RunOnUiThread(() => AppDomain.CurrentDomain.ExecuteAssembly(Path.Combine(Bin, "selbeVio.eSign.exe"), new[] { commandLine }));
+        }
+
+        /// <summary>
+        /// Runs the work on a UI thread of its own with a message loop, as the client's own calls run;
+        /// the result is what the work returned or threw.
+        /// </summary>
+        internal Task<T> RunOnUiThread<T>(Func<Task<T>> work)
+        {
+            var result = new TaskCompletionSource<T>();
+            RunOnUiThread(() =>
+            {
+                var context = new ApplicationContext();
+                SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+                SynchronizationContext.Current.Post(async _ =>
+                {
+                    try { result.SetResult(await work()); }
+                    catch (Exception ex) { result.SetException(ex); }
+                    context.ExitThread();
+                }, null);
+                Application.Run(context);
+            });
+            return result.Task;
+        }
+
+        private void RunOnUiThread(Action run)
+        {
             mProgramThread = new Thread(() =>
             {
                 // Mono posts every WinForms synchronization context's work through one control, made
-                // on the first UI thread of the process: each client run gets it on its own thread.
+                // on the first UI thread of the process: each run here gets it on its own thread.
                 var invokeControl = new Control();
                 invokeControl.CreateControl();
                 mOldInvokeControl = InvokeControl.GetValue(null);
                 InvokeControl.SetValue(null, invokeControl);
-                AppDomain.CurrentDomain.ExecuteAssembly(Path.Combine(Bin, "selbeVio.eSign.exe"), new[] { commandLine });
+                run();
             });
             mProgramThread.SetApartmentState(ApartmentState.STA);
             mProgramThread.Start();

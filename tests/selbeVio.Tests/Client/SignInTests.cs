@@ -1,0 +1,82 @@
+using System;
+using System.Threading.Tasks;
+using selbeVio.Common.ClientTools;
+using selbeVio.eSign;
+using Xunit;
+
+namespace selbeVio.Tests.Client
+{
+    /// <summary>
+    /// The client's first request, the licence check, meets the server's 401: the client signs in
+    /// through the login form and repeats the request.
+    /// </summary>
+    public class SignInTests
+    {
+        private static LoginForm SignIn(string userId, string password, bool rememberMe = false)
+        {
+            LoginForm form = ClientSession.WaitForForm<LoginForm>();
+            form.Invoke((Action)(() =>
+            {
+                form.UserIdTextBox.Text = userId;
+                form.PasswordTextBox.Text = password;
+                form.SaveCredentialsCheckBox.Checked = rememberMe;
+                form.OK_Button.PerformClick();
+            }));
+            return form;
+        }
+
+        [Fact]
+        public void AWrongPasswordShowsTheServersMessageAndTheRightOneSignsInAndRepeatsTheRequest()
+        {
+            using (var session = new ClientSession())
+            {
+                session.Start($"?serverurl={session.ServerUrl}");
+
+                LoginForm form = SignIn("demo", "wrong");
+                ClientSession.WaitFor(() => form.Options.invalidCredentials && form.Visible);
+                Assert.Equal("The user name or password is incorrect.", form.Options.loginErrorMessage);
+                SignIn("demo", "demo");
+
+                Assert.Equal("Client License", ClientSession.AnswerMessageBox());
+                session.Close();
+                Assert.Matches("POST /api/client/license-client -> 401(.|\n)*POST /api/auth/authenticate -> 200(.|\n)*POST /api/auth/authenticate -> 200(.|\n)*POST /api/client/license-client -> 200", session.ServerLog);
+            }
+        }
+
+        [Fact]
+        public void CancelEndsTheRequestAndTheClientRunsDisconnected()
+        {
+            using (var session = new ClientSession())
+            {
+                session.Start($"?serverurl={session.ServerUrl}");
+
+                LoginForm form = ClientSession.WaitForForm<LoginForm>();
+                form.Invoke((Action)form.Cancel_Button.PerformClick);
+
+                MainForm main = ClientSession.WaitForForm<MainForm>();
+                Assert.Equal(EsignEnvironment.LicenseStatus.ServerUnavailable, Program.ClientLicenceStatus);
+                Assert.Equal("Disconnected", main.ConnectionStatusLabel.Text);
+                session.Close();
+                Assert.DoesNotContain("/api/auth/authenticate", session.ServerLog);
+            }
+        }
+
+        [Fact]
+        public async Task RememberMeKeepsTheCredentialsForTheNextSignIn()
+        {
+            using (var session = new ClientSession())
+            {
+                session.Start($"?serverurl={session.ServerUrl}");
+                SignIn("demo", "demo", rememberMe: true);
+                ClientSession.AnswerMessageBox();
+                session.Close();
+
+                var next = await session.RunOnUiThread(() => Task.FromResult(new LoginForm(new LoginOptionsModel()).Credentials));
+
+                Assert.Equal("demo", next.userId);
+                Assert.Equal("demo", next.password);
+                CredentialManager.Delete();
+            }
+        }
+    }
+}
