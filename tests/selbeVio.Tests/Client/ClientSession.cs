@@ -39,10 +39,7 @@ namespace selbeVio.Tests.Client
         {
             Directory.CreateDirectory(Root);
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Root, "data"));
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            ServerUrl = $"http://127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}";
-            listener.Stop();
+            ServerUrl = $"http://127.0.0.1:{FreePort()}";
 
             mOldServerConfiguration = File.Exists(ServerConfigurationPath) ? File.ReadAllText(ServerConfigurationPath) : null;
             Directory.CreateDirectory(Path.GetDirectoryName(ServerConfigurationPath));
@@ -69,6 +66,15 @@ namespace selbeVio.Tests.Client
                 mServer.BeginOutputReadLine();
                 WaitFor(() => ServerLog.Contains("stand-in on"));
             }
+        }
+
+        internal static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
         }
 
         internal static void CopyFolder(string from, string to)

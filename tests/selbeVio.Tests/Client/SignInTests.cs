@@ -1,4 +1,8 @@
 using System;
+using System.Linq;
+using System.Net.Http;
+using System.Reflection;
+using System.Windows.Forms;
 using System.Threading.Tasks;
 using selbeVio.Common.ClientTools;
 using selbeVio.eSign;
@@ -76,6 +80,36 @@ namespace selbeVio.Tests.Client
                 Assert.Equal("demo", next.userId);
                 Assert.Equal("demo", next.password);
                 CredentialManager.Delete();
+            }
+        }
+
+        [Fact]
+        public async Task TheSsoButtonSignsInThroughTheOpenIdProviderAndTheTokenLogin()
+        {
+            using (var session = new ClientSession())
+            {
+                ClientConnectionScope.SSOSettings = new selbeVio.Common.Models.SSOModel
+                {
+                    enabled = true,
+                    mixedAuthentication = true,
+                    provider = "the stand-in",
+                    authority = session.ServerUrl,
+                    clientId = "esign-client",
+                    redirectUri = $"http://127.0.0.1:{ClientSession.FreePort()}/"
+                };
+                session.Start($"?serverurl={session.ServerUrl}");
+
+                LoginForm form = ClientSession.WaitForForm<LoginForm>();
+                form.Invoke((Action)(() => ((Button)typeof(LoginForm).GetField("SSOLoginButton", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form)).PerformClick()));
+                // No browser here: a plain HTTP client opens the provider's sign-in page.
+                FieldInfo authorizeState = typeof(LoginForm).GetField("_authorizeState", BindingFlags.Instance | BindingFlags.NonPublic);
+                ClientSession.WaitFor(() => authorizeState.GetValue(form) != null);
+                using (var browser = new HttpClient())
+                    await browser.GetStringAsync(((IdentityModel.OidcClient.AuthorizeState)authorizeState.GetValue(form)).StartUrl);
+
+                Assert.Equal("Client License", ClientSession.AnswerMessageBox());
+                session.Close();
+                Assert.Matches("POST /api/client/license-client -> 401(.|\n)*POST /connect/token -> 200(.|\n)*POST /api/auth/token-login -> 200(.|\n)*POST /api/client/license-client -> 200", session.ServerLog);
             }
         }
     }
