@@ -40,5 +40,24 @@ namespace selbeVio.Tests.Client
                 Assert.DoesNotContain("/api/client/get-alldata-esign", session.ServerLog);
             }
         }
+
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void Disconnected_TheWebDataComesFromTheCacheOfTheSameServer(bool sameServer)
+        {
+            using (var session = new ClientSession(startServer: false))
+            {
+                Directory.CreateDirectory(EsignEnvironment.LocalAppDataPath);
+                File.Copy(Path.Combine(session.Data, "alldata.json"), EsignEnvironment.WebDataPath);
+                selbeVio.eSign.Properties.Settings.Default.LastServerUrl = sameServer ? session.ServerUrl : "http://127.0.0.1:1";
+
+                session.Start("?disconnectedmode=1");
+
+                ClientSession.WaitForForm<MainForm>();
+                Assert.Equal(sameServer ? 1 : 0, ServerTools.AllData.tablets.Count);
+                session.Close();
+            }
+        }
     }
 }

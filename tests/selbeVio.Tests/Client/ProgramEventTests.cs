@@ -1,0 +1,64 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Reflection;
+using System.Threading.Tasks;
+using selbeVio.eSign;
+using Xunit;
+
+namespace selbeVio.Tests.Client
+{
+    public class ProgramEventTests
+    {
+        [Fact]
+        public async Task AnUnhandledExceptionIsShownInTheExceptionForm()
+        {
+            using (var session = new ClientSession(startServer: false))
+            {
+                session.Start("?disconnectedmode=1");
+                ClientSession.WaitForForm<MainForm>();
+                MethodInfo handleException = typeof(Program).GetMethod("HandleException", BindingFlags.Static | BindingFlags.NonPublic);
+
+                var shown = session.RunOnUiThread(() => Task.FromResult(handleException.Invoke(null, new object[] { new InvalidOperationException("Broken state") })));
+                ExceptionForm form = ClientSession.WaitForForm<ExceptionForm>();
+                string details = null;
+                form.Invoke((Action)(() =>
+                {
+                    details = form.ErrorRichTextBox.Text + form.MoreTextBox.Text;
+                    form.OKButton.PerformClick();
+                }));
+                await shown;
+
+                Assert.Contains("unexpected error", details);
+                Assert.Contains("System.InvalidOperationException: Broken state", details);
+                Assert.Contains("Unhandled exception: Broken state", File.ReadAllText(Directory.GetFiles(Log.Logger.LogDirectory)[0]));
+            }
+        }
+
+        [Fact]
+        public void WithAutoUpdateTheInstallerEventRunsTheInstallHook()
+        {
+            using (var session = new ClientSession(startServer: false))
+            {
+                // The installer starts the client itself, with AutoUpdate on in its configuration.
+                string client = Path.Combine(session.Root, "app", "client");
+                ClientSession.CopyFolder(AppDomain.CurrentDomain.BaseDirectory, client);
+                string config = Path.Combine(client, "selbeVio.eSign.exe.config");
+                File.WriteAllText(config, File.ReadAllText(config).Replace("<value>False</value>", "<value>True</value>"));
+                var start = new ProcessStartInfo("mono", $"\"{Path.Combine(client, "selbeVio.eSign.exe")}\" --squirrel-install 1.2.3") { UseShellExecute = false };
+                start.EnvironmentVariables["HOME"] = session.Root;
+                start.EnvironmentVariables["XDG_DATA_HOME"] = Path.Combine(session.Root, "data");
+
+                using (Process install = Process.Start(start))
+                {
+                    Assert.True(install.WaitForExit(60000));
+                    Assert.Equal(0, install.ExitCode);
+                }
+
+                string command = File.ReadAllText(Path.Combine(session.Root, ".mono", "registry", "CurrentUser", "software", "classes", "selbevioesign", "shell", "open", "command", "values.xml"));
+                Assert.Contains(Path.Combine(client, "selbeVio.eSign.exe"), command);
+                Assert.Contains("OnInitialInstall() called.", File.ReadAllText(Directory.GetFiles(Path.Combine(session.Root, "data", "selbeVio.Net", "selbeVio.eSign", "Logs"))[0]));
+            }
+        }
+    }
+}
