@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
@@ -25,8 +24,6 @@ namespace selbeVio.Tests.Client
         private static readonly string ServerConfigurationPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "selbeVio.Net", "ServerConfiguration.xml");
         private readonly string mOldDataHome = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
         private readonly string mOldServerConfiguration;
-        private static readonly FieldInfo InvokeControl = typeof(WindowsFormsSynchronizationContext).GetField("invoke_control", BindingFlags.Static | BindingFlags.NonPublic);
-        private object mOldInvokeControl;
         private Process mServer;
         private Thread mProgramThread;
 
@@ -34,6 +31,14 @@ namespace selbeVio.Tests.Client
         internal string Data => Path.Combine(Root, "server");
         internal string ServerUrl { get; }
         internal string ServerLog => File.ReadAllText(Path.Combine(Root, "server.log"));
+
+        /// <summary>Waits for the server to have printed the requests that the pattern matches.</summary>
+        internal void AssertServerLog(string pattern)
+        {
+            for (int i = 0; i < 100 && !System.Text.RegularExpressions.Regex.IsMatch(ServerLog, pattern); i++)
+                Thread.Sleep(100);
+            Assert.True(System.Text.RegularExpressions.Regex.IsMatch(ServerLog, pattern), ServerLog);
+        }
 
         internal ClientSession(bool startServer = true)
         {
@@ -51,6 +56,9 @@ namespace selbeVio.Tests.Client
             ClientConnectionScope.SSOSettings = null;
             ClientConnectionScope.SupressLoginForm = false;
             EsignEnvironment.QALevel = EsignEnvironment.QAMode.Disabled;
+            var cookies = new CookieOperationContextScope(new Uri(ServerUrl), "selbeVio.eSign", null);
+            cookies.LoadCookiesFromSharedMemory();
+            cookies.SaveCookiesToSharedMemory(new CookieContainer());
 
             CopyFolder(Path.Combine(Bin, "..", "..", "..", "..", "..", "stubs", "EsignServer", "data"), Data);
             if (startServer)
@@ -118,12 +126,7 @@ namespace selbeVio.Tests.Client
         {
             mProgramThread = new Thread(() =>
             {
-                // Mono posts every WinForms synchronization context's work through one control, made
-                // on the first UI thread of the process: each run here gets it on its own thread.
-                var invokeControl = new Control();
-                invokeControl.CreateControl();
-                mOldInvokeControl = InvokeControl.GetValue(null);
-                InvokeControl.SetValue(null, invokeControl);
+                MonoWinForms.ClaimSynchronizationContext();
                 run();
             });
             mProgramThread.SetApartmentState(ApartmentState.STA);
@@ -134,7 +137,9 @@ namespace selbeVio.Tests.Client
         internal static T WaitForForm<T>(Func<T, bool> condition = null) where T : Form
         {
             T form = null;
-            WaitFor(() => (form = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible && (condition == null || condition(f)))) != null);
+            WaitFor(() => (form = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible && f.IsHandleCreated && (condition == null || condition(f)))) != null);
+            // The messages that show the window (Load, Shown) are handled before the test goes on.
+            form.Invoke((Action)(() => Application.DoEvents()));
             return form;
         }
 
@@ -173,12 +178,10 @@ namespace selbeVio.Tests.Client
         {
             if (mProgramThread != null && mProgramThread.IsAlive)
             {
-                foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
-                    form.BeginInvoke((Action)form.Dispose);
-                mProgramThread.Join(TimeSpan.FromSeconds(10));
+                foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f.IsHandleCreated).ToList())
+                    form.BeginInvoke((Action)form.Close);
+                mProgramThread.Join(TimeSpan.FromSeconds(20));
             }
-            if (mOldInvokeControl != null)
-                InvokeControl.SetValue(null, mOldInvokeControl);
             if (mServer != null && !mServer.HasExited)
                 mServer.Kill();
             if (mOldServerConfiguration == null)

@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Reflection;
-using System.Threading.Tasks;
 using selbeVio.eSign;
 using Xunit;
 
@@ -11,15 +10,16 @@ namespace selbeVio.Tests.Client
     public class ProgramEventTests
     {
         [Fact]
-        public async Task AnUnhandledExceptionIsShownInTheExceptionForm()
+        public void AnUnhandledExceptionIsShownInTheExceptionForm()
         {
             using (var session = new ClientSession(startServer: false))
             {
                 session.Start("?disconnectedmode=1");
-                ClientSession.WaitForForm<MainForm>();
+                MainForm main = ClientSession.WaitForForm<MainForm>();
                 MethodInfo handleException = typeof(Program).GetMethod("HandleException", BindingFlags.Static | BindingFlags.NonPublic);
 
-                var shown = session.RunOnUiThread(() => Task.FromResult(handleException.Invoke(null, new object[] { new InvalidOperationException("Broken state") })));
+                // What the client's handlers of an unhandled exception do, on its UI thread.
+                main.BeginInvoke((Action)(() => handleException.Invoke(null, new object[] { new InvalidOperationException("Broken state") })));
                 ExceptionForm form = ClientSession.WaitForForm<ExceptionForm>();
                 string details = null;
                 form.Invoke((Action)(() =>
@@ -27,7 +27,7 @@ namespace selbeVio.Tests.Client
                     details = form.ErrorRichTextBox.Text + form.MoreTextBox.Text;
                     form.OKButton.PerformClick();
                 }));
-                await shown;
+                session.Close();
 
                 Assert.Contains("unexpected error", details);
                 Assert.Contains("System.InvalidOperationException: Broken state", details);

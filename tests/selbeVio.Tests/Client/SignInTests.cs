@@ -43,7 +43,7 @@ namespace selbeVio.Tests.Client
 
                 Assert.Equal("Client License", ClientSession.AnswerMessageBox());
                 session.Close();
-                Assert.Matches("POST /api/client/license-client -> 401(.|\n)*POST /api/auth/authenticate -> 200(.|\n)*POST /api/auth/authenticate -> 200(.|\n)*POST /api/client/license-client -> 200", session.ServerLog);
+                session.AssertServerLog("POST /api/client/license-client -> 401(.|\n)*POST /api/auth/authenticate -> 200(.|\n)*POST /api/auth/authenticate -> 200(.|\n)*POST /api/client/license-client -> 200");
             }
         }
 
@@ -109,7 +109,7 @@ namespace selbeVio.Tests.Client
 
                 Assert.Equal("Client License", ClientSession.AnswerMessageBox());
                 session.Close();
-                Assert.Matches("POST /api/client/license-client -> 401(.|\n)*POST /connect/token -> 200(.|\n)*POST /api/auth/token-login -> 200(.|\n)*POST /api/client/license-client -> 200", session.ServerLog);
+                session.AssertServerLog("POST /api/client/license-client -> 401(.|\n)*POST /connect/token -> 200(.|\n)*POST /api/auth/token-login -> 200(.|\n)*POST /api/client/license-client -> 200");
             }
         }
     }

@@ -35,8 +35,7 @@ namespace selbeVio.Tests.Client
                 Assert.Equal(ServerTools.ConnectionMode.DisconnectedFromServer, ServerTools.ServerConnectionStatus);
                 Assert.Equal(EsignEnvironment.LicenseStatus.Invalid, Program.ClientLicenceStatus);
                 session.Close();
-                Assert.Contains("POST /api/auth/authenticate -> 200", session.ServerLog);
-                Assert.Contains("POST /api/client/license-client -> 200", session.ServerLog);
+                session.AssertServerLog("POST /api/auth/authenticate -> 200(.|\n)*POST /api/client/license-client -> 200");
                 Assert.DoesNotContain("/api/client/get-alldata-esign", session.ServerLog);
             }
         }

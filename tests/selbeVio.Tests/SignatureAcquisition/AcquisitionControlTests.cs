@@ -21,6 +21,7 @@ namespace selbeVio.Tests.SignatureAcquisition
 
         internal HostForm()
         {
+            MonoWinForms.ClaimSynchronizationContext();
             Size = new Size(400, 140);
             Controls.Add(Control);
             Control.SignatureSystem_DoneAcquiring += (sender, e) => Done = e;
