@@ -139,7 +139,7 @@ namespace selbeVio.Tests.Client
             T form = null;
             WaitFor(() => (form = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible && f.IsHandleCreated && (condition == null || condition(f)))) != null);
             // The messages that show the window (Load, Shown) are handled before the test goes on.
-            form.Invoke((Action)(() => Application.DoEvents()));
+            OnUi(form, () => Application.DoEvents());
             return form;
         }
 
@@ -148,12 +148,20 @@ namespace selbeVio.Tests.Client
         {
             Form box = WaitForForm<Form>(f => f.GetType().Name == "MessageBoxForm");
             string caption = null;
-            box.Invoke((Action)(() =>
+            OnUi(box, () =>
             {
                 caption = box.Text;
                 box.Controls.OfType<Button>().First().PerformClick();
-            }));
+            });
             return caption;
+        }
+
+        /// <summary>Runs the action on the window's UI thread, as a user's click runs there.</summary>
+        internal static void OnUi(Control control, Action action)
+        {
+            IAsyncResult done = control.BeginInvoke(action);
+            Assert.True(done.AsyncWaitHandle.WaitOne(TimeSpan.FromSeconds(30)), "The UI thread did not answer");
+            control.EndInvoke(done);
         }
 
         internal static void WaitFor(Func<bool> condition, int seconds = 30)
@@ -170,7 +178,7 @@ namespace selbeVio.Tests.Client
         internal void Close()
         {
             MainForm main = WaitForForm<MainForm>();
-            main.Invoke((Action)main.Close);
+            OnUi(main, main.Close);
             Assert.True(mProgramThread.Join(TimeSpan.FromSeconds(30)), "The client did not end");
         }
 

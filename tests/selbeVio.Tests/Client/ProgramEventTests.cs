@@ -22,11 +22,11 @@ namespace selbeVio.Tests.Client
                 main.BeginInvoke((Action)(() => handleException.Invoke(null, new object[] { new InvalidOperationException("Broken state") })));
                 ExceptionForm form = ClientSession.WaitForForm<ExceptionForm>();
                 string details = null;
-                form.Invoke((Action)(() =>
+                ClientSession.OnUi(form, () =>
                 {
                     details = form.ErrorRichTextBox.Text + form.MoreTextBox.Text;
                     form.OKButton.PerformClick();
-                }));
+                });
                 session.Close();
 
                 Assert.Contains("unexpected error", details);

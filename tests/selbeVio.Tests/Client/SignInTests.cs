@@ -19,13 +19,13 @@ namespace selbeVio.Tests.Client
         private static LoginForm SignIn(string userId, string password, bool rememberMe = false)
         {
             LoginForm form = ClientSession.WaitForForm<LoginForm>();
-            form.Invoke((Action)(() =>
+            ClientSession.OnUi(form, () =>
             {
                 form.UserIdTextBox.Text = userId;
                 form.PasswordTextBox.Text = password;
                 form.SaveCredentialsCheckBox.Checked = rememberMe;
                 form.OK_Button.PerformClick();
-            }));
+            });
             return form;
         }
 
@@ -55,7 +55,7 @@ namespace selbeVio.Tests.Client
                 session.Start($"?serverurl={session.ServerUrl}");
 
                 LoginForm form = ClientSession.WaitForForm<LoginForm>();
-                form.Invoke((Action)form.Cancel_Button.PerformClick);
+                ClientSession.OnUi(form, form.Cancel_Button.PerformClick);
 
                 MainForm main = ClientSession.WaitForForm<MainForm>();
                 Assert.Equal(EsignEnvironment.LicenseStatus.ServerUnavailable, Program.ClientLicenceStatus);
@@ -100,7 +100,7 @@ namespace selbeVio.Tests.Client
                 session.Start($"?serverurl={session.ServerUrl}");
 
                 LoginForm form = ClientSession.WaitForForm<LoginForm>();
-                form.Invoke((Action)(() => ((Button)typeof(LoginForm).GetField("SSOLoginButton", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form)).PerformClick()));
+                ClientSession.OnUi(form, ((Button)typeof(LoginForm).GetField("SSOLoginButton", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form)).PerformClick);
                 // No browser here: a plain HTTP client opens the provider's sign-in page.
                 FieldInfo authorizeState = typeof(LoginForm).GetField("_authorizeState", BindingFlags.Instance | BindingFlags.NonPublic);
                 ClientSession.WaitFor(() => authorizeState.GetValue(form) != null);
