@@ -179,7 +179,7 @@ namespace selbeVio.Tests.Client
         {
             MainForm main = WaitForForm<MainForm>();
             OnUi(main, main.Close);
-            Assert.True(mProgramThread.Join(TimeSpan.FromSeconds(30)), "The client did not end");
+            Assert.True(mProgramThread.Join(TimeSpan.FromSeconds(30)), "The client did not end: " + string.Join("", Directory.GetFiles(Root, "*.log", SearchOption.AllDirectories).Select(File.ReadAllText)));
         }
 
         public void Dispose()
@@ -188,7 +188,8 @@ namespace selbeVio.Tests.Client
             {
                 foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f.IsHandleCreated).ToList())
                     form.BeginInvoke((Action)form.Close);
-                mProgramThread.Join(TimeSpan.FromSeconds(20));
+                if (!mProgramThread.Join(TimeSpan.FromSeconds(20)))
+                    mProgramThread.Abort();
             }
             if (mServer != null && !mServer.HasExited)
                 mServer.Kill();
