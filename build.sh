@@ -5,5 +5,5 @@ cd "$(dirname "$0")"
 export MONO_IOMAP=all
 dotnet build selbeVio.sln
 if [ "$1" = "test" ]; then
-    xvfb-run -a dotnet test tests/selbeVio.Tests/selbeVio.Tests.csproj --no-build
+    timeout 2400 xvfb-run -a dotnet test tests/selbeVio.Tests/selbeVio.Tests.csproj --no-build
 fi

@@ -130,6 +130,7 @@ namespace selbeVio.Tests.Client
                 run();
             });
             mProgramThread.SetApartmentState(ApartmentState.STA);
+            mProgramThread.IsBackground = true;
             mProgramThread.Start();
         }
 

@@ -27,6 +27,7 @@ namespace selbeVio.Tests.Client
                     details = form.ErrorRichTextBox.Text + form.MoreTextBox.Text;
                     form.OKButton.PerformClick();
                 });
+                ClientSession.WaitFor(() => !form.Visible);
                 // The client exits after the form; here the test closes it instead, as the user would.
                 ClientSession.OnUi(main, () => main.Enabled = true);
                 session.Close();
