@@ -230,12 +230,12 @@ namespace selbeVio.eSign
                 {
                     foreach (string val in startupArguments.GetValues(key))
                     {
-                        // File paths are lowercased and de-duplicated ignoring case, and empty
-                        // values are skipped.
-                        if (!string.IsNullOrEmpty(val) && !files.Contains(val.ToLower()))
+                        // File paths are kept as given (their case names the file) and
+                        // de-duplicated, and empty values are skipped.
+                        if (!string.IsNullOrEmpty(val) && !files.Contains(val))
                         {
                             Log.WriteEntry(3, "Argument key=open, value=" + val);
-                            files.Add(val.ToLower());
+                            files.Add(val);
                         }
                     }
                 }

@@ -12,7 +12,8 @@ namespace selbeVio.Common.FormLibrary.Enumerations
     }
 
     /// <summary>
-    /// The data type of a form attribute, as the server's form library names it.
+    /// The data type of a form attribute, as the server's form library names it; Date is the
+    /// name ArchiveTools gives the date type that IndexingBox calls DateTime.
     /// </summary>
     public enum AttributeDataType
     {
@@ -20,7 +21,7 @@ namespace selbeVio.Common.FormLibrary.Enumerations
         Numeric = 2,
         Currency = 3,
         DateTime = 4,
-        Date = 5
+        Date = DateTime
     }
 
     /// <summary>

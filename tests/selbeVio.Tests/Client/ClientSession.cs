@@ -76,6 +76,38 @@ namespace selbeVio.Tests.Client
             }
         }
 
+        /// <summary>
+        /// The form cache of a client that has run connected to this server: the web data, the
+        /// groups, the form set and its forms, in the files the client reads when disconnected.
+        /// </summary>
+        internal void PutFormCacheInPlace()
+        {
+            Directory.CreateDirectory(EsignEnvironment.FormsPath);
+            File.Copy(Path.Combine(Data, "alldata.json"), EsignEnvironment.WebDataPath);
+            File.Copy(Path.Combine(Data, "formset-groups.json"), Path.Combine(EsignEnvironment.FormsPath, "formsetGroups.json"));
+            File.Copy(Path.Combine(Data, "formsets", "1.json"), Path.Combine(EsignEnvironment.FormsPath, "formset_1.json"));
+            File.WriteAllText(Path.Combine(EsignEnvironment.FormsPath, "formset_1_forms.json"),
+                "[" + string.Join(",", Directory.GetFiles(Path.Combine(Data, "forms")).Select(File.ReadAllText)) + "]");
+            selbeVio.eSign.Properties.Settings.Default.LastServerUrl = ServerUrl;
+        }
+
+        /// <summary>A PDF of blank pages under the session's folder, each with the barcode given for it.</summary>
+        internal string WritePdf(string name, int pages, Func<int, string> barcode = null)
+        {
+            string path = Path.Combine(Root, name);
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            var scans = Enumerable.Range(1, pages).Select(number =>
+            {
+                var page = Recognition.TestPages.NewPage();
+                if (barcode?.Invoke(number) != null)
+                    Recognition.TestPages.DrawBarcode(page, ZXing.BarcodeFormat.CODE_128, barcode(number), 100, 100, 700, 150);
+                return page;
+            }).ToList();
+            using (var pdf = Recognition.TestPages.Pdf(scans, false))
+                File.WriteAllBytes(path, pdf.ToArray());
+            return path;
+        }
+
         internal static int FreePort()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);

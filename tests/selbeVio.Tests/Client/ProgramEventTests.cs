@@ -20,7 +20,7 @@ namespace selbeVio.Tests.Client
 
                 // What the client's handlers of an unhandled exception do, on its UI thread.
                 main.BeginInvoke((Action)(() => handleException.Invoke(null, new object[] { new InvalidOperationException("Broken state") })));
-                ExceptionForm form = ClientSession.WaitForForm<ExceptionForm>();
+                ExceptionForm form = ClientSession.WaitForForm<ExceptionForm>(f => f.OKButton.CanSelect);
                 string details = null;
                 ClientSession.OnUi(form, () =>
                 {

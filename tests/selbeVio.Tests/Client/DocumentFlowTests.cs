@@ -1,0 +1,106 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using Newtonsoft.Json.Linq;
+using selbeVio.Common.FormLibrary.Models;
+using selbeVio.eSign;
+using Xunit;
+
+namespace selbeVio.Tests.Client
+{
+    /// <summary>
+    /// A document printed to the client: opened, its form set found, its pages recognized, signed
+    /// on the simulated pad, indexed and completed or held into the upload queue. The client runs
+    /// disconnected from the form cache of the sample server data.
+    /// </summary>
+    public class DocumentFlowTests
+    {
+        /// <summary>Types the value the indexing box asks for and presses OK; the error it then shows, empty for none.</summary>
+        private static string Index(string attribute, string value)
+        {
+            IndexingBox box = ClientSession.WaitForForm<IndexingBox>(b => b.AttributeDescriptionLabel.Text == "Enter the " + attribute);
+            string error = null;
+            ClientSession.OnUi(box, () =>
+            {
+                box.AttributeValueTextBox.Text = value;
+                box.AttributeOKButton.PerformClick();
+                error = box.HelpErrorProvider.GetError(box.AttributeValueTextBox);
+            });
+            return error;
+        }
+
+        private static JObject Archive(Package package)
+        {
+            return JObject.Parse(File.ReadAllText(Path.Combine(ArchiveTools.ArchivePath, package.Status.ReceiptNumber, "Archive.json")));
+        }
+
+        [Fact]
+        public void AnOpenedDocumentIsRecognizedSignedIndexedAndCompletedIntoTheUploadQueue()
+        {
+            using (var session = new ClientSession(startServer: false))
+            {
+                session.PutFormCacheInPlace();
+                string pdf = session.WritePdf("Signed Documents/Agreement.pdf", 2);
+
+                session.Start($"?disconnectedmode=1&qalevel=2&signer=customer:1&open={session.Root}/Missing.pdf&open={pdf}");
+
+                Assert.Equal("Open Document", ClientSession.AnswerMessageBox());
+                MainForm main = ClientSession.WaitForForm<MainForm>(m => m.CurrentPackage != null);
+                Package package = main.CurrentPackage;
+                Assert.Equal("Sample form set", package.FormSetClass.name);
+                Assert.Equal(new[] { 1, 2 }, package.Pages.OrderBy(p => p.Key).Select(p => p.Value.Form.id));
+                Assert.Equal(3, package.Pages.Values.Sum(p => p.SignatureAreas.Count));
+                Assert.True(File.Exists(package.PackageFilePath));
+                Assert.Equal(1, main.CurrentPageNumber);
+
+                // Pages to View lists the page not yet seen and shows the one clicked.
+                main.BeginInvoke((Action)main.PagesToolStripButton.PerformClick);
+                PagesToViewForm pagesToView = ClientSession.WaitForForm<PagesToViewForm>();
+                Assert.Equal(1, pagesToView.PagesToViewGridView.Rows.Count);
+                ClientSession.OnUi(pagesToView, () => pagesToView.PagesToViewGridView_CellContentClick(pagesToView.PagesToViewGridView, new DataGridViewCellEventArgs(3, 0)));
+                ClientSession.WaitFor(() => !pagesToView.Visible);
+                Assert.Equal(2, main.CurrentPageNumber);
+
+                // Signing by document: each area in turn; the required ones cannot be skipped.
+                main.BeginInvoke((Action)main.SignToolStripButton.PerformClick);
+                for (int area = 0; area < 3; area++)
+                {
+                    SignatureForm signatureForm = ClientSession.WaitForForm<SignatureForm>(f => f.AcceptSignatureButton.Enabled && f.ActiveArea.SignedStatus == PageSignature.SignedStatusEnum.Signing);
+                    bool optional = signatureForm.ActiveArea.SignerType == "Employee";
+                    Assert.Equal(optional, signatureForm.SkipToolStripButton.Enabled);
+                    ClientSession.OnUi(signatureForm, optional ? (Action)signatureForm.SkipToolStripButton.PerformClick : signatureForm.AcceptSignatureButton.PerformClick);
+                }
+                ClientSession.WaitFor(() => !Application.OpenForms.OfType<SignatureForm>().Any());
+                var areas = package.Pages.Values.SelectMany(p => p.SignatureAreas).ToList();
+                Assert.All(areas.Where(a => a.SignerType == "Customer"), a =>
+                {
+                    Assert.Equal(PageSignature.SignedStatusEnum.Signed, a.SignedStatus);
+                    Assert.NotEmpty(a.SignatureString);
+                    Assert.NotNull(a.ImageBytes);
+                });
+                Assert.Equal(PageSignature.SignedStatusEnum.Skipped, areas.Single(a => a.SignerType == "Employee").SignedStatus);
+
+                // Indexing: a required value left empty and a number given text are refused.
+                main.BeginInvoke((Action)main.CompleteToolStripButton.PerformClick);
+                Assert.Contains("requires a value", Index("Customer name", ""));
+                Assert.Empty(Index("Customer name", "Ann"));
+                Assert.Contains("is not a valid value", Index("Account number", "12ab"));
+                Assert.Empty(Index("Account number", "1234567890"));
+                Assert.Empty(Index("Signing date", "2026-12-15"));
+                ClientSession.WaitFor(() => main.CurrentPackage == null);
+
+                JObject archive = Archive(package);
+                Assert.Equal(PackageStatus.PackageStates.ReadyForCompletion, archive["status"].ToObject<PackageStatus.PackageStates>());
+                Assert.Equal(1, ((JArray)archive["documents"]).Count);
+                Assert.Contains("Ann", archive.ToString());
+                // The signed PDF: both pages, with the signature data attached.
+                byte[] signedPdf = (byte[])archive["documents"][0]["file"];
+                Assert.Equal(2, PdfSharp.Pdf.IO.PdfReader.Open(new MemoryStream(signedPdf), PdfSharp.Pdf.IO.PdfDocumentOpenMode.Import).PageCount);
+                Assert.Contains("/EmbeddedFile", System.Text.Encoding.ASCII.GetString(signedPdf));
+                Assert.False(File.Exists(package.PackageFilePath));
+                session.Close();
+            }
+        }
+    }
+}
