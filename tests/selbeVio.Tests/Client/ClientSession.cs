@@ -78,16 +78,17 @@ namespace selbeVio.Tests.Client
 
         /// <summary>
         /// The form cache of a client that has run connected to this server: the web data, the
-        /// groups, the form set and its forms, in the files the client reads when disconnected.
+        /// groups, the form set and its forms, in the files the client reads when disconnected; a
+        /// test may change the forms' JSON.
         /// </summary>
-        internal void PutFormCacheInPlace()
+        internal void PutFormCacheInPlace(Func<string, string> changeForms = null)
         {
             Directory.CreateDirectory(EsignEnvironment.FormsPath);
             File.Copy(Path.Combine(Data, "alldata.json"), EsignEnvironment.WebDataPath);
             File.Copy(Path.Combine(Data, "formset-groups.json"), Path.Combine(EsignEnvironment.FormsPath, "formsetGroups.json"));
             File.Copy(Path.Combine(Data, "formsets", "1.json"), Path.Combine(EsignEnvironment.FormsPath, "formset_1.json"));
             File.WriteAllText(Path.Combine(EsignEnvironment.FormsPath, "formset_1_forms.json"),
-                "[" + string.Join(",", Directory.GetFiles(Path.Combine(Data, "forms")).Select(File.ReadAllText)) + "]");
+                (changeForms ?? (forms => forms))("[" + string.Join(",", Directory.GetFiles(Path.Combine(Data, "forms")).OrderBy(f => f).Select(File.ReadAllText)) + "]"));
             selbeVio.eSign.Properties.Settings.Default.LastServerUrl = ServerUrl;
         }
 
@@ -197,12 +198,19 @@ namespace selbeVio.Tests.Client
             control.EndInvoke(done);
         }
 
+        /// <summary>The client's logs, to tell why a wait failed.</summary>
+        private static string ClientLogs()
+        {
+            string data = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
+            return Directory.Exists(data) ? string.Join("", Directory.GetFiles(data, "*.log", SearchOption.AllDirectories).Select(File.ReadAllText)) : "";
+        }
+
         internal static void WaitFor(Func<bool> condition, int seconds = 30)
         {
             var end = DateTime.Now.AddSeconds(seconds);
             while (!condition())
             {
-                Assert.True(DateTime.Now < end, "Timed out waiting; open: " + string.Join(", ", Application.OpenForms.Cast<Form>().Select(f => f.GetType().FullName + ":" + f.Visible)));
+                Assert.True(DateTime.Now < end, "Timed out waiting; open: " + string.Join(", ", Application.OpenForms.Cast<Form>().Select(f => f.GetType().FullName + ":" + f.Visible)) + "\n" + ClientLogs());
                 Thread.Sleep(50);
             }
         }
@@ -212,7 +220,7 @@ namespace selbeVio.Tests.Client
         {
             MainForm main = WaitForForm<MainForm>();
             OnUi(main, main.Close);
-            Assert.True(mProgramThread.Join(TimeSpan.FromSeconds(30)), "The client did not end: " + string.Join("", Directory.GetFiles(Root, "*.log", SearchOption.AllDirectories).Select(File.ReadAllText)));
+            Assert.True(mProgramThread.Join(TimeSpan.FromSeconds(30)), "The client did not end: " + ClientLogs());
         }
 
         public void Dispose()

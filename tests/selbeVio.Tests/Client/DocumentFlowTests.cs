@@ -30,6 +30,37 @@ namespace selbeVio.Tests.Client
             return error;
         }
 
+        /// <summary>
+        /// Signs the package by document on the simulated pad: the Customer's required areas are
+        /// signed and the Employee's optional ones skipped, the only ones whose Skip is enabled.
+        /// </summary>
+        private static void SignAll(MainForm main, int areas)
+        {
+            main.BeginInvoke((Action)main.SignToolStripButton.PerformClick);
+            for (int area = 0; area < areas; area++)
+            {
+                SignatureForm signatureForm = ClientSession.WaitForForm<SignatureForm>(f => f.AcceptSignatureButton.Enabled && f.ActiveArea.SignedStatus == PageSignature.SignedStatusEnum.Signing);
+                bool optional = signatureForm.ActiveArea.SignerType == "Employee";
+                Assert.Equal(optional, signatureForm.SkipToolStripButton.Enabled);
+                ClientSession.OnUi(signatureForm, optional ? (Action)signatureForm.SkipToolStripButton.PerformClick : signatureForm.AcceptSignatureButton.PerformClick);
+            }
+            ClientSession.WaitFor(() => !Application.OpenForms.OfType<SignatureForm>().Any());
+        }
+
+        /// <summary>The sample forms recognized by their barcodes alone, on any page.</summary>
+        private static string ByBarcode(string forms)
+        {
+            return forms.Replace("\"useBarcodeRecognition\": false", "\"useBarcodeRecognition\": true").Replace("\"pageOrderNumber\": 1", "\"pageOrderNumber\": 0").Replace("\"pageOrderNumber\": 2", "\"pageOrderNumber\": 0");
+        }
+
+        /// <summary>The sample forms with no key form: the form set is not recognized.</summary>
+        private static string NoKeyForm(string forms)
+        {
+            return forms.Replace("\"keyForm\": true", "\"keyForm\": false");
+        }
+
+        private const string Attributes = "attribute=CustomerName:Ann&attribute=SigningDate:2026-12-15";
+
         private static JObject Archive(Package package)
         {
             return JObject.Parse(File.ReadAllText(Path.Combine(ArchiveTools.ArchivePath, package.Status.ReceiptNumber, "Archive.json")));
@@ -63,15 +94,7 @@ namespace selbeVio.Tests.Client
                 Assert.Equal(2, main.CurrentPageNumber);
 
                 // Signing by document: each area in turn; the required ones cannot be skipped.
-                main.BeginInvoke((Action)main.SignToolStripButton.PerformClick);
-                for (int area = 0; area < 3; area++)
-                {
-                    SignatureForm signatureForm = ClientSession.WaitForForm<SignatureForm>(f => f.AcceptSignatureButton.Enabled && f.ActiveArea.SignedStatus == PageSignature.SignedStatusEnum.Signing);
-                    bool optional = signatureForm.ActiveArea.SignerType == "Employee";
-                    Assert.Equal(optional, signatureForm.SkipToolStripButton.Enabled);
-                    ClientSession.OnUi(signatureForm, optional ? (Action)signatureForm.SkipToolStripButton.PerformClick : signatureForm.AcceptSignatureButton.PerformClick);
-                }
-                ClientSession.WaitFor(() => !Application.OpenForms.OfType<SignatureForm>().Any());
+                SignAll(main, 3);
                 var areas = package.Pages.Values.SelectMany(p => p.SignatureAreas).ToList();
                 Assert.All(areas.Where(a => a.SignerType == "Customer"), a =>
                 {
@@ -99,6 +122,95 @@ namespace selbeVio.Tests.Client
                 Assert.Equal(2, PdfSharp.Pdf.IO.PdfReader.Open(new MemoryStream(signedPdf), PdfSharp.Pdf.IO.PdfDocumentOpenMode.Import).PageCount);
                 Assert.Contains("/EmbeddedFile", System.Text.Encoding.ASCII.GetString(signedPdf));
                 Assert.False(File.Exists(package.PackageFilePath));
+                session.Close();
+            }
+        }
+
+        [Theory]
+        [InlineData("1")]
+        [InlineData("sample FORM set")]
+        public void TheFormSetOptionPicksTheFormSetByIdOrName(string formSet)
+        {
+            using (var session = new ClientSession(startServer: false))
+            {
+                session.PutFormCacheInPlace(NoKeyForm);
+                string pdf = session.WritePdf("agreement.pdf", 2);
+
+                session.Start($"?disconnectedmode=1&formset={formSet}&signer=customer:2&open={pdf}");
+
+                MainForm main = ClientSession.WaitForForm<MainForm>(m => m.CurrentPackage != null);
+                Assert.Equal(1, main.CurrentPackage.FormSetClass.id);
+                Assert.Equal(2, main.CurrentPackage.FormSetClass.DocumentSigners.Single(s => s.SignerType == "Customer").SignerCount);
+                session.Close();
+            }
+        }
+
+        [Fact]
+        public void AnUnrecognizedFormSetIsPickedByTheUserAndRememberedAndHoldKeepsThePackage()
+        {
+            using (var session = new ClientSession(startServer: false))
+            {
+                session.PutFormCacheInPlace(NoKeyForm);
+                selbeVio.eSign.Properties.Settings.Default.LastFormSet = 0;
+                string pdf = session.WritePdf("agreement.pdf", 2);
+
+                session.Start($"?disconnectedmode=1&formset=unknown&{Attributes}&open={pdf}");
+
+                SelectFormSetForm select = ClientSession.WaitForForm<SelectFormSetForm>(f => f.FormSetComboBox.SelectedIndex == 0 && f.SignerDataGridView.Rows.Count == 2 && f.SelectFormButton.Enabled);
+                ClientSession.OnUi(select, select.SelectFormButton.PerformClick);
+                MainForm main = ClientSession.WaitForForm<MainForm>(m => m.CurrentPackage != null);
+                Package package = main.CurrentPackage;
+                Assert.Equal(1, selbeVio.eSign.Properties.Settings.Default.LastFormSet);
+                Assert.Equal(new[] { 1, 2 }, package.Pages.OrderBy(p => p.Key).Select(p => p.Value.Form.id));
+
+                ClientSession.OnUi(main, () => main.ShowPage(2));
+                main.BeginInvoke((Action)main.HoldToolStripButton.PerformClick);
+                Assert.Empty(Index("Account number", "1"));
+                ClientSession.WaitFor(() => main.CurrentPackage == null);
+                Assert.Equal(PackageStatus.PackageStates.OnHold, Archive(package)["status"].ToObject<PackageStatus.PackageStates>());
+                session.Close();
+            }
+        }
+
+        [Fact]
+        public void APageThatFitsTwoFormsIsReportedAndAPageThatFitsNoneHasNoForm()
+        {
+            using (var session = new ClientSession(startServer: false))
+            {
+                session.PutFormCacheInPlace(forms => forms.Replace("\"pageOrderNumber\": 2", "\"pageOrderNumber\": 1"));
+                string pdf = session.WritePdf("agreement.pdf", 2);
+
+                session.Start($"?disconnectedmode=1&formset=1&signer=customer:1&open={pdf}");
+
+                Assert.Equal("Page Recognition", ClientSession.AnswerMessageBox());
+                MainForm main = ClientSession.WaitForForm<MainForm>(m => m.CurrentPackage != null);
+                Assert.All(main.CurrentPackage.Pages.Values, p => Assert.Null(p.Form));
+                session.Close();
+            }
+        }
+
+        [Fact]
+        public void BarcodedPagesAreSplitIntoDocumentsWhereAFormBeginsANewDocument()
+        {
+            using (var session = new ClientSession(startServer: false))
+            {
+                session.PutFormCacheInPlace(ByBarcode);
+                // Type 01, page 01 or 02, account 1234567890: two agreements of two pages.
+                string pdf = session.WritePdf("agreements.pdf", 4, page => $"010{2 - page % 2}1234567890");
+
+                session.Start($"?disconnectedmode=1&qalevel=2&signer=customer:1&{Attributes}&open={pdf}");
+
+                MainForm main = ClientSession.WaitForForm<MainForm>(m => m.CurrentPackage != null);
+                Package package = main.CurrentPackage;
+                Assert.Equal(new[] { 1, 2, 1, 2 }, package.Pages.OrderBy(p => p.Key).Select(p => p.Value.Form.id));
+                SignAll(main, 6);
+                ClientSession.OnUi(main, () => main.ShowPage(4));
+                main.BeginInvoke((Action)main.CompleteToolStripButton.PerformClick);
+                ClientSession.WaitFor(() => main.CurrentPackage == null);
+
+                JObject archive = Archive(package);
+                Assert.Equal(2, ((JArray)archive["documents"]).Count);
+                Assert.Contains("1234567890", (string)archive["documents"][1]["attributes"]);
                 session.Close();
             }
         }
