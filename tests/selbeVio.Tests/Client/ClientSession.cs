@@ -205,14 +205,31 @@ namespace selbeVio.Tests.Client
             return Directory.Exists(data) ? string.Join("", Directory.GetFiles(data, "*.log", SearchOption.AllDirectories).Select(File.ReadAllText)) : "";
         }
 
+        /// <summary>
+        /// Waits for the condition; the client's UI thread may change the open forms while the
+        /// condition reads them, and then it is read again.
+        /// </summary>
         internal static void WaitFor(Func<bool> condition, int seconds = 30)
         {
             var end = DateTime.Now.AddSeconds(seconds);
-            while (!condition())
+            while (!Holds(condition))
             {
-                Assert.True(DateTime.Now < end, "Timed out waiting; open: " + string.Join(", ", Application.OpenForms.Cast<Form>().Select(f => f.GetType().FullName + ":" + f.Visible)) + "\n" + ClientLogs());
+                Assert.True(DateTime.Now < end, "Timed out waiting; open: " + string.Join(", ", OpenForms().Select(f => f.GetType().FullName + ":" + f.Visible)) + "\n" + ClientLogs());
                 Thread.Sleep(50);
             }
+        }
+
+        private static Form[] OpenForms()
+        {
+            Form[] forms = null;
+            WaitFor(() => (forms = Application.OpenForms.Cast<Form>().ToArray()) != null);
+            return forms;
+        }
+
+        private static bool Holds(Func<bool> condition)
+        {
+            try { return condition(); }
+            catch (InvalidOperationException) { return false; }
         }
 
         /// <summary>Closes the main window, as the user does, and waits for the client to end.</summary>
@@ -227,7 +244,7 @@ namespace selbeVio.Tests.Client
         {
             if (mProgramThread != null && mProgramThread.IsAlive)
             {
-                foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f.IsHandleCreated).ToList())
+                foreach (Form form in OpenForms().Where(f => f.IsHandleCreated))
                     form.BeginInvoke((Action)form.Close);
                 if (!mProgramThread.Join(TimeSpan.FromSeconds(20)))
                     mProgramThread.Abort();
