@@ -56,6 +56,7 @@ namespace selbeVio.Tests.Client
             ClientConnectionScope.SSOSettings = null;
             ClientConnectionScope.SupressLoginForm = false;
             EsignEnvironment.QALevel = EsignEnvironment.QAMode.Disabled;
+            selbeVio.eSign.PackageUploader.TransferManager.RetryInterval = TimeSpan.FromMinutes(1);
             var cookies = new CookieOperationContextScope(new Uri(ServerUrl), "selbeVio.eSign", null);
             cookies.LoadCookiesFromSharedMemory();
             cookies.SaveCookiesToSharedMemory(new CookieContainer());
@@ -100,8 +101,9 @@ namespace selbeVio.Tests.Client
             var scans = Enumerable.Range(1, pages).Select(number =>
             {
                 var page = Recognition.TestPages.NewPage();
-                if (barcode?.Invoke(number) != null)
-                    Recognition.TestPages.DrawBarcode(page, ZXing.BarcodeFormat.CODE_128, barcode(number), 100, 100, 700, 150);
+                string value = barcode?.Invoke(number);
+                if (value != null)
+                    Recognition.TestPages.DrawBarcode(page, ZXing.BarcodeFormat.CODE_128, value, 100, 100, 700, 150);
                 return page;
             }).ToList();
             using (var pdf = Recognition.TestPages.Pdf(scans, false))
@@ -219,11 +221,14 @@ namespace selbeVio.Tests.Client
             }
         }
 
+        /// <summary>The open forms, read again when the UI thread changes the list meanwhile.</summary>
         private static Form[] OpenForms()
         {
-            Form[] forms = null;
-            WaitFor(() => (forms = Application.OpenForms.Cast<Form>().ToArray()) != null);
-            return forms;
+            while (true)
+            {
+                try { return Application.OpenForms.Cast<Form>().ToArray(); }
+                catch (InvalidOperationException) { }
+            }
         }
 
         private static bool Holds(Func<bool> condition)

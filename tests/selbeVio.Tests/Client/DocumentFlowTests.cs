@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using Newtonsoft.Json.Linq;
-using selbeVio.Common.FormLibrary.Models;
 using selbeVio.eSign;
 using Xunit;
 
