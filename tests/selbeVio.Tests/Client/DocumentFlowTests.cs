@@ -114,7 +114,7 @@ namespace selbeVio.Tests.Client
 
                 JObject archive = Archive(package);
                 Assert.Equal(PackageStatus.PackageStates.ReadyForCompletion, archive["status"].ToObject<PackageStatus.PackageStates>());
-                Assert.Equal(1, ((JArray)archive["documents"]).Count);
+                Assert.Single((JArray)archive["documents"]);
                 Assert.Contains("Ann", archive.ToString());
                 // The signed PDF: both pages, with the signature data attached.
                 byte[] signedPdf = (byte[])archive["documents"][0]["file"];
