@@ -249,7 +249,11 @@ namespace selbeVio.Tests.Client
         {
             if (mProgramThread != null && mProgramThread.IsAlive)
             {
-                foreach (Form form in OpenForms().Where(f => f.IsHandleCreated))
+                // The dialogs first, then the main window, which ends the client as the user ends it;
+                // the splash, which ends the message loop at once, only when there is no main window.
+                Form[] forms = OpenForms().Where(f => f.IsHandleCreated).ToArray();
+                Form last = forms.OfType<MainForm>().FirstOrDefault() ?? (Form)forms.OfType<Splash>().FirstOrDefault();
+                foreach (Form form in forms.Where(f => !(f is MainForm || f is Splash)).Concat(new[] { last }).Where(f => f != null))
                     form.BeginInvoke((Action)form.Close);
                 if (!mProgramThread.Join(TimeSpan.FromSeconds(20)))
                     mProgramThread.Abort();

@@ -69,10 +69,8 @@ namespace selbeVio.Tests.Client
                 ClientSession.WaitFor(() => packages.All(p => p.ReceiptNumber != "R-GOOD"));
                 Assert.True(Directory.Exists(Path.Combine(ArchiveTools.ArchivePath, "Processed", "R-GOOD")));
                 Assert.Contains("R-GOOD", File.ReadAllText(Path.Combine(session.Data, "packages", "1.json")));
-                ClientSession.WaitFor(() => packages.Single(p => p.ReceiptNumber == "R-REFUSED").Retries > 0);
                 var refused = packages.Single(p => p.ReceiptNumber == "R-REFUSED");
-                Assert.Equal(PackageManager.TransferStatus.Error, refused.Status);
-                Assert.Contains("package.formSetId: The form set does not exist.", refused.UploadException.Message);
+                ClientSession.WaitFor(() => refused.Status == PackageManager.TransferStatus.Error && refused.UploadException?.Message.Contains("package.formSetId: The form set does not exist.") == true);
                 Assert.Contains(grid.Rows.Cast<DataGridViewRow>(), r => r.Cells["UploadException"].FormattedValue.ToString().Contains("The form set does not exist."));
                 Assert.Equal(PackageManager.TransferStatus.Cancelled, packages.Single(p => p.ReceiptNumber == "R-CANCEL").Status);
                 Assert.DoesNotContain("R-CANCEL", string.Join("", Directory.GetFiles(Path.Combine(session.Data, "packages")).Select(File.ReadAllText)));
