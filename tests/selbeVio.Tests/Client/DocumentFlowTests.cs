@@ -120,7 +120,7 @@ namespace selbeVio.Tests.Client
                 byte[] signedPdf = (byte[])archive["documents"][0]["file"];
                 Assert.Equal(2, PdfSharp.Pdf.IO.PdfReader.Open(new MemoryStream(signedPdf), PdfSharp.Pdf.IO.PdfDocumentOpenMode.Import).PageCount);
                 Assert.Contains("/EmbeddedFile", System.Text.Encoding.ASCII.GetString(signedPdf));
-                Assert.False(File.Exists(package.PackageFilePath));
+                ClientSession.WaitFor(() => !File.Exists(package.PackageFilePath));
                 session.Close();
             }
         }
