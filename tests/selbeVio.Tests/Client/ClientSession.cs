@@ -253,8 +253,9 @@ namespace selbeVio.Tests.Client
                 // the splash, which ends the message loop at once, only when there is no main window.
                 Form[] forms = OpenForms().Where(f => f.IsHandleCreated).ToArray();
                 Form last = forms.OfType<MainForm>().FirstOrDefault() ?? (Form)forms.OfType<Splash>().FirstOrDefault();
-                foreach (Form form in forms.Where(f => !(f is MainForm || f is Splash)).Concat(new[] { last }).Where(f => f != null))
+                foreach (Form form in forms.Where(f => !(f is MainForm || f is Splash)))
                     form.BeginInvoke((Action)form.Close);
+                last?.BeginInvoke((Action)last.Close);
                 if (!mProgramThread.Join(TimeSpan.FromSeconds(20)))
                     mProgramThread.Abort();
             }
