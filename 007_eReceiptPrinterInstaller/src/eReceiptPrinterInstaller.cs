@@ -205,14 +205,14 @@ namespace eReceiptPrinterInstaller
         public override void Uninstall(IDictionary savedState)
         {
             base.Uninstall(savedState);
+            // Make sure that the installation path is available and that the logging stuff is set up
+            SetupInstallationPath();
+            SetupLogging();
+
             // Failures during uninstall are logged and swallowed so that a missing or broken
             // printer never blocks removal of the product.
             try
             {
-                // Make sure that the installation path is available and that the logging stuff is set up
-                SetupInstallationPath();
-                SetupLogging();
-
                 mLog.Write(LogFile.Priority.Information, "Performing the uninstallation.");
 
                 // Remove our printer

@@ -111,6 +111,18 @@ namespace selbeVio.Tests.Installers
             Assert.Empty(Printers);
         }
 
+        [Fact]
+        public void ReceiptUninstall_WithoutInstallPath_FailsWithItsMessageAndKeepsThePrinter()
+        {
+            Installed(Receipt, "/INSTALLPATH=" + InstallPath);
+
+            var result = Host(Receipt, "/u");
+
+            Assert.NotEqual(0, result.code);
+            Assert.Contains("INSTALLPATH parameter is not specified", result.errors);
+            Assert.NotEmpty(Printers);
+        }
+
         // Job 2: CheckForPrinter asks PrinterSettings.InstalledPrinters, which under Mono lists CUPS printers
         // only, so the update branch is not reached here; this runs its config utility as that branch does.
         [Fact]
