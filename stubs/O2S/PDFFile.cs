@@ -69,10 +69,11 @@ namespace O2S.Components.PDF4NET
             return GetPageImage(pageIndex, resolution, PDFPrintContent.Content);
         }
 
-        /// <summary>The page (zero-based) at the given DPI, the Bitmap's resolution set to it.</summary>
+        /// <summary>The page (zero-based) at the given DPI, its size in pixels rounded from its size in points, the Bitmap's resolution set to it.</summary>
         public Bitmap GetPageImage(int pageIndex, double resolution, PDFPrintContent content)
         {
-            var options = new PDFtoImage.RenderOptions(Dpi: (int)resolution, WithAnnotations: content == PDFPrintContent.Annotations);
+            SizeF points = PDFtoImage.Conversion.GetPageSize(data, pageIndex);
+            var options = new PDFtoImage.RenderOptions(Dpi: (int)resolution, Width: (int)System.Math.Round(points.Width * resolution / 72), Height: (int)System.Math.Round(points.Height * resolution / 72), WithAnnotations: content == PDFPrintContent.Annotations);
             using (SKBitmap page = PDFtoImage.Conversion.ToImage(data, pageIndex, null, options))
             using (SKData png = page.Encode(SKEncodedImageFormat.Png, 100))
             using (var stream = new MemoryStream(png.ToArray()))

@@ -43,8 +43,8 @@ namespace selbeVio.Tests.Recognition
                     using (Bitmap drawn = PdfConverter.GetPdfPageImage(pdf, 1))
                     {
                         // Letter at 200 DPI; the box is drawn at 1 to 3 inches across, 1 to 2 down.
-                        Assert.InRange(drawn.Width, 1699, 1700);
-                        Assert.InRange(drawn.Height, 2199, 2200);
+                        Assert.Equal(1700, drawn.Width);
+                        Assert.Equal(2200, drawn.Height);
                         Assert.Equal(200, drawn.HorizontalResolution);
                         Assert.Equal(Color.Black.ToArgb(), drawn.GetPixel(400, 300).ToArgb());
                         Assert.Equal(Color.White.ToArgb(), drawn.GetPixel(800, 300).ToArgb());
@@ -76,7 +76,7 @@ namespace selbeVio.Tests.Recognition
                 using (var image = new Bitmap(tiff))
                 {
                     Assert.Equal(frames, image.GetFrameCount(FrameDimension.Page));
-                    Assert.InRange(image.Width, 849, 850);
+                    Assert.Equal(850, image.Width);
                 }
             }
         }
