@@ -71,9 +71,9 @@ namespace selbeVio.eSign
                     ViewPage_ClickedEvent(filePageIndex);
                 }
 
-                // Removing the row also removes the page from the bound list passed in by the
-                // caller.
-                PagesToViewGridView.Rows.RemoveAt(e.RowIndex);
+                // The page is removed from the bound list passed in by the caller; the grid
+                // follows it.
+                ((BindingList<Page>)PagesToViewGridView.DataSource).RemoveAt(e.RowIndex);
 
                 // Close the window if all pages have been viewed
                 if (PagesToViewGridView.Rows.Count == 0)

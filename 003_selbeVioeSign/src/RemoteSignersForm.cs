@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.Linq;
 using System.Windows.Forms;
 
@@ -23,7 +24,7 @@ namespace selbeVio.eSign
         protected override void OnLoad(EventArgs e)
         {
             base.OnLoad(e);
-            RemoteSignersDataGridView.DataSource = PackageFormSet.RemoteDocumetSigners.ToList();
+            RemoteSignersDataGridView.DataSource = new BindingList<RemoteDocumentSigner>(PackageFormSet.RemoteDocumetSigners);
             RemoteSignersDataGridView.Columns["SignerType"].ReadOnly = true;
             RemoteSignersDataGridView.Columns["SignerNumber"].ReadOnly = true;
         }
