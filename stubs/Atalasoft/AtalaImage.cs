@@ -146,6 +146,9 @@ namespace Atalasoft.Imaging.ImageProcessing
             bitmap.SetResolution((float)image.Resolution.X, (float)image.Resolution.Y);
             using (Graphics g = Graphics.FromImage(bitmap))
             {
+                // Mono blends the edge pixels with the bitmap's transparent black: a white ground
+                // keeps a white image's edges white.
+                g.Clear(Color.White);
                 g.InterpolationMode = mode;
                 g.PixelOffsetMode = System.Drawing.Drawing2D.PixelOffsetMode.HighQuality;
                 using (var attributes = new ImageAttributes())

@@ -1,4 +1,5 @@
 using System;
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -121,6 +122,42 @@ namespace selbeVio.Tests.Client
                 Assert.Equal(2, PdfSharp.Pdf.IO.PdfReader.Open(new MemoryStream(signedPdf), PdfSharp.Pdf.IO.PdfDocumentOpenMode.Import).PageCount);
                 Assert.Contains("/EmbeddedFile", System.Text.Encoding.ASCII.GetString(signedPdf));
                 ClientSession.WaitFor(() => !File.Exists(package.PackageFilePath));
+                session.Close();
+            }
+        }
+
+        [Theory]
+        [InlineData(null)]
+        [InlineData("SystemType=TopazTablet")]
+        public void MouseStrokesOnTheSamplePadOrTheGemViewSignWithATransparentGround(string tabletIni)
+        {
+            using (var session = new ClientSession(startServer: false))
+            {
+                session.PutFormCacheInPlace();
+                if (tabletIni != null)
+                    selbeVio.SignatureAcquisition.SignatureDeviceTools.CopyConfigFile(7, tabletIni, TabletTools.TabletSettingsPath);
+                string pdf = session.WritePdf("agreement.pdf", 2);
+
+                session.Start($"?disconnectedmode=1&signer=customer:1&open={pdf}");
+
+                MainForm main = ClientSession.WaitForForm<MainForm>(m => m.CurrentPackage != null);
+                main.BeginInvoke((Action)main.SignToolStripButton.PerformClick);
+                SignatureForm signatureForm = ClientSession.WaitForForm<SignatureForm>(f => f.ActiveArea?.SignedStatus == PageSignature.SignedStatusEnum.Signing);
+                PageSignature area = signatureForm.ActiveArea;
+                Control pad = tabletIni == null ? (Control)signatureForm.AcquisitionControl1.SigPlus : signatureForm.AcquisitionControl1.SigPlusGemView;
+                ClientSession.OnUi(signatureForm, () => SignatureAcquisition.AcquisitionControlTests.DrawStroke(pad, new Point(10, 10), new Point(50, 40), new Point(90, 12)));
+                ClientSession.WaitFor(() => signatureForm.AcceptSignatureButton.Enabled);
+                ClientSession.OnUi(signatureForm, signatureForm.AcceptSignatureButton.PerformClick);
+
+                ClientSession.WaitFor(() => area.SignedStatus == PageSignature.SignedStatusEnum.Signed);
+                using (var image = new Bitmap(new MemoryStream(area.ImageBytes)))
+                {
+                    var alphas = Enumerable.Range(0, image.Width).Select(x => image.GetPixel(x, image.Height / 2).A).ToList();
+                    Assert.Contains((byte)255, alphas);
+                    Assert.Contains((byte)0, alphas);
+                }
+                ClientSession.OnUi(signatureForm, signatureForm.CancelToolStripButton.PerformClick);
+                ClientSession.WaitFor(() => !Application.OpenForms.OfType<SignatureForm>().Any());
                 session.Close();
             }
         }

@@ -181,7 +181,8 @@ namespace selbeVio.Tests.SignatureAcquisition
                 using (Graphics g = Graphics.FromImage(drawn))
                 {
                     g.Clear(Color.White);
-                    g.FillRectangle(Brushes.Black, 100, 80, 200, 40);
+                    g.FillRectangle(Brushes.Black, 100, 80, 20, 20);
+                    g.FillRectangle(Brushes.Black, 280, 100, 20, 20);
                 }
                 drawn.Save(image, ImageFormat.Png);
             }
@@ -200,8 +201,13 @@ namespace selbeVio.Tests.SignatureAcquisition
                     Assert.True(form.Done.Success, form.Done.ErrorMessage);
                     Assert.True(form.Control.IsSignatureValid());
 
-                    using (Bitmap signature = form.Control.GetSignatureImage(new Rectangle(0, 0, 100, 100), 800))
-                        Assert.Equal(new Size(100, 20), signature.Size);
+                    using (Bitmap signature = form.Control.GetSignatureImage(new Rectangle(0, 0, 400, 400), 800))
+                    {
+                        Assert.Equal(new Size(400, 80), signature.Size);
+                        // Cropped to the two squares and enlarged: the edges between them stay white.
+                        Assert.Equal(Color.Black.ToArgb(), signature.GetPixel(4, 4).ToArgb());
+                        Assert.All(new[] { new Point(200, 0), new Point(200, 79), new Point(0, 60), new Point(399, 16) }, p => Assert.Equal(Color.White.ToArgb(), signature.GetPixel(p.X, p.Y).ToArgb()));
+                    }
                 }
             }
             finally
