@@ -10,7 +10,7 @@ namespace selbeVio.eSign.PackageUploader
 {
     /// <summary>
     /// Sends the queued packages of EsignEnvironment.PackageManager to the server, one at a time,
-    /// in a background loop: each sent package moves to the Processed folder; a package that fails
+    /// in a background loop: each sent or cancelled package moves to the Processed folder; a package that fails
     /// stays in the queue and is tried again on the next pass. Events are raised on the thread that
     /// created the manager (the UI thread), since their handlers update forms.
     /// </summary>
@@ -107,7 +107,11 @@ namespace selbeVio.eSign.PackageUploader
                         break;
 
                     if (package.Status == PackageManager.TransferStatus.Cancelling)
+                    {
+                        // A cancelled package leaves the upload queue, so the next start does not queue it again.
+                        MoveToProcessed(package);
                         Raise(() => OnPackageTransfer?.Invoke(this, new TransferEventArgs(new TransferResult { ReceiptNumber = package.ReceiptNumber, Ex = new OperationCanceledException("The package transfer was cancelled") })));
+                    }
                     else if (package.Status == PackageManager.TransferStatus.Queued || package.Status == PackageManager.TransferStatus.Error)
                         failing |= !await TransferAsync(package);
                 }
@@ -132,11 +136,7 @@ namespace selbeVio.eSign.PackageUploader
                 var packageModel = JsonConvert.DeserializeObject<PackageModel>(File.ReadAllText(Path.Combine(package.ArchivePath, "Archive.json")));
                 result.FormSetId = packageModel.formSetId;
                 result.PackageId = await ServerTools.SavePackage(packageModel);
-
-                string processedPath = Path.Combine(ArchiveTools.ArchivePath, "Processed", package.ReceiptNumber);
-                if (Directory.Exists(processedPath))
-                    Directory.Delete(processedPath, true);
-                Directory.Move(package.ArchivePath, processedPath);
+                MoveToProcessed(package);
 
                 result.Success = true;
                 mLogger.Write(Log.LogLevel.Detail, $"Package {package.ReceiptNumber} was transferred as package {result.PackageId}");
@@ -158,6 +158,14 @@ namespace selbeVio.eSign.PackageUploader
             });
             mLogger.Write(Log.LogLevel.Trace, "Exit TransferManager.TransferAsync");
             return result.Success;
+        }
+
+        private static void MoveToProcessed(QueuedPackage package)
+        {
+            string processedPath = Path.Combine(ArchiveTools.ArchivePath, "Processed", package.ReceiptNumber);
+            if (Directory.Exists(processedPath))
+                Directory.Delete(processedPath, true);
+            Directory.Move(package.ArchivePath, processedPath);
         }
 
         private void Raise(Action action)

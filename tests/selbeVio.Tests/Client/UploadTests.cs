@@ -64,6 +64,8 @@ namespace selbeVio.Tests.Client
                 status.BeginInvoke((Action)((Button)status.Controls.Find("CancelPackageButton", false).Single()).PerformClick);
                 Assert.Equal("Cancel Package Confirmation", ClientSession.AnswerMessageBox());
                 ClientSession.WaitFor(() => packages.Single(p => p.ReceiptNumber == "R-CANCEL").Status == PackageManager.TransferStatus.Cancelled);
+                // Out of the upload queue, so the next start does not queue it again.
+                Assert.False(Directory.Exists(Path.Combine(ArchiveTools.ArchivePath, "R-CANCEL")));
 
                 Connect(main);
                 ClientSession.WaitFor(() => packages.All(p => p.ReceiptNumber != "R-GOOD"));
