@@ -54,7 +54,7 @@ namespace selbeVio.Tests.Client
                 session.Start("?disconnectedmode=1");
 
                 ClientSession.WaitForForm<MainForm>();
-                Assert.Equal(sameServer ? 1 : 0, ServerTools.AllData.tablets.Count);
+                Assert.Equal(sameServer ? 2 : 0, ServerTools.AllData.tablets.Count);
                 session.Close();
             }
         }
