@@ -300,10 +300,7 @@ namespace selbeVio.eSign
                     area.SignedDate = DateTime.Now;
                     if (area.ImageBytes == null)
                     {
-                        // Copied into a 32-bit ARGB bitmap first: a pad may give 24-bit pixels, which
-                        // MakeTransparent leaves opaque under Mono.
-                        using (var padImage = mSignatureForm.SignatureBitmap(new Rectangle(Point.Empty, area.Area.Size), mSigningPage.PageSize.Width))
-                        using (var signatureImage = new Bitmap(padImage))
+                        using (var signatureImage = mSignatureForm.SignatureBitmap(new Rectangle(Point.Empty, area.Area.Size), mSigningPage.PageSize.Width))
                         {
                             signatureImage.MakeTransparent(Color.White);
                             area.ImageBytes = ImageTools.BitmapToBytes(signatureImage);

@@ -238,10 +238,12 @@ namespace selbeVio.eSign
         /// </summary>
         /// <param name="area">Size of image (in signature control units).</param>
         /// <param name="pagePixelWidth">Page size of image (in page pixel)s.</param>
-        /// <returns>Signature bitmap.</returns>
+        /// <returns>Signature bitmap, 32-bit ARGB so that its callers' MakeTransparent works under Mono
+        /// whatever pixel format the pad gives.</returns>
         public Bitmap SignatureBitmap(Rectangle area, int pagePixelWidth)
         {
-            return AcquisitionControl1.GetSignatureImage(area, pagePixelWidth);
+            using (Bitmap padImage = AcquisitionControl1.GetSignatureImage(area, pagePixelWidth))
+                return new Bitmap(padImage);
         }
 
         /// <summary>
