@@ -76,10 +76,11 @@ namespace selbeVio.eSign.Launcher
             else
             {
                 var configXmlDocument = new XmlDocument();
-                // This loads the file before GetLauncherSettingsNode runs; that method loads it
-                // again into the same document, and if the file was recreated the recreated
-                // content is what gets used.
-                configXmlDocument.Load(AppConfigPath);
+                // This loads the file, when there is one, before GetLauncherSettingsNode runs; that
+                // method loads it again into the same document, and if the file was recreated the
+                // recreated content is what gets used.
+                if (System.IO.File.Exists(AppConfigPath))
+                    configXmlDocument.Load(AppConfigPath);
                 XmlNode launcherSettingsNode = GetLauncherSettingsNode(configXmlDocument);
                 XmlNodeList startAppNodes = GetStartApplicationNodeList(launcherSettingsNode);
 
@@ -281,7 +282,8 @@ namespace selbeVio.eSign.Launcher
             {
                 // Deletes a file that has no settings section, so CopyAppConfigFile will create it
                 // again rather than skip it as already present.
-                FileSystem.Kill(AppConfigPath);
+                if (System.IO.File.Exists(AppConfigPath))
+                    FileSystem.Kill(AppConfigPath);
 
                 if (CopyAppConfigFile())
                 {

@@ -113,6 +113,17 @@ namespace selbeVio.Tests.Launcher
         }
 
         [Fact]
+        public void AddStartApp_OnTheFirstRun_CreatesTheConfiguration()
+        {
+            Log.Initialize();
+            string app = App("app.sh");
+
+            Assert.Equal(Program.ExitCode.ExitNoError, ConfigReader.AddStartAppToConfig(app, "", "My App"));
+
+            Assert.Equal(new[] { new[] { app, "", "My App" } }, ConfiguredApps());
+        }
+
+        [Fact]
         public void Open_RenamesThePrintedFileAndStartsTheNamedApplicationWithIt()
         {
             string printed = Printed();
