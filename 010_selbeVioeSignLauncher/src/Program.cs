@@ -259,7 +259,7 @@ namespace selbeVio.eSign.Launcher
                 // two unchanged checks end the wait.
                 var outputInfo = new FileInfo(outputFilePath);
                 DateTime currentWriteTime = outputInfo.LastWriteTime;
-                Log.WriteEntry(3, $"File length: {outputInfo.Length}");
+                Log.WriteEntry(3, $"File length: {(outputInfo.Exists ? outputInfo.Length : 0)}");
                 Log.WriteEntry(3, "LastWriteTime: " + currentWriteTime.ToString("yyyy'-'MM'-'dd' 'HH':'mm':'ss.fffffff"));
 
                 if (currentWriteTime != lastWriteTime)

@@ -138,6 +138,18 @@ namespace selbeVio.Tests.Launcher
         }
 
         [Fact]
+        public void Open_WaitsForAFileNotYetPrinted_ThenRenamesIt()
+        {
+            string printed = Path.Combine(mRoot, "Late.pdf");
+            string app = App("app.sh");
+            System.Threading.Tasks.Task.Delay(3000).ContinueWith(_ => File.WriteAllText(printed, "%PDF-1.4"));
+
+            Assert.Equal(0, Run($"Open={printed}&StartApplication={app}"));
+
+            Assert.StartsWith($"?Open={HttpUtility.UrlEncode(Path.Combine(mRoot, "Late_1.pdf"))}&", StartedWith(app));
+        }
+
+        [Fact]
         public void Open_StartsTheOneConfiguredApplicationWithItsArguments()
         {
             string app = App("app.sh");
