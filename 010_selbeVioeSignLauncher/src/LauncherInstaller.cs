@@ -63,14 +63,14 @@ namespace selbeVio.eSign.Launcher
                         else
                         {
                             startMenuDir = Path.Combine(profilePath, @"Start Menu");
-                            configPath = Path.Combine(profilePath, @"LocalSettings\Application Data\iDentifi.Net\iDentifi.Launcher\iDentifi.eSign.Launcher.exe.config");
+                            configPath = Path.Combine(profilePath, @"Local Settings\Application Data\iDentifi.Net\iDentifi.Launcher\iDentifi.eSign.Launcher.exe.config");
                         }
                         string identifiPathV3 = Path.Combine(startMenuDir, @"Programs\Ixveren Business Systems\iDentifi.Net");
                         string identifiPathV4 = Path.Combine(startMenuDir, @"Programs\Ixveren Business Systems\iDentifi.Net 4");
                         // Both the 3 and 4 folders are checked; a missing folder is skipped.
                         DeleteEsignShortcut(identifiPathV3);
                         DeleteEsignShortcut(identifiPathV4);
-                        UpdateLauncherConfig(configPath);
+                        UpdateLauncherConfig(configPath, startMenuDir);
                         userKey.Close();
                     }
                 }
@@ -110,7 +110,7 @@ namespace selbeVio.eSign.Launcher
             }
         }
 
-	    private void UpdateLauncherConfig(string configPath)
+	    private void UpdateLauncherConfig(string configPath, string startMenuDir)
 	    {
 		    Log.WriteEntry(LogType.LogDebug, "Enter UpdateLauncherConfig()");
 
@@ -131,10 +131,9 @@ namespace selbeVio.eSign.Launcher
 				    if (node != null)
 				    {
 					    string appName = "iDentifi.eSign";
-					    // SpecialFolder.Programs resolves for the account running the setup, not
-					    // for the profile being processed, so every profile gets the same shortcut
-					    // path.
-					    string proxyPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Programs), "Identifi\\eSign.lnk"); 
+					    // The shortcut is in the start menu of the profile being processed, not of the
+					    // account running the setup.
+					    string proxyPath = Path.Combine(startMenuDir, "Programs\\Identifi\\eSign.lnk"); 
 
 					    XmlNodeList app = node.SelectNodes("startApplication");
 

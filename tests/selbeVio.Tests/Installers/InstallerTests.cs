@@ -172,7 +172,7 @@ namespace selbeVio.Tests.Installers
             doc.LoadXml(File.ReadAllText(config));
             var apps = doc.SelectNodes("configuration/applicationSettings/iDentifi.Launcher.Settings/startApplication").Cast<XmlElement>().ToArray();
             Assert.Equal(new[] { "Other", "iDentifi.eSign" }, apps.Select(a => a.GetAttribute("name")));
-            Assert.NotEqual("old.exe", apps[1].GetAttribute("path"));
+            Assert.StartsWith(Path.Combine(profile, "AppData"), apps[1].GetAttribute("path"));
         }
     }
 }
