@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using O2S.Components.PDF4NET;
 using selbeVio.SignatureAcquisition;
 using selbeVio.SignatureAcquisition.Common;
@@ -118,6 +119,18 @@ namespace selbeVio.Tests.SignatureAcquisition
             List<DocumentSignatureArea> read = PDFTools.GetSignatureData(pdf);
             Assert.Equal(3, read.Count);
             Assert.True(PointsWithKey(read[0].SignatureData, PDFTools.GetPdfImageHash(doc)) > 0);
+        }
+
+        [Fact]
+        public void ReceiptsConvertedAtOnceKeepTheirOwnSignatures()
+        {
+            string tiff = DrawTiff("receipt.tif");
+            string[] pdfs = Enumerable.Range(0, 8).Select(i => Path.Combine(mFolder, i + ".pdf")).ToArray();
+
+            System.Threading.Tasks.Parallel.ForEach(pdfs, pdf => PDFTools.ConvertReceipt(tiff, pdf,
+                new List<DocumentSignatureArea> { new DocumentSignatureArea(1, pdf, new Rectangle(100, 950, 300, 60), SystemType.VerifastSignatureSystem) }));
+
+            Assert.All(pdfs, pdf => Assert.Equal(pdf, PDFTools.GetSignatureData(pdf)[0].SignatureData));
         }
     }
 }

@@ -201,14 +201,16 @@ namespace selbeVio.SignatureAcquisition.Common
         private static void AttachSignatures(string pdfPath, List<DocumentSignatureArea> signatures)
         {
             var formatter = new BinaryFormatter();
-            // The temp file's name becomes the attachment's FileName through AttachFile.
-            var tempPath = Path.Combine(Path.GetTempPath(), "Signatures.bsx");
+            // The temp file's name becomes the attachment's FileName through AttachFile; the file is
+            // in a folder of its own, so conversions running at the same time do not share it.
+            var tempPath = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName(), "Signatures.bsx");
             
             WriteToLog(2, "Enter AttachFile()");
             if (File.Exists(pdfPath) && signatures != null && signatures.Count > 0)
             {
                 // Serialize signature object
                 WriteToLog(3, "Serializing signatures...");
+                Directory.CreateDirectory(Path.GetDirectoryName(tempPath));
                 using (var fileStream = new FileStream(tempPath, FileMode.Create))
                 {
                     formatter.Serialize(fileStream, signatures);
@@ -221,7 +223,7 @@ namespace selbeVio.SignatureAcquisition.Common
                 // Delete temp file
                 try
                 {
-                    File.Delete(tempPath);
+                    Directory.Delete(Path.GetDirectoryName(tempPath), true);
                 }
                 catch (Exception ex)
                 {
@@ -321,6 +323,7 @@ namespace selbeVio.SignatureAcquisition.Common
                     }
                     else
                     {
+                        sigPlus.Dispose();
                         throw new Exception("Invalid signature loaded during encryption");
                     }
                 }
