@@ -101,7 +101,7 @@ namespace selbeVio.Common.ImageProcessing
 
         private static void PDF2Tif_PDF4Net(string fileName, Stream outputStream, double resolution)
         {
-            PDFFile pdfDoc = PDFFile.Open(fileName);
+            using PDFFile pdfDoc = PDFFile.Open(fileName);
             pdfDoc.GraphicEngine = PDFGraphicEngine.OpenSource;
             // Writes all pages into outputStream; the stream position is left where the library
             // left it.
@@ -110,7 +110,7 @@ namespace selbeVio.Common.ImageProcessing
 
         private static void PDF2Tif_PDF4Net(string fileName, Stream outputStream, double resolution, int page)
         {
-            PDFFile pdfDoc = PDFFile.Open(fileName);
+            using PDFFile pdfDoc = PDFFile.Open(fileName);
             pdfDoc.GraphicEngine = PDFGraphicEngine.OpenSource;
             using (Bitmap image = pdfDoc.GetPageImage(page, resolution))
             {
@@ -120,7 +120,7 @@ namespace selbeVio.Common.ImageProcessing
                     // compression. The memory stream has to stay open while newImage is saved,
                     // because GDI+ reads lazily from it.
                     image.Save(memStream, System.Drawing.Imaging.ImageFormat.Tiff);
-                    Image newImage = Image.FromStream(memStream);
+                    using Image newImage = Image.FromStream(memStream);
                     //** Add proper compression to the image encoding.
                     ImageCodecInfo info = (from i in ImageCodecInfo.GetImageEncoders() where i.MimeType == "image/tiff" select i).First();
                     EncoderParameters encParams = new EncoderParameters(2);
@@ -141,7 +141,7 @@ namespace selbeVio.Common.ImageProcessing
             // Rewound because GetPdfPageImage may already have read the stream.
             stream.Seek(0, SeekOrigin.Begin);
             // Load the PDF document from stream.
-            var pdfDoc = PDFFile.Open(stream);
+            using var pdfDoc = PDFFile.Open(stream);
             pdfDoc.GraphicEngine = PDFGraphicEngine.OpenSource;
             return pdfDoc.GetPageImage(pageNumber, resolution, PDFPrintContent.Annotations);
         }

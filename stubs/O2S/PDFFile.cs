@@ -28,7 +28,7 @@ namespace O2S.Components.PDFRender4NET.Printing
 
 namespace O2S.Components.PDF4NET
 {
-    public class PDFFile
+    public class PDFFile : System.IDisposable
     {
         private readonly byte[] data;
         private PDFFixedDocument importSource;
@@ -50,6 +50,11 @@ namespace O2S.Components.PDF4NET
         public static PDFFile Open(Stream stream)
         {
             return new PDFFile(stream);
+        }
+
+        /// <summary>Nothing stays open: the PDF was read whole when it was opened.</summary>
+        public void Dispose()
+        {
         }
 
         /// <summary>PDFium renders whichever engine is named.</summary>
