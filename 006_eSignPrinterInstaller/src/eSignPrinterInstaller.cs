@@ -146,6 +146,7 @@ namespace eSignPrinterInstaller
 							// installer goes on without its result, and "Update complete" is
 							// logged either way.
 							runProc.WaitForExit(2000);
+							runProc.Dispose();
 
 							mLog.Write(LogLevel.LOG_DEBUG, "Update complete");
 						}
@@ -162,14 +163,11 @@ namespace eSignPrinterInstaller
 			}
 			catch (Exception ex)
 			{
-				// mLog is still null if SetupInstallationPath or SetupLogging threw. In that case
-				// this call throws in place of the original exception.
-				mLog.Write(LogLevel.LOG_ERROR, string.Format("ERROR: An unexpected exception occurred in AfterInstall(): {0}", ex.Message));
-				mLog.Write(LogLevel.LOG_ERROR, ex.StackTrace);
+				// mLog is still null if SetupInstallationPath or SetupLogging threw; nothing is logged then.
+				mLog?.Write(LogLevel.LOG_ERROR, string.Format("ERROR: An unexpected exception occurred in AfterInstall(): {0}", ex.Message));
+				mLog?.Write(LogLevel.LOG_ERROR, ex.StackTrace);
 
-				// Only the inner exception is passed on. The caught exception itself reaches the
-				// installer only through its message text.
-				throw new InstallException(string.Format("Unexpected exception in AfterInstall(): {0}", ex.Message), ex.InnerException);
+				throw new InstallException(string.Format("Unexpected exception in AfterInstall(): {0}", ex.Message), ex);
 			}
 
 			mLog.Write(LogLevel.LOG_INFORMATION, "Exit AfterInstall");
@@ -211,7 +209,7 @@ namespace eSignPrinterInstaller
 				mLog?.Write(LogLevel.LOG_ERROR, string.Format("ERROR: An unexpected exception occurred in BeforeInstall(): {0}", ex.Message));
 				mLog?.Write(LogLevel.LOG_ERROR, ex.StackTrace);
 
-				throw new InstallException(string.Format("Unexpected exception in BeforeInstall(): {0}", ex.Message), ex.InnerException);
+				throw new InstallException(string.Format("Unexpected exception in BeforeInstall(): {0}", ex.Message), ex);
 			}
 
 			mLog.Write(LogLevel.LOG_INFORMATION, "Exit BeforeInstall");

@@ -125,9 +125,7 @@ namespace eReceiptPrinterInstaller
                 // If SetupInstallationPath throws, mLog is still null and nothing is logged.
                 mLog?.Write(LogFile.Priority.Emergency, string.Format("ERROR: An unexpected exception occurred in BeforeInstall(): {0}", ex.Message));
                 mLog?.Write(LogFile.Priority.Emergency, ex.StackTrace);
-                // Only the inner exception is passed on, so when ex has none the original
-                // exception and its stack survive only in the log written above.
-                throw new InstallException(string.Format("Unexpected exception in BeforeInstall(): {0}", ex.Message), ex.InnerException);
+                throw new InstallException(string.Format("Unexpected exception in BeforeInstall(): {0}", ex.Message), ex);
             }
             mLog.Write(LogFile.Priority.Information, "Exit BeforeInstall");
         }
@@ -176,11 +174,10 @@ namespace eReceiptPrinterInstaller
             }
             catch (Exception ex)
             {
-                mLog.Write(LogFile.Priority.Emergency, string.Format("Exception during printer install: {0}", ex));
-                // Throwing InstallException makes the install fail and roll back; the full
-                // exception text is logged first because only its message goes into the new
-                // exception.
-                throw new InstallException(string.Format("Unexpected exception in AfterInstall(): {0}", ex.Message), ex.InnerException);
+                mLog?.Write(LogFile.Priority.Emergency, string.Format("Exception during printer install: {0}", ex));
+                // Throwing InstallException makes the install fail and roll back; the caught
+                // exception goes with it as the cause.
+                throw new InstallException(string.Format("Unexpected exception in AfterInstall(): {0}", ex.Message), ex);
             }
             mLog.Write(LogFile.Priority.Information, "Exit RunInstall()");
         }  // end AfterInstall()
