@@ -80,7 +80,15 @@ namespace selbeVio.eSign.Launcher
                 // method loads it again into the same document, and if the file was recreated the
                 // recreated content is what gets used.
                 if (System.IO.File.Exists(AppConfigPath))
-                    configXmlDocument.Load(AppConfigPath);
+                {
+                    try
+                    {
+                        configXmlDocument.Load(AppConfigPath);
+                    }
+                    catch (XmlException)
+                    {
+                    }
+                }
                 XmlNode launcherSettingsNode = GetLauncherSettingsNode(configXmlDocument);
                 XmlNodeList startAppNodes = GetStartApplicationNodeList(launcherSettingsNode);
 
@@ -136,7 +144,7 @@ namespace selbeVio.eSign.Launcher
 
         /// <summary>
         /// Removes the entry whose path matches appPath, ignoring case. A missing path still counts
-        /// as success, since line 154 sets ExitNoError on every pass.
+        /// as success, also when the list is empty.
         /// </summary>
         internal static Program.ExitCode RemoveStartAppFromConfig(string appPath)
         {
@@ -156,6 +164,7 @@ namespace selbeVio.eSign.Launcher
                 configXmlDocument.Load(AppConfigPath);
                 launcherSettingsNode = configXmlDocument.SelectSingleNode("configuration/applicationSettings/selbeVio.Launcher.Settings");
                 startAppNodes = launcherSettingsNode.SelectNodes("startApplication");
+                retval = Program.ExitCode.ExitNoError;
 
                 for (int i = 0, loopTo = startAppNodes.Count - 1; i <= loopTo; i++)
                 {
@@ -274,8 +283,14 @@ namespace selbeVio.eSign.Launcher
 
             if (System.IO.File.Exists(AppConfigPath))
             {
-                configXmlDocument.Load(AppConfigPath);
-                launcherSettingsNode = configXmlDocument.SelectSingleNode("configuration/applicationSettings/selbeVio.Launcher.Settings");
+                try
+                {
+                    configXmlDocument.Load(AppConfigPath);
+                    launcherSettingsNode = configXmlDocument.SelectSingleNode("configuration/applicationSettings/selbeVio.Launcher.Settings");
+                }
+                catch (XmlException)
+                {
+                }
             }
 
             if (launcherSettingsNode is null)
@@ -340,10 +355,10 @@ namespace selbeVio.eSign.Launcher
             if (string.IsNullOrEmpty(appendArguments))
                 return arguments;
 
-            if (!appendArguments.StartsWith("&") && !arguments.EndsWith("&"))
+            if (!arguments.EndsWith("&"))
                 arguments = arguments + "&";
 
-            return arguments + HttpUtility.UrlEncode(appendArguments);
+            return arguments + HttpUtility.UrlEncode(appendArguments.TrimStart('&'));
         }
     }
 }

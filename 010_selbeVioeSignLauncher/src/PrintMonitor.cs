@@ -97,8 +97,6 @@ namespace selbeVio.eSign.Launcher
 
                 if (Information.Err().LastDllError == 122)
                 {
-                    // The buffer comes from AllocHGlobal and is never freed in this method, so
-                    // every call allocates a new block.
                     printerInfoPtr = Marshal.AllocHGlobal(bytesNeeded);
                     Log.WriteEntry(3, $"Bytes needed {bytesNeeded}");
                     call = Convert.ToInt64(SpoolerApi.GetPrinter(mPrinterPtr, 2, printerInfoPtr, bytesNeeded, ref bytesNeeded));
@@ -109,6 +107,8 @@ namespace selbeVio.eSign.Launcher
                         mPrinterInfo = (PRINTER_INFO_2)Marshal.PtrToStructure(printerInfoPtr, typeof(PRINTER_INFO_2));
                         result = true;
                     }
+
+                    Marshal.FreeHGlobal(printerInfoPtr);
                 }
             }
 

@@ -146,7 +146,8 @@ namespace selbeVio.eSign.Launcher
                 {
                     // Copy then delete: if the original can't be deleted, the copy is removed so
                     // the file does not exist under two names. Errors from the copy itself are not
-                    // caught.
+                    // caught. The copy keeps the original's read-only flag, which is cleared first.
+                    ClearReadOnlyFlag(newName);
                     File.Delete(newName);
                     newName = string.Empty;
                     Log.WriteEntry(3, "Rename failed: " + ex.Message);
