@@ -274,8 +274,7 @@ namespace selbeVio.eSign
         /// <returns></returns>
         private List<FormSetFormModel> GetCachedForms()
         {
-            // Unlike the other cache readers, a corrupt file is not caught here and the exception
-            // reaches the caller.
+            // Like the other cache readers, a corrupt file is logged and read as an empty cache.
             Log.WriteEntry(2, "Enter DeserializeCachedForms()");
             var formSetFileName = GetCachedFormsFilePath(this.id);
             List<FormSetFormModel> deserializedForms = new List<FormSetFormModel>();
@@ -289,7 +288,14 @@ namespace selbeVio.eSign
             else if (File.Exists(formSetFileName))
             {
                 Log.WriteEntry(3, "Loading cached froms from: " + formSetFileName);
-                deserializedForms = JsonConvert.DeserializeObject<List<FormSetFormModel>>(File.ReadAllText(formSetFileName));
+                try
+                {
+                    deserializedForms = JsonConvert.DeserializeObject<List<FormSetFormModel>>(File.ReadAllText(formSetFileName));
+                }
+                catch (Exception ex)
+                {
+                    Log.WriteEntry(1, "Exception deserializing forms: " + ex.Message);
+                }
             }
             else
             {

@@ -208,17 +208,21 @@ namespace selbeVio.Tests.Client
             }
         }
 
-        [Fact]
-        public void APageThatFitsTwoFormsIsReportedAndAPageThatFitsNoneHasNoForm()
+        /// <summary>Page 2 fitting form 1 as well, or a form cache cut short: either way no page gets a form.</summary>
+        [Theory]
+        [InlineData("\"pageOrderNumber\": 2", "\"pageOrderNumber\": 1", "Page Recognition")]
+        [InlineData("[", "[{", null)]
+        public void APageThatFitsTwoFormsIsReportedAndAPageThatFitsNoneOrACorruptFormCacheHasNoForm(string text, string cachedText, string message)
         {
             using (var session = new ClientSession(startServer: false))
             {
-                session.PutFormCacheInPlace(forms => forms.Replace("\"pageOrderNumber\": 2", "\"pageOrderNumber\": 1"));
+                session.PutFormCacheInPlace(forms => forms.Replace(text, cachedText));
                 string pdf = session.WritePdf("agreement.pdf", 2);
 
                 session.Start($"?disconnectedmode=1&formset=1&signer=customer:1&open={pdf}");
 
-                Assert.Equal("Page Recognition", ClientSession.AnswerMessageBox());
+                if (message != null)
+                    Assert.Equal(message, ClientSession.AnswerMessageBox());
                 MainForm main = ClientSession.WaitForForm<MainForm>(m => m.CurrentPackage != null);
                 Assert.All(main.CurrentPackage.Pages.Values, p => Assert.Null(p.Form));
                 session.Close();
