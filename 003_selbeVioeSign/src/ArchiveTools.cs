@@ -786,9 +786,9 @@ namespace selbeVio.eSign
                 Log.WriteEntry(LogLevel.Additional, message);
             }
 
-            // Continue is the default button, so a user who just presses Enter stays at the safe
-            // choice.
-            if (!string.IsNullOrEmpty(message) && ShowMessage(message, "Unrecognized Documents", MessageBoxButtons.YesNoCancel, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button2) == DialogResult.No)
+            // No is the default button, so a user who just presses Enter stays at the safe
+            // choice; only Yes continues, and Cancel or closing the box stops as No does.
+            if (!string.IsNullOrEmpty(message) && ShowMessage(message, "Unrecognized Documents", MessageBoxButtons.YesNoCancel, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button2) != DialogResult.Yes)
             {
                 result = false;
             }

@@ -230,6 +230,29 @@ namespace selbeVio.Tests.Client
         }
 
         [Fact]
+        public void CancelAtTheUnrecognizedFirstPageKeepsThePackageOpen()
+        {
+            using (var session = new ClientSession(startServer: false))
+            {
+                session.PutFormCacheInPlace(ByBarcode);
+                string pdf = session.WritePdf("agreement.pdf", 3, page => page == 1 ? null : $"010{page - 1}1234567890");
+
+                session.Start($"?disconnectedmode=1&qalevel=2&formset=1&signer=customer:1&{Attributes}&open={pdf}");
+
+                MainForm main = ClientSession.WaitForForm<MainForm>(m => m.CurrentPackage != null);
+                SignAll(main, 3);
+                ClientSession.OnUi(main, () => main.ShowPage(3));
+                main.BeginInvoke((Action)main.CompleteToolStripButton.PerformClick);
+                Form box = ClientSession.WaitForForm<Form>(f => f.Text == "Unrecognized Documents");
+                ClientSession.OnUi(box, box.Controls.OfType<Button>().Single(b => b.Text == "Cancel").PerformClick);
+
+                ClientSession.OnUi(main, () => Application.DoEvents());
+                Assert.NotNull(main.CurrentPackage);
+                session.Close();
+            }
+        }
+
+        [Fact]
         public void BarcodedPagesAreSplitIntoDocumentsWhereAFormBeginsANewDocument()
         {
             using (var session = new ClientSession(startServer: false))
