@@ -199,8 +199,8 @@ namespace selbeVio.eSign
                     FormSetComboBox.Enabled = true;
                     FormGroupComboBox.Enabled = true;
                     // The finally block runs after the catch as well, so the OK button is enabled
-                    // again even when fetching the form set failed and nothing is selected.
-                    SelectFormButton.Enabled = true;
+                    // only while a form set is selected; the catch has cleared a failed one.
+                    SelectFormButton.Enabled = FormSetComboBox.SelectedIndex > -1;
                     UseWaitCursor = false;
                     SignerDataGridView.Cursor = Cursor;
                 }

@@ -253,6 +253,26 @@ namespace selbeVio.Tests.Client
         }
 
         [Fact]
+        public void AFormSetThatCannotBeFetchedLeavesOKDisabled()
+        {
+            using (var session = new ClientSession(startServer: false))
+            {
+                session.PutFormCacheInPlace(NoKeyForm);
+                File.Delete(Path.Combine(EsignEnvironment.FormsPath, "formset_1.json"));
+                string pdf = session.WritePdf("agreement.pdf", 2);
+
+                session.Start($"?disconnectedmode=1&open={pdf}");
+
+                Assert.Equal("Forms Error", ClientSession.AnswerMessageBox());
+                SelectFormSetForm select = ClientSession.WaitForForm<SelectFormSetForm>(f => f.FormSetComboBox.Enabled);
+                Assert.Equal(-1, select.FormSetComboBox.SelectedIndex);
+                Assert.False(select.SelectFormButton.Enabled);
+                ClientSession.OnUi(select, select.Close);
+                session.Close();
+            }
+        }
+
+        [Fact]
         public void BarcodedPagesAreSplitIntoDocumentsWhereAFormBeginsANewDocument()
         {
             using (var session = new ClientSession(startServer: false))
