@@ -54,14 +54,14 @@ namespace selbeVio.Common.BarcodeProcessing
             this.BarcodeEncoding = Encoding.None;
             foreach (var barcodeFormat in barcodeFormats)
             {
-               // The bit test only skips formats whose bits already overlap the mask; OR-ing them
-               // again would not change anything, so the test only saves work.
-               if (!Convert.ToBoolean(barcodeFormat.encoding & (int)this.BarcodeEncoding))
+               // The bit test only skips formats whose bits are all in the mask already; OR-ing
+               // them again would not change anything, so the test only saves work.
+               if (Convert.ToBoolean(barcodeFormat.encoding & ~(int)this.BarcodeEncoding))
                {
                   this.BarcodeEncoding = this.BarcodeEncoding | (Encoding)barcodeFormat.encoding;
                }
 
-               if (!Convert.ToBoolean(barcodeFormat.scanDirection & (int)this.ScanDirection))
+               if (Convert.ToBoolean(barcodeFormat.scanDirection & ~(int)this.ScanDirection))
                {
                   this.ScanDirection = this.ScanDirection | (Direction)barcodeFormat.scanDirection;
                }

@@ -44,6 +44,18 @@ namespace selbeVio.Tests.Recognition
         }
 
         [Fact]
+        public void Read_FindsTheNewEncodingOfAFormatThatSharesOneWithAnEarlierFormat()
+        {
+            var reader = new BarcodeReader();
+            reader.ConfigureReaderFromFormats(new List<BarcodeFormatModel> { Format(Encoding.QRCode), Format(Encoding.QRCode | Encoding.Code128) });
+
+            using (Bitmap page = PageWithEveryKind())
+            {
+                Assert.Equal(new[] { "C128-0001", "QR-0003" }, reader.Read(page).Select(b => b.value).OrderBy(v => v).ToArray());
+            }
+        }
+
+        [Fact]
         public void Read_SkipsEncodingsNotConfigured()
         {
             var reader = new BarcodeReader();
