@@ -193,8 +193,8 @@ namespace selbeVio.eSign
         /// <summary>
         /// Polls the package status until the server reports a work item or an error. Each
         /// non-final answer waits 2.5 s and recurses. _checkCount allows up to 6 queries with 5
-        /// waits, about 12.5 s of delay, before the form shows TimeOut. Returns true only for a
-        /// final answer.
+        /// waits, about 12.5 s of delay, before the form shows TimeOut, which a failed query also
+        /// shows. Returns true only for a final answer.
         /// </summary>
         private async Task<bool> CheckStatus()
         {
@@ -237,6 +237,11 @@ namespace selbeVio.eSign
                     // Timed out
                     BeginInvoke(new UpdateStatusMessageDelegate(UpdateStatusMessage), StatusType.TimeOut, null);
                 }
+            }
+            catch
+            {
+                // A failed status request ends the polling as a time-out does, with the inbox to open.
+                BeginInvoke(new UpdateStatusMessageDelegate(UpdateStatusMessage), StatusType.TimeOut, null);
             }
             finally
             {

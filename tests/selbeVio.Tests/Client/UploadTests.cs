@@ -83,15 +83,17 @@ namespace selbeVio.Tests.Client
         }
 
         [Fact]
-        public void TheStatusFormPollsARemoteSigningPackageUntilReadyOrGivesUpWhileItIsPending()
+        public void TheStatusFormPollsARemoteSigningPackageUntilReadyOrGivesUpWhileItIsPendingOrItsStatusFails()
         {
             using (var session = new ClientSession())
             {
                 MainForm main = StartSignedIn(session);
                 Connect(main);
                 PropertyInfo packageUrl = typeof(OLEStatusForm).GetProperty("PackageUrl", BindingFlags.Instance | BindingFlags.NonPublic);
+                // The server loses the "lost" package once it is saved, so its status request gets a 404.
+                EsignEnvironment.PackageManager.OnPackageSent += result => { if (result.ReceiptNumber == "R-lost") File.Delete(Path.Combine(session.Data, "packages", result.PackageId + ".json")); };
 
-                foreach (string state in new[] { "ready", "pending" })
+                foreach (string state in new[] { "ready", "pending", "lost" })
                 {
                     File.WriteAllText(Path.Combine(session.Data, "status.txt"), state);
                     // As MainForm completes a package with an OLE profile: queued, then the status form.
@@ -110,6 +112,7 @@ namespace selbeVio.Tests.Client
                     ClientSession.WaitFor(() => !status.Visible);
                 }
                 session.AssertServerLog($"GET /api/package/get-status/1/2 -> 200(.|\n)*GET /api/package/get-status/1/2 -> 200(.|\n)*GET /api/package/get-status/1/2 -> 200");
+                session.AssertServerLog("GET /api/package/get-status/1/3 -> 404");
                 session.Close();
             }
         }
