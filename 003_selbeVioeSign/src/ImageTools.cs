@@ -55,11 +55,8 @@ namespace selbeVio.eSign
 
             if ((imageBytes != null) && (imageBytes.Length != 0))
             {
-                using (var ms = new MemoryStream(imageBytes))
-                {
-                    returnBitmap = (Bitmap)Image.FromStream(ms);
-                    ms.Close();
-                }
+                // GDI+ reads the stream for as long as the bitmap lives, so the stream is left open.
+                returnBitmap = (Bitmap)Image.FromStream(new MemoryStream(imageBytes));
             }
             return returnBitmap;
         }
