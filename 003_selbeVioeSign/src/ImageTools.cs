@@ -96,20 +96,19 @@ namespace selbeVio.eSign
 
             // The source stream is opened read-only, so the source file can be the same file other
             // readers hold open for reading.
-            fileStream = new FileStream(sourceFileName, FileMode.Open, FileAccess.Read);
-            pagesPDF.Read(fileStream);
-            foreach (int pageNumber in pages)
+            using (fileStream = new FileStream(sourceFileName, FileMode.Open, FileAccess.Read))
             {
-                // Page numbers in the list are 1-based, and the pages are copied into the new TIFF
-                // in list order.
-                extractedPages.Images.Insert(newIndex, pagesPDF.Images[pageNumber - 1]);
-                newIndex++;
-                Log.WriteEntry(LogLevels.logDEBUG, "Page " + pageNumber.ToString());
+                pagesPDF.Read(fileStream);
+                foreach (int pageNumber in pages)
+                {
+                    // Page numbers in the list are 1-based, and the pages are copied into the new TIFF
+                    // in list order.
+                    extractedPages.Images.Insert(newIndex, pagesPDF.Images[pageNumber - 1]);
+                    newIndex++;
+                    Log.WriteEntry(LogLevels.logDEBUG, "Page " + pageNumber.ToString());
+                }
+                extractedPages.Save(targetFileName);
             }
-            extractedPages.Save(targetFileName);
-
-            fileStream.Close();
-            fileStream.Dispose();
 
             Log.WriteEntry(LogLevels.logFULLDEBUG, "Exit ExtractPages()");
         }
@@ -317,7 +316,8 @@ namespace selbeVio.eSign
                 {
                     using (MemoryStream ms = new MemoryStream(signature.ImageBytes))
                     {
-                        using (Bitmap signatureImage = new Bitmap(Image.FromStream(ms)))
+                        using (Image decodedImage = Image.FromStream(ms))
+                        using (Bitmap signatureImage = new Bitmap(decodedImage))
                         {
                             // White is made transparent, so the signature image's background does
                             // not cover the page content under it.
@@ -488,7 +488,8 @@ namespace selbeVio.eSign
 
             using (MemoryStream ms = new MemoryStream(signature.ImageBytes))
             {
-                using (Bitmap signatureImage = new Bitmap(Image.FromStream(ms)))
+                using (Image decodedImage = Image.FromStream(ms))
+                using (Bitmap signatureImage = new Bitmap(decodedImage))
                 {
                     PDFImage pdfSignature = new PDFImage(signatureImage);
 
@@ -571,7 +572,8 @@ namespace selbeVio.eSign
             int dateOffset = 2;
             Point destPoint = new Point(signatureArea.Area.Right - ((int)dateStringSize.Width + dateOffset),
                                          signatureArea.Area.Bottom - ((int)dateStringSize.Height + dateOffset));
-            canvas.DrawString(dateString, upShiftChrFont, new SolidBrush(Color.Black), destPoint);
+            canvas.DrawString(dateString, upShiftChrFont, Brushes.Black, destPoint);
+            upShiftChrFont.Dispose();
         }
 
 
