@@ -55,14 +55,14 @@ namespace selbeVio.eSign
             {
                 result = ((IComparable)xValue).CompareTo(yValue);
             }
-            // If they don't, just compare the strings
-            else if (xValue.Equals(yValue))
+            // If they don't, just compare the strings; a null value compares as an empty string
+            else if (object.Equals(xValue, yValue))
             {
                 result = 0;
             }
             else
             {
-                result = xValue.ToString().CompareTo(yValue.ToString());
+                result = Convert.ToString(xValue).CompareTo(Convert.ToString(yValue));
             }
 
             return result;
