@@ -65,9 +65,10 @@ namespace selbeVio.eSign
             set
             {
                 // Areas built for the previous form would not match the new one, so assigning a
-                // form always empties SignatureAreas first; rebuild them with
+                // form always empties SignatureAreas and RemoteSignatures first; rebuild them with
                 // CreatePageSignatureAreas afterwards.
                 SignatureAreas.Clear();
+                RemoteSignatures.Clear();
                 _form = value;
             }
         }
