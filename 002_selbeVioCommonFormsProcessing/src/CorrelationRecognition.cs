@@ -63,10 +63,11 @@ namespace selbeVio.Common.FormsProcessing
             using (MemoryStream ms = new MemoryStream(pageMark.selbevioerImage))
             {
                 using (Image glyph = Image.FromStream(ms))
+                using (RasterImage sourceRaster = new RasterImage(sourceImage))
                 {
                     // The search region is in page coordinates; matches are shifted back into page
                     // coordinates before being returned.
-                    foundPoints = RunCorrelationCommand(new RasterImage(sourceImage), glyph, pageMark.searchRegion, matchPoints);
+                    foundPoints = RunCorrelationCommand(sourceRaster, glyph, pageMark.searchRegion, matchPoints);
                 }
             }
             return foundPoints;
@@ -112,8 +113,9 @@ namespace selbeVio.Common.FormsProcessing
             //  Clear arrays
             Array.Clear(testPoints, 0, testPoints.Length);
 
-            //  Dispose clone image
+            //  Dispose clone and mark images
             clone.Dispose();
+            command.CorrelationImage.Dispose();
 
             return returnPoints;
         }
