@@ -121,11 +121,11 @@ namespace selbeVio.eSign
 						foreach (FormAttributeModel attribute in ((FormModel)page.Form).attributes)
 						{
 							SetUIControls(((FormModel)page.Form).name, attribute);
-
-							MessageBox.Show(this, "Indexing is complete", "Package Indexing", MessageBoxButtons.OK, MessageBoxIcon.Information);
 						}
 					}
 				}
+
+				MessageBox.Show(this, "Indexing is complete", "Package Indexing", MessageBoxButtons.OK, MessageBoxIcon.Information);
 			}
 		}
 
