@@ -80,7 +80,7 @@ namespace selbeVio.eSign
 								{
 									if (excludeCurrrent && ExcludeAttribute != null)
 									{
-										if ((attribute.id != ExcludeAttribute.id && ((attribute.dataSource == DataSource.BarcodeValue) && string.IsNullOrEmpty(attribute.dataValue)) || ((attribute.dataSource == DataSource.TextValue) && string.IsNullOrEmpty(attribute.dataValue))))
+										if (attribute.id != ExcludeAttribute.id && (((attribute.dataSource == DataSource.BarcodeValue) && string.IsNullOrEmpty(attribute.dataValue)) || ((attribute.dataSource == DataSource.TextValue) && string.IsNullOrEmpty(attribute.dataValue))))
 										{
 											remainingPromptValues += 1;
 										}
@@ -160,7 +160,7 @@ namespace selbeVio.eSign
 					{
 						if (BarcodeValues[attribute.id.ToString()] != null)
 						{
-							TextValues.AddRange(BarcodeValues.GetValues(attribute.id.ToString()));
+							TextValues.AddRange(BarcodeValues.GetValues(attribute.id.ToString()).Where(value => ValidateAttribute(attribute, value)).ToArray());
 							AttributeHelper.AddValues(attribute, TextValues);
 							TextValues.Clear();
 						}

@@ -348,7 +348,7 @@ namespace selbeVio.eSign
 		{
             string currentAssemblyLocation = Assembly.GetExecutingAssembly().Location;
 
-            Log.WriteEntry(2, string.Format("OnAppUpdate() called, updating to version {0}.{1}.{2}.{3}.", v.Major, v.Minor, v.Revision, v.Build));
+            Log.WriteEntry(2, string.Format("OnAppUpdate() called, updating to version {0}.{1}.{2}.{3}.", v.Major, v.Minor, v.Build, v.Revision));
             Log.WriteEntry(2, "Assembly.GetExecutingAssembly().Location = " + currentAssemblyLocation);
             try
             {

@@ -544,7 +544,9 @@ namespace selbeVio.eSign
 
                     if (signaturePictureBox.Image != null)
                     {
+                        Image shownImage = signaturePictureBox.Image;
                         signaturePictureBox.Image = null;
+                        shownImage.Dispose();
                     }
 
                     Log.WriteEntry(1, "Signature PictureBox Hidden.");
