@@ -208,19 +208,66 @@ namespace selbeVio.Tests.Client
             }
         }
 
-        [Fact]
-        public void APageThatFitsTwoFormsIsReportedAndAPageThatFitsNoneHasNoForm()
+        /// <summary>Page 2 fitting form 1 as well, or a form cache cut short: either way no page gets a form.</summary>
+        [Theory]
+        [InlineData("\"pageOrderNumber\": 2", "\"pageOrderNumber\": 1", "Page Recognition")]
+        [InlineData("[", "[{", null)]
+        public void APageThatFitsTwoFormsIsReportedAndAPageThatFitsNoneOrACorruptFormCacheHasNoForm(string text, string cachedText, string message)
         {
             using (var session = new ClientSession(startServer: false))
             {
-                session.PutFormCacheInPlace(forms => forms.Replace("\"pageOrderNumber\": 2", "\"pageOrderNumber\": 1"));
+                session.PutFormCacheInPlace(forms => forms.Replace(text, cachedText));
                 string pdf = session.WritePdf("agreement.pdf", 2);
 
                 session.Start($"?disconnectedmode=1&formset=1&signer=customer:1&open={pdf}");
 
-                Assert.Equal("Page Recognition", ClientSession.AnswerMessageBox());
+                if (message != null)
+                    Assert.Equal(message, ClientSession.AnswerMessageBox());
                 MainForm main = ClientSession.WaitForForm<MainForm>(m => m.CurrentPackage != null);
                 Assert.All(main.CurrentPackage.Pages.Values, p => Assert.Null(p.Form));
+                session.Close();
+            }
+        }
+
+        [Fact]
+        public void CancelAtTheUnrecognizedFirstPageKeepsThePackageOpen()
+        {
+            using (var session = new ClientSession(startServer: false))
+            {
+                session.PutFormCacheInPlace(ByBarcode);
+                string pdf = session.WritePdf("agreement.pdf", 3, page => page == 1 ? null : $"010{page - 1}1234567890");
+
+                session.Start($"?disconnectedmode=1&qalevel=2&formset=1&signer=customer:1&{Attributes}&open={pdf}");
+
+                MainForm main = ClientSession.WaitForForm<MainForm>(m => m.CurrentPackage != null);
+                SignAll(main, 3);
+                ClientSession.OnUi(main, () => main.ShowPage(3));
+                main.BeginInvoke((Action)main.CompleteToolStripButton.PerformClick);
+                Form box = ClientSession.WaitForForm<Form>(f => f.Text == "Unrecognized Documents");
+                ClientSession.OnUi(box, box.Controls.OfType<Button>().Single(b => b.Text == "Cancel").PerformClick);
+
+                ClientSession.OnUi(main, () => Application.DoEvents());
+                Assert.NotNull(main.CurrentPackage);
+                session.Close();
+            }
+        }
+
+        [Fact]
+        public void AFormSetThatCannotBeFetchedLeavesOKDisabled()
+        {
+            using (var session = new ClientSession(startServer: false))
+            {
+                session.PutFormCacheInPlace(NoKeyForm);
+                File.Delete(Path.Combine(EsignEnvironment.FormsPath, "formset_1.json"));
+                string pdf = session.WritePdf("agreement.pdf", 2);
+
+                session.Start($"?disconnectedmode=1&open={pdf}");
+
+                Assert.Equal("Forms Error", ClientSession.AnswerMessageBox());
+                SelectFormSetForm select = ClientSession.WaitForForm<SelectFormSetForm>(f => f.FormSetComboBox.Enabled);
+                Assert.Equal(-1, select.FormSetComboBox.SelectedIndex);
+                Assert.False(select.SelectFormButton.Enabled);
+                ClientSession.OnUi(select, select.Close);
                 session.Close();
             }
         }
