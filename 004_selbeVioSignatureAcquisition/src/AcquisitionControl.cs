@@ -22,12 +22,11 @@ namespace selbeVio.SignatureAcquisition
 		#region Properties
 
 		/// <summary>
-		/// Throws if no signature system type has been set, because mSignatureSystem is read
-		/// without a null check.
+		/// False while no signature system type has been set.
 		/// </summary>
 		public bool SignatureSystemInitialized
 		{
-			get { return mSignatureSystem.SignatureSystemInitialized; }
+			get { return (mSignatureSystem != null) && mSignatureSystem.SignatureSystemInitialized; }
 		}
 
 		public bool DisplaySupport

@@ -124,6 +124,18 @@ namespace selbeVio.Tests.SignatureAcquisition
         }
 
         [Fact]
+        public void MissingSettingsLeaveThePadDownAndTheFormCloses()
+        {
+            using (var form = new HostForm())
+            {
+                form.Show();
+                form.Control.InitializeSignatureSystem(mSettings);
+                Assert.False(form.Control.SignatureSystemInitialized);
+                form.Close();
+            }
+        }
+
+        [Fact]
         public void SimulatedTabletSignsWithoutPadOrSettings()
         {
             using (var form = new HostForm())
