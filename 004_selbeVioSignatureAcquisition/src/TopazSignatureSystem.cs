@@ -639,7 +639,7 @@ namespace selbeVio.SignatureAcquisition
             }
 
             /* Now that the lcd type is set properly, we can safely set DisplaySupport if we detect lcd support */
-            if (!string.IsNullOrEmpty(settingsModel.TabletModel) && settingsModel.TabletModel.IndexOf("lcd", StringComparison.CurrentCultureIgnoreCase) > 0)
+            if (!string.IsNullOrEmpty(settingsModel.TabletModel) && settingsModel.TabletModel.IndexOf("lcd", StringComparison.CurrentCultureIgnoreCase) >= 0)
             {
                 DisplaySupport = true;
             }

@@ -124,6 +124,18 @@ namespace selbeVio.Tests.SignatureAcquisition
         }
 
         [Fact]
+        public void TopazPadWhoseModelBeginsWithLcdHasADisplay()
+        {
+            SignatureDeviceTools.CopyConfigFile(3, TopazIni.Replace("SigLite LCD", "LCD"), mSettings);
+            using (var form = new HostForm())
+            {
+                form.Show();
+                form.Control.InitializeSignatureSystem(mSettings);
+                Assert.True(form.Control.DisplaySupport);
+            }
+        }
+
+        [Fact]
         public void MissingSettingsLeaveThePadDownAndTheFormCloses()
         {
             using (var form = new HostForm())
