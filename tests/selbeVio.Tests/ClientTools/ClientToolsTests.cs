@@ -30,6 +30,23 @@ namespace selbeVio.Tests.ClientTools
         }
 
         [Fact]
+        public void LogFile_WritersSharingAnApplicationIdKeepEveryLine()
+        {
+            string id = "clienttools-" + Guid.NewGuid().ToString("N");
+            var first = new LogFile(id, mRoot, 1, false);
+            var second = new LogFile(id, mRoot, 1, false);
+
+            first.Write(1, "line one");
+            second.Write(1, "line two");
+            first.Write(1, "line three");
+            first.Close();
+            second.Close();
+
+            string text = File.ReadAllText(Path.Combine(mRoot, DateTime.Today.ToString("yyyyMMdd") + ".log"));
+            Assert.All(new[] { "line one", "line two", "line three" }, line => Assert.Contains(": " + line, text));
+        }
+
+        [Fact]
         public void FileJanitor_DeletesFilesOfTheExtensionOlderThanTheDaysToKeep()
         {
             string sub = Directory.CreateDirectory(Path.Combine(mRoot, "user")).FullName;

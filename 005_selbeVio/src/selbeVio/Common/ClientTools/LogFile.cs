@@ -161,7 +161,7 @@ namespace selbeVio.Common.ClientTools {
 				//Write log to file
 				m_StreamWriter.BaseStream.Seek(0, SeekOrigin.End);
 				m_StreamWriter.WriteLine(sb.ToString());
-				if (m_Flush) {
+				if (m_Flush || m_Mutex != null) {
 					m_StreamWriter.Flush();
 				}
 			} finally {
