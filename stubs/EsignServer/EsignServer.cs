@@ -116,7 +116,6 @@ namespace EsignServer
         {
             string session = Guid.NewGuid().ToString("N");
             Sessions[session] = user;
-            // An expiry date is needed: the client sends only cookies that expire later than now.
             context.Response.AppendHeader("Set-Cookie", $"{SessionCookie}={session}; path=/; expires={DateTime.UtcNow.AddHours(8):R}; HttpOnly");
             Answer(context, 200, new JObject { ["successful"] = true, ["userId"] = user["id"], ["forceChangePassword"] = false, ["linkSSO"] = false, ["useRedirectUrl"] = false });
         }

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Net.Http;
 using selbeVio.Common.ClientTools;
 using Xunit;
 
@@ -44,6 +45,19 @@ namespace selbeVio.Tests.ClientTools
 
             string text = File.ReadAllText(Path.Combine(mRoot, DateTime.Today.ToString("yyyyMMdd") + ".log"));
             Assert.All(new[] { "line one", "line two", "line three" }, line => Assert.Contains(": " + line, text));
+        }
+
+        [Fact]
+        public void Cookies_ASessionCookieWithoutExpiryIsSentWithTheNextRequest()
+        {
+            var cookies = new CookieOperationContextScope(new Uri("http://127.0.0.1:8080"), "clienttools-" + Guid.NewGuid().ToString("N"), null);
+            var response = new HttpResponseMessage();
+            response.Headers.Add("Set-Cookie", "EsignSession=1234; path=/; HttpOnly");
+            cookies.GetResponseCookies(response);
+
+            var request = new HttpRequestMessage();
+            cookies.SetRequestCookies(request);
+            Assert.Equal("EsignSession=1234", string.Join(";", request.Headers.GetValues("Cookie")));
         }
 
         [Fact]

@@ -363,7 +363,7 @@ namespace selbeVio.Common.ClientTools
             foreach (Cookie cookie in cookies.GetCookies(mUrl))
             {
                 // If the cookie is not expired can can be sent in header.
-                if (cookie.Expires > DateTime.Now)
+                if (!cookie.Expired)
                 {
                     if (cookieHeader.Length > 0)
                     {
