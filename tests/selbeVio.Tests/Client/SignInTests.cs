@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Reflection;
@@ -62,6 +63,21 @@ namespace selbeVio.Tests.Client
                 Assert.Equal("Disconnected", main.ConnectionStatusLabel.Text);
                 session.Close();
                 Assert.DoesNotContain("/api/auth/authenticate", session.ServerLog);
+            }
+        }
+
+        [Fact]
+        public void SavedCredentialsTheServerFailsToCheckBringTheLoginForm()
+        {
+            using (var session = new ClientSession())
+            {
+                File.WriteAllText(Path.Combine(session.Data, "users.json"), "");
+                session.Start($"?serverurl={session.ServerUrl}&userid=demo&password=demo");
+
+                LoginForm form = ClientSession.WaitForForm<LoginForm>();
+                Assert.Equal("", form.PasswordTextBox.Text);
+                ClientSession.OnUi(form, form.Cancel_Button.PerformClick);
+                session.Close();
             }
         }
 

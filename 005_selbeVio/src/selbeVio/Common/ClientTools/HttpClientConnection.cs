@@ -139,7 +139,14 @@ namespace selbeVio.Common.ClientTools
 
             if (!string.IsNullOrEmpty(credentials.userId) && !string.IsNullOrEmpty(credentials.password))
             {
-                loggedIn = await FormsLogin(url, cancellationToken, cookieScope, credentials, loginForm);
+                try
+                {
+                    loggedIn = await FormsLogin(url, cancellationToken, cookieScope, credentials, loginForm);
+                }
+                catch (Exception ex)
+                {
+                    loginForm.Options.loginErrorMessage = ex.Message;
+                }
 
                 if (!loggedIn)
                 {
