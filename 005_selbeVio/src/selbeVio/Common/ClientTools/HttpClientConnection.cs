@@ -175,9 +175,9 @@ namespace selbeVio.Common.ClientTools
         {
             bool loggedIn = false;
 
-            // The single sign-on handler runs as an event during the dialog. OK with single
-            // sign-on is taken as logged in, whatever the result of that handler.
-            loginForm.OnSSOLogin += (s, e) => { SSOLogin(s, e, url, cancellationToken, cookieScope); };
+            // The single sign-on handler runs as an event during the dialog, on the listener's
+            // pool thread, and the dialog closes with OK only when that handler succeeded.
+            loginForm.OnSSOLogin += (s, e) => { SSOLogin(s, e, url, cancellationToken, cookieScope).GetAwaiter().GetResult(); };
 
             while ( !loggedIn )
             {
@@ -268,17 +268,17 @@ namespace selbeVio.Common.ClientTools
         }
 
         /// <summary>
-        /// This is async void, so errors are not seen by the form. It reports failure only through
-        /// the event args.
+        /// Reports a refused login through the event args; an exception reaches the form as an
+        /// error.
         /// </summary>
-        private async void SSOLogin(object sender, LoginForm.SSOLogonEventArgs e, string url, CancellationToken cancellationToken, CookieOperationContextScope cookieScope)
+        private async Task SSOLogin(object sender, LoginForm.SSOLogonEventArgs e, string url, CancellationToken cancellationToken, CookieOperationContextScope cookieScope)
         {
-            HttpRequestMessage tokenLoginMessage = new HttpRequestMessage(HttpMethod.Post, $"{url}api/auth/token-login");
+            using var tokenLoginMessage = new HttpRequestMessage(HttpMethod.Post, $"{url}api/auth/token-login");
 
             tokenLoginMessage.Headers.Authorization = new AuthenticationHeaderValue("Bearer", e.SSOProviderResult.IdentityToken);
             tokenLoginMessage.Headers.Add("Selbevio-Client", ClientConnectionScope.ApplicationContext);
 
-            var loginResponse = base.SendAsync(tokenLoginMessage, cancellationToken).Result;
+            using var loginResponse = await base.SendAsync(tokenLoginMessage, cancellationToken);
 
             if (loginResponse.IsSuccessStatusCode)
             {
