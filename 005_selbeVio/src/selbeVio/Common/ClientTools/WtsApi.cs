@@ -307,6 +307,7 @@ namespace selbeVio.Common.ClientTools
                 UserName = Convert.ToString(QuerySessionInfo(server, session, WTS_INFO_CLASS.WTSUserName)),
                 WinStationName = Convert.ToString(QuerySessionInfo(server, session, WTS_INFO_CLASS.WTSWinStationName)),
                 DomainName = Convert.ToString(QuerySessionInfo(server, session, WTS_INFO_CLASS.WTSDomainName)),
+                ConnectState = (WTS_CONNECTSTATE_CLASS)Convert.ToInt32(QuerySessionInfo(server, session, WTS_INFO_CLASS.WTSConnectState)),
                 ClientDirectory = Convert.ToString(QuerySessionInfo(server, session, WTS_INFO_CLASS.WTSClientDirectory)),
                 SessionId = Convert.ToInt32(QuerySessionInfo(server, session, WTS_INFO_CLASS.WTSSessionId)),
                 ClientBuildNumber = Convert.ToInt32(QuerySessionInfo(server, session, WTS_INFO_CLASS.WTSClientBuildNumber)),
@@ -356,9 +357,11 @@ namespace selbeVio.Common.ClientTools
             {
                 try
                 {
-                    // Any further class whose buffer holds a 32-bit integer must be added here, or
-                    // its value would be read as text.
-                    if (wtsInfoClass == WTS_INFO_CLASS.WTSSessionId || wtsInfoClass == WTS_INFO_CLASS.WTSClientBuildNumber || wtsInfoClass == WTS_INFO_CLASS.WTSClientProductId || wtsInfoClass == WTS_INFO_CLASS.WTSClientHardwareId || wtsInfoClass == WTS_INFO_CLASS.WTSClientProtocolType)
+                    // Any further class whose buffer holds a 16- or 32-bit integer must be added here,
+                    // or its value would be read as text.
+                    if (wtsInfoClass == WTS_INFO_CLASS.WTSClientProductId || wtsInfoClass == WTS_INFO_CLASS.WTSClientProtocolType)
+                        return (Int32)(UInt16)Marshal.ReadInt16(ppBuffer);
+                    else if (wtsInfoClass == WTS_INFO_CLASS.WTSSessionId || wtsInfoClass == WTS_INFO_CLASS.WTSClientBuildNumber || wtsInfoClass == WTS_INFO_CLASS.WTSClientHardwareId || wtsInfoClass == WTS_INFO_CLASS.WTSConnectState)
                         return Marshal.ReadInt32(ppBuffer);
                     else
                         return Marshal.PtrToStringAnsi(ppBuffer);
