@@ -134,7 +134,7 @@ namespace selbeVio.Common.ClientTools
 
         static string GetCommonSelbevioStartMenuProgramGroup()
         {
-            string programsFolder = Environment.GetFolderPath(Environment.SpecialFolder.CommonStartMenu);
+            string programsFolder = Environment.GetFolderPath(Environment.SpecialFolder.CommonPrograms);
             return Path.Combine(programsFolder, "Selbevio");
         }
 
