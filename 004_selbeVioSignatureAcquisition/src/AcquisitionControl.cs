@@ -141,9 +141,7 @@ namespace selbeVio.SignatureAcquisition
 			Control parent = Parent;
 			while ((parent != null))
 			{
-				// Only the direct base type is checked, so a form that derives from a subclass of
-				// Form is skipped and no Closing handler is attached.
-				if (parent.GetType().BaseType.Equals(typeof(Form)))
+				if (parent is Form)
 				{
 					mParentForm = (Form)parent;
 					mParentForm.Closing += ParentClosing;
@@ -279,6 +277,7 @@ namespace selbeVio.SignatureAcquisition
 			while (stringSize.Width > SignaturePictureBox.Width - pixelsLESS)
 			{
 				fontSize -= 1;
+				font.Dispose();
 				font = new Font(fontName, fontSize, FontStyle.Regular, GraphicsUnit.World);
 				stringSize = graphics.MeasureString(text, font, layoutSize, format);
 			}
@@ -286,16 +285,22 @@ namespace selbeVio.SignatureAcquisition
 			while (stringSize.Height > SignaturePictureBox.Height - pixelsLESS)
 			{
 				fontSize -= 1;
+				font.Dispose();
 				font = new Font(fontName, fontSize, FontStyle.Regular, GraphicsUnit.World);
 				stringSize = graphics.MeasureString(text, font, layoutSize, format);
 			}
 
 			// Now redraw the string
-			graphics.DrawString(text, font, new SolidBrush(textColor), SignaturePictureBox.Width / 2f, SignaturePictureBox.Height / 2f, format);
+			using (SolidBrush brush = new SolidBrush(textColor))
+				graphics.DrawString(text, font, brush, SignaturePictureBox.Width / 2f, SignaturePictureBox.Height / 2f, format);
 
 			// Add the bitmap to the pagebox image
+			if (SignaturePictureBox.Image != null)
+				SignaturePictureBox.Image.Dispose();
 			SignaturePictureBox.Image = bitmap;
 			graphics.Dispose();
+			font.Dispose();
+			format.Dispose();
 		}
 
 		public string GetDescription(string deviceSettingsPath)

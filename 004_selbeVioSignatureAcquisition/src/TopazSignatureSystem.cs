@@ -328,7 +328,8 @@ namespace selbeVio.SignatureAcquisition
                     // Copying into a new Bitmap detaches the result from the stream. An image from
                     // Image.FromStream needs its stream open for its lifetime, and this stream is
                     // disposed at the end of the using block.
-                    rtnValue = new Bitmap(Image.FromStream(imageStream));
+                    using (Image decoded = Image.FromStream(imageStream))
+                        rtnValue = new Bitmap(decoded);
                     imageStream.Close();
                 }
             }

@@ -619,6 +619,7 @@ namespace selbeVio.SignatureAcquisition
                         {
                             // Image.FromFile keeps the file locked for as long as the image is
                             // held.
+                            Parent.SignaturePictureBox.Image?.Dispose();
                             Parent.SignaturePictureBox.Image = Image.FromFile(mSignatureCaptureFileName);
                         }
                         else
@@ -626,6 +627,7 @@ namespace selbeVio.SignatureAcquisition
                             // Success stays true even though the file is missing. Only the stored
                             // state is cleared, so IsSignatureValid returns false.
                             WriteToLog((int)LogLevel.Error, "Signature image file was not found");
+                            Parent.SignaturePictureBox.Image?.Dispose();
                             Parent.SignaturePictureBox.Image = null;
                             mSignatureCaptureFileName = string.Empty;
                             mSignatureData = string.Empty;
@@ -643,6 +645,7 @@ namespace selbeVio.SignatureAcquisition
             // the log.
             if (!eventArguments.Success)
             {
+                Parent.SignaturePictureBox.Image?.Dispose();
                 Parent.SignaturePictureBox.Image = null;
                 WriteToLog((int)LogLevel.Error, string.Format("Verifast acquisition failed ({0}): {1}", eventArguments.ErrorNumber, eventArguments.ErrorMessage));
             }
