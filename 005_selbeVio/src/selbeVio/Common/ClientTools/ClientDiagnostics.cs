@@ -88,7 +88,7 @@ namespace selbeVio.Common.ClientTools
         }
 
         /// <summary>
-        /// Files whose names start with their directory name plus "_" are skipped so earlier copies
+        /// Files whose names start with their directory's key plus "_" are skipped so earlier copies
         /// are not copied again.
         /// </summary>
         private StringCollection GetLogFiles(Dictionary<string, string> logDirectores)
@@ -106,7 +106,7 @@ namespace selbeVio.Common.ClientTools
 
                     foreach (FileInfo LogFile in DiagnosticFiles)
                     {
-                        string NameIncludesDir = LogFile.Directory.Name + "_";
+                        string NameIncludesDir = LogDirectory.Key + "_";
                         if (LogFile.Name.StartsWith(NameIncludesDir)) continue;
 
                         string NewFileName = Path.Combine(LogFile.DirectoryName, LogDirectory.Key + "_" + LogFile.Name);

@@ -77,9 +77,7 @@ namespace selbeVio.Common.ClientTools
                 var httpResponseMessageProperty =
                     (HttpResponseMessageProperty)OperationContext.Current.IncomingMessageProperties[
                         HttpResponseMessageProperty.Name];
-                // Equals on a null reference would throw, so this check never sees a null
-                // property.
-                if (!httpResponseMessageProperty.Equals(null))
+                if (httpResponseMessageProperty != null)
                 {
                     // The store is reloaded just before merging, so cookies that another process
                     // saved meanwhile are kept.
@@ -461,9 +459,14 @@ namespace selbeVio.Common.ClientTools
                 // disposed, because OperationContext.Current is restored then.
                 if (disposing && mOperationContextScope != null)
                 {
-                    GetResponseCookies();
-
-                    mOperationContextScope.Dispose();
+                    try
+                    {
+                        GetResponseCookies();
+                    }
+                    finally
+                    {
+                        mOperationContextScope.Dispose();
+                    }
                 }
             }
 

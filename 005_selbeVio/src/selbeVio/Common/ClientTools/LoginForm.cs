@@ -177,6 +177,8 @@ namespace selbeVio.Common.ClientTools
             {
                 TopMost = true;
                 SSOProgressBar.Style = ProgressBarStyle.Continuous;
+                SSOLoginButton.Enabled = true;
+                CredentialsPanel.Visible = OK_Button.Visible = Options.ssoOptions.mixedAuthentication;
             }
         }
 
