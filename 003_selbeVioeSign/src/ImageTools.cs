@@ -494,12 +494,12 @@ namespace selbeVio.eSign
                     PDFImage pdfSignature = new PDFImage(signatureImage);
 
                     // Need to convert pixels to points
-                    double signatureX = (double)signature.Area.X * scaleFactor;
+                    double signatureX = signature.Area.X * scaleFactor;
                     // The same factor is used for both axes, so pages whose horizontal and
                     // vertical DPI differ are scaled by the vertical value.
-                    double signatureY = (double)signature.Area.Y * scaleFactor;
-                    double width = (double)signatureImage.Width * scaleFactor;
-                    double height = (double)signatureImage.Height * scaleFactor;
+                    double signatureY = signature.Area.Y * scaleFactor;
+                    double width = signatureImage.Width * scaleFactor;
+                    double height = signatureImage.Height * scaleFactor;
 
                     pdfPage.Canvas.DrawImage(pdfSignature,
                                              signatureX, signatureY,
@@ -517,8 +517,8 @@ namespace selbeVio.eSign
                 // NOTE: Canvas expects Top Left of screen/page to be 0,0
                 PDFStringLayoutOptions layoutOptions = new PDFStringLayoutOptions()
                 {
-                    X = (double)(signature.Area.X + signature.Area.Width) * scaleFactor,
-                    Y = (double)(signature.Area.Y + signature.Area.Height) * scaleFactor,
+                    X = (signature.Area.X + signature.Area.Width) * scaleFactor,
+                    Y = (signature.Area.Y + signature.Area.Height) * scaleFactor,
                     HorizontalAlign = PDFStringHorizontalAlign.Right,
                     VerticalAlign = PDFStringVerticalAlign.Bottom
                 };

@@ -52,9 +52,9 @@ namespace selbeVio.eSign
 
 			// get the currently prompted for attribute
 
-			if (excludeCurrrent && mPackage.Pages.Keys.Contains(mCurrentPageIndex) && mCurrentAttributeIndex <= ((FormModel)mPackage.Pages[mCurrentPageIndex].Form).attributes.Count - 1)
+			if (excludeCurrrent && mPackage.Pages.Keys.Contains(mCurrentPageIndex) && mCurrentAttributeIndex <= mPackage.Pages[mCurrentPageIndex].Form.attributes.Count - 1)
 			{
-				ExcludeAttribute = ((FormModel)mPackage.Pages[mCurrentPageIndex].Form).attributes[mCurrentAttributeIndex];
+				ExcludeAttribute = mPackage.Pages[mCurrentPageIndex].Form.attributes[mCurrentAttributeIndex];
 			}
 
 			// Loops through finding the total number of attributes that don't have values
@@ -64,7 +64,7 @@ namespace selbeVio.eSign
 
 				if (page.Form != null)
 				{
-					SortedList<int, int> AttributeSequences = GetAttributeSequenceForApplication(((FormModel)page.Form).applicationId);
+					SortedList<int, int> AttributeSequences = GetAttributeSequenceForApplication(page.Form.applicationId);
 
 					if (AttributeSequences.Count > 0)
 					{
@@ -74,7 +74,7 @@ namespace selbeVio.eSign
 						{
 							if (AttributeSequences.ContainsKey(SequenceNumber))
 							{
-								FormAttributeModel attribute = ((FormModel)page.Form).attributes.FirstOrDefault(a => a.id == AttributeSequences[SequenceNumber]);
+								FormAttributeModel attribute = page.Form.attributes.FirstOrDefault(a => a.id == AttributeSequences[SequenceNumber]);
 
 								if (attribute != null)
 								{
@@ -118,9 +118,9 @@ namespace selbeVio.eSign
 				{
 					if (page.Form != null)
 					{
-						foreach (FormAttributeModel attribute in ((FormModel)page.Form).attributes)
+						foreach (FormAttributeModel attribute in page.Form.attributes)
 						{
-							SetUIControls(((FormModel)page.Form).name, attribute);
+							SetUIControls(page.Form.name, attribute);
 						}
 					}
 				}
@@ -144,7 +144,7 @@ namespace selbeVio.eSign
 			{
 				if (page.Form != null)
 				{
-					SetPageBarcodeAttributes(page, (NameValueCollection)BarcodeValues);
+					SetPageBarcodeAttributes(page, BarcodeValues);
 					SetValuesFromQueryStringParams(page);
 					SetTextValues(page);
 				}
@@ -152,7 +152,7 @@ namespace selbeVio.eSign
 
 			foreach (Page page in mPackage.Pages.Values)
 			{
-				FormModel form = (FormModel)page.Form;
+				FormModel form = page.Form;
 
 				if (form?.smartForm != null)
 				{
@@ -206,7 +206,7 @@ namespace selbeVio.eSign
 					if (barcodeFormat.isCoverPage)
 					{
 						Log.WriteEntry(3, "Setting flag to exclude coverpage from archive");
-						((FormModel)currentPage.Form).archive = false;
+						currentPage.Form.archive = false;
 					}
 
 					Log.WriteEntry(3, "Getting attribute values from barcode");
@@ -227,7 +227,7 @@ namespace selbeVio.eSign
 							barcodeValues.Add(AttributeID.ToString(), AttributeValue);
 						}
 
-						FormAttributeModel attribute = ((FormModel)currentPage.Form).attributes.FirstOrDefault(a => a.id == AttributeID);
+						FormAttributeModel attribute = currentPage.Form.attributes.FirstOrDefault(a => a.id == AttributeID);
 
 						if (attribute != null)
 						{
@@ -236,7 +236,7 @@ namespace selbeVio.eSign
 						else
 						{
 							Log.WriteEntry(3, "Creating new attribute from barcode format");
-							var application = ServerTools.AllData.applications.FirstOrDefault(app => app.id == ((FormModel)currentPage.Form).applicationId);
+							var application = ServerTools.AllData.applications.FirstOrDefault(app => app.id == currentPage.Form.applicationId);
 							ApplicationAttributeModel appAttribute = application?.attributes.FirstOrDefault(aa => aa.id == AttributeEntry.Key);
 
 							var newAttribute = new FormAttributeModel
@@ -259,7 +259,7 @@ namespace selbeVio.eSign
 							
 							if (SetBarcodeValue(newAttribute, AttributeValue))
 							{
-								((FormModel)currentPage.Form).attributes.Add(newAttribute);
+								currentPage.Form.attributes.Add(newAttribute);
 							}
 						}
 					}
@@ -298,7 +298,7 @@ namespace selbeVio.eSign
 			string[] MultiValues = null;
 			StringCollection Attributes = null; // for multivalue indexes
 
-			foreach (FormAttributeModel attribute in ((FormModel)currentPage.Form).attributes)
+			foreach (FormAttributeModel attribute in currentPage.Form.attributes)
 			{
 				if (EsignEnvironment.AttributeQueryStringParams.ContainsKey(attribute.columnName.ToLower()))
 				{
@@ -306,7 +306,7 @@ namespace selbeVio.eSign
 
 					if (MultiValues.Length <= 1)
 					{
-						AttributeValue = ConvertWildcard((string)EsignEnvironment.AttributeQueryStringParams[attribute.columnName.ToLower()]);
+						AttributeValue = ConvertWildcard(EsignEnvironment.AttributeQueryStringParams[attribute.columnName.ToLower()]);
 						if (ValidateAttribute(attribute, AttributeValue))
 						{
 							attribute.dataValue = AttributeValue;
@@ -352,7 +352,7 @@ namespace selbeVio.eSign
 		{
 			string AttributeValue = "";
 
-			foreach (FormAttributeModel attribute in ((FormModel)currentPage.Form).attributes)
+			foreach (FormAttributeModel attribute in currentPage.Form.attributes)
 			{
 				if (attribute.dataSource == DataSource.TextValue)
 				{
@@ -379,7 +379,7 @@ namespace selbeVio.eSign
 			{
 				if (page.Form != null)
 				{
-					foreach (FormAttributeModel targetAttribute in ((FormModel)page.Form).attributes)
+					foreach (FormAttributeModel targetAttribute in page.Form.attributes)
 					{
 						if (targetAttribute.id == sourceAttribute.id && ((targetAttribute.dataSource == DataSource.BarcodeValue) && string.IsNullOrEmpty(targetAttribute.dataValue) || ((targetAttribute.dataSource == DataSource.TextValue) && string.IsNullOrEmpty(targetAttribute.dataValue))))
 						{
@@ -406,7 +406,7 @@ namespace selbeVio.eSign
 
 				if (currentPage.Form != null)
 				{
-					SortedList<int, int> AttributeSequences = GetAttributeSequenceForApplication(((FormModel)currentPage.Form).applicationId);
+					SortedList<int, int> AttributeSequences = GetAttributeSequenceForApplication(currentPage.Form.applicationId);
 
 					if (AttributeSequences.Count > 0)
 					{
@@ -415,7 +415,7 @@ namespace selbeVio.eSign
 						{
 							if (AttributeSequences.ContainsKey(sequenceNumber))
 							{
-								FormAttributeModel attribute = ((FormModel)currentPage.Form).attributes.FirstOrDefault(a => a.id == AttributeSequences[sequenceNumber]);
+								FormAttributeModel attribute = currentPage.Form.attributes.FirstOrDefault(a => a.id == AttributeSequences[sequenceNumber]);
 
 								if (attribute != null && ((attribute.dataSource == DataSource.BarcodeValue) && string.IsNullOrEmpty(attribute.dataValue) || ((attribute.dataSource == DataSource.TextValue) && string.IsNullOrEmpty(attribute.dataValue))))
 								{
@@ -423,9 +423,9 @@ namespace selbeVio.eSign
 									mCurrentAttributeSequence = sequenceNumber;
 									// OK and Add Value find the attribute again by its list index,
 									// not by its sequence.
-									mCurrentAttributeIndex = ((FormModel)currentPage.Form).attributes.IndexOf(attribute);
+									mCurrentAttributeIndex = currentPage.Form.attributes.IndexOf(attribute);
 
-									SetUIControls(((FormModel)currentPage.Form).name, attribute);
+									SetUIControls(currentPage.Form.name, attribute);
 									foundAttributeToPrompt = true;
 									break;
 								}
@@ -863,7 +863,7 @@ namespace selbeVio.eSign
 
 		public void AddMultiValueButton_Click(object sender, EventArgs e)
 		{
-			var attribute = ((FormModel)mPackage.Pages[mCurrentPageIndex].Form).attributes[mCurrentAttributeIndex];
+			var attribute = mPackage.Pages[mCurrentPageIndex].Form.attributes[mCurrentAttributeIndex];
 
 			// An empty box is ignored. An invalid value stays in the box with its error showing.
 			if (!string.IsNullOrEmpty(AttributeValueTextBox.Text))
@@ -894,7 +894,7 @@ namespace selbeVio.eSign
 
 		public void AttributeOKButton_Click(object sender, EventArgs e)
 		{
-			var attribute = ((FormModel)mPackage.Pages[mCurrentPageIndex].Form).attributes[mCurrentAttributeIndex];
+			var attribute = mPackage.Pages[mCurrentPageIndex].Form.attributes[mCurrentAttributeIndex];
 
 			if (attribute.multiValue)
 			{

@@ -171,7 +171,7 @@ namespace selbeVio.eSign
         private void MatchPageToForm(Page page)
         {
             //--- Read form or barcode from entire bitmap
-            if ((object)page.Form == null)
+            if (page.Form == null)
             {
                 //--- Get bitmap from PDF page
                 using (var fullBitmap = page.GetImage())

@@ -471,13 +471,12 @@ namespace selbeVio.eSign
 
                 SignatureData = AcquisitionControl1.SignatureData;
 
-                // An image is only built on a tablet PC with non-empty data. The cast requires
-                // ActiveArea to be a FormArea, or it throws.
+                // An image is only built on a tablet PC with non-empty data.
                 if ((SignatureData.Length > 0) && AcquisitionControl1.IsTabletPC)
                 {
                     using(var signatureImage = SignatureBitmap(
                             new Rectangle(new Point(0, 0), signaturePictureBox.Size),
-                            ((FormArea) ActiveArea).Area.Width))
+                            ActiveArea.Area.Width))
                         {
                             // White becomes transparent so the stored signature bytes overlay the
                             // page without a white box.
