@@ -96,11 +96,9 @@ namespace selbeVio.eSign
         /// </summary>
         public static void AddValues(List<FormAttributeModel> formAttributes, DataSet attributeSet)
         {
-            FormAttributeModel currentAttribute;
             var values = new StringCollection();
-            foreach (FormAttributeModel currentAttribute_loopVariable in formAttributes)
+            foreach (FormAttributeModel currentAttribute in formAttributes)
             {
-                currentAttribute = currentAttribute_loopVariable;
                 if (attributeSet.Tables.Contains(currentAttribute.columnName))
                 {
                     foreach (DataRow curRow in attributeSet.Tables[currentAttribute.columnName].Rows)

@@ -172,20 +172,17 @@ namespace selbeVio.eSign
       /// </summary>
       private static string GetCachedFormsFilePath(int id)
       {
-         string fullPath = Path.Combine(EsignEnvironment.FormsPath, string.Format("formset_{0}_forms.json", id));
-         return fullPath;
+         return Path.Combine(EsignEnvironment.FormsPath, string.Format("formset_{0}_forms.json", id));
       }
 
       private static string GetCachedFormSetGroupFilePath()
       {
-         string fullPath = Path.Combine(EsignEnvironment.FormsPath, string.Format("formsetGroups.json"));
-         return fullPath;
+         return Path.Combine(EsignEnvironment.FormsPath, string.Format("formsetGroups.json"));
       }
 
       private static string GetCachedFormSetFilePath(int id)
         {
-            string fullPath = Path.Combine(EsignEnvironment.FormsPath, string.Format("formset_{0}.json", id));
-            return fullPath;
+            return Path.Combine(EsignEnvironment.FormsPath, string.Format("formset_{0}.json", id));
         }
 
         /// <summary>

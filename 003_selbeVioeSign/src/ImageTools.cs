@@ -120,9 +120,8 @@ namespace selbeVio.eSign
         public static int GetPdfPageCount(Stream pdfStream)
         {
             PDFFixedDocument doc = new PDFFixedDocument(pdfStream);
-            int pageCount = doc.Pages.Count;
 
-            return pageCount;
+            return doc.Pages.Count;
         }
         
         /// <summary>

@@ -56,8 +56,7 @@ namespace selbeVio.eSign
                     // An unknown id or name from the request ends up in the catch below, and a
                     // name that matches nothing returns null; both fall through to automatic
                     // recognition.
-                    var formSet = await GetFormSetByIdOrName(EsignEnvironment.QueryStringParams["formset"]);
-                    SelectedFormSet = formSet;
+                    SelectedFormSet = await GetFormSetByIdOrName(EsignEnvironment.QueryStringParams["formset"]);
                 }
                 // Reached when there is no "formset" parameter, or it gave no form set.
                 if (SelectedFormSet == null)
@@ -66,8 +65,7 @@ namespace selbeVio.eSign
                     var formSetId = await RecognizeFormSet(_formsRecognition, _packageStream);
                     if (formSetId > 0)
                     {
-                        var formSet = await GetFormSetById(formSetId);
-                        SelectedFormSet = formSet;
+                        SelectedFormSet = await GetFormSetById(formSetId);
                     }
                 }
             }
