@@ -645,10 +645,10 @@ namespace selbeVio.eSign
 
                     // Currency symbols and grouping are read with the current culture, so
                     // "$1,234.50" gives 1234.50 only under a culture that uses those symbols.
-                    if (decimal.TryParse(value, NumberStyles.Currency, CultureInfo.CurrentCulture, out decimal Result))
+                    if (decimal.TryParse(value, NumberStyles.Currency, CultureInfo.CurrentCulture, out decimal decimalValue))
                     {
-                        table.Rows.Add(Result);
-                        Log.WriteEntry(LogLevel.Max, "Attribute value set to: " + Result.ToString());
+                        table.Rows.Add(decimalValue);
+                        Log.WriteEntry(LogLevel.Max, "Attribute value set to: " + decimalValue.ToString());
                     }
                     else if (required)
                     {
@@ -663,12 +663,12 @@ namespace selbeVio.eSign
                     break;
 
                 case (AttributeDataType.Date):
-                    if (DateTime.TryParse(value, out DateTime Result2))
+                    if (DateTime.TryParse(value, out DateTime dateValue))
                     {
                         // The date is parsed in the current culture and stored in UTC. A Kind of
                         // Unspecified is treated as local time when converting.
-                        table.Rows.Add(Result2.ToUniversalTime());
-                        Log.WriteEntry(LogLevel.Max, "Attribute value set to: " + Result2.ToString());
+                        table.Rows.Add(dateValue.ToUniversalTime());
+                        Log.WriteEntry(LogLevel.Max, "Attribute value set to: " + dateValue.ToString());
                     }
                     else
                     {

@@ -27,11 +27,11 @@ namespace selbeVio.eSign
         /// </summary>
         public DocumentSigner GetBySignerType(string signerType)
         {
-            foreach(DocumentSigner tmrSigner in this.Items)
+            foreach(DocumentSigner signer in this.Items)
             {
-                if (string.Compare(tmrSigner.SignerType, signerType, true) == 0)
+                if (string.Compare(signer.SignerType, signerType, true) == 0)
                 {
-                    return tmrSigner;
+                    return signer;
                 }
             }
 

@@ -218,9 +218,9 @@ namespace selbeVio.eSign
                             }
                         }
                     }
-                    catch (Exception ex2)
+                    catch (Exception ex)
                     {
-                        Log.WriteEntry(Log.Severity.Debug, "Service call exception: " + ex2.Message);
+                        Log.WriteEntry(Log.Severity.Debug, "Service call exception: " + ex.Message);
                         _formSetGroups = FormSet.GetCachedFormSetGroups();
                     }
                 }
@@ -266,9 +266,9 @@ namespace selbeVio.eSign
                             }
                         }
                     }
-                    catch (Exception ex2)
+                    catch (Exception ex)
                     {
-                        Log.WriteEntry(Log.Severity.Debug, "Service call exception: " + ex2.Message);
+                        Log.WriteEntry(Log.Severity.Debug, "Service call exception: " + ex.Message);
                         data = FormSet.GetCachedFormSet(id, false);
                     }
                 }

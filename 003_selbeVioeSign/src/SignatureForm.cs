@@ -289,7 +289,7 @@ namespace selbeVio.eSign
 
         void ShowSelectSignatureDevice()
         {
-            DialogResult tdr;
+            DialogResult selectResult;
 
             // The user wants to switch the signature system.
             SelectSignatureDevice SelectSigDev = new SelectSignatureDevice(
@@ -305,9 +305,9 @@ namespace selbeVio.eSign
             // configured system is restarted even when the user backs out.
             do
             {
-                tdr = SelectSigDev.ShowDialog(MainForm.Default);
+                selectResult = SelectSigDev.ShowDialog(MainForm.Default);
 
-                if (tdr != DialogResult.OK)
+                if (selectResult != DialogResult.OK)
                 {
                     // Bring the configured signature system back up.
                     InitializeSignatureSystem();
