@@ -89,7 +89,7 @@ namespace selbeVio.eSign
         {
             int newIndex = 0;
             FileStream fileStream = null;
-            TiffFile pagesPDF = new TiffFile();
+            TiffFile sourcePages = new TiffFile();
             TiffFile extractedPages = new TiffFile();
 
             Log.WriteEntry(LogLevels.logFULLDEBUG, "Enter ExtractPages()");
@@ -98,12 +98,12 @@ namespace selbeVio.eSign
             // readers hold open for reading.
             using (fileStream = new FileStream(sourceFileName, FileMode.Open, FileAccess.Read))
             {
-                pagesPDF.Read(fileStream);
+                sourcePages.Read(fileStream);
                 foreach (int pageNumber in pages)
                 {
                     // Page numbers in the list are 1-based, and the pages are copied into the new TIFF
                     // in list order.
-                    extractedPages.Images.Insert(newIndex, pagesPDF.Images[pageNumber - 1]);
+                    extractedPages.Images.Insert(newIndex, sourcePages.Images[pageNumber - 1]);
                     newIndex++;
                     Log.WriteEntry(LogLevels.logDEBUG, "Page " + pageNumber.ToString());
                 }
@@ -362,7 +362,7 @@ namespace selbeVio.eSign
 
             // includePages holds 1-based package page numbers, and they key the pages dictionary
             // the same way.
-            PDFFile iTextPdfDocument = new PDFFile(packageStream);
+            PDFFile packagePdfFile = new PDFFile(packageStream);
             PDFFixedDocument newPdfDocument = new PDFFixedDocument();
             // This counts pages in the new PDF. It increases once per included page, so it can
             // differ from pageIndex whenever pages are skipped or reordered.
@@ -373,7 +373,7 @@ namespace selbeVio.eSign
             // Overlay main image with signatures
             foreach (int pageIndex in includePages)
             {
-                PDFPage pdfPage = iTextPdfDocument.ExtractPage(pageIndex - 1);
+                PDFPage pdfPage = packagePdfFile.ExtractPage(pageIndex - 1);
                 Page page = pages[pageIndex];
 
                 // Add extracted page to document
@@ -553,26 +553,26 @@ namespace selbeVio.eSign
                 fontSize = 24;
             }
 
-            Font upShiftChrFont = new Font("Helvetica", fontSize, FontStyle.Regular);
+            Font dateFont = new Font("Helvetica", fontSize, FontStyle.Regular);
             string dateString = signatureArea.SignedDate.ToString("MM/dd/yy H:mm");
-            SizeF dateStringSize = canvas.MeasureString(dateString, upShiftChrFont);
+            SizeF dateStringSize = canvas.MeasureString(dateString, dateFont);
             // The font shrinks one point at a time until the date fits the area's width, but never
             // below 5. At 5 the text may still be wider than the area.
             while ((dateStringSize.Width > signatureArea.Area.Width) &&
                    (fontSize > 5))
             {
                 fontSize--;
-                upShiftChrFont.Dispose();
-                upShiftChrFont = new Font("Helvetica", fontSize, FontStyle.Regular);
-                dateStringSize = canvas.MeasureString(dateString, upShiftChrFont);
+                dateFont.Dispose();
+                dateFont = new Font("Helvetica", fontSize, FontStyle.Regular);
+                dateStringSize = canvas.MeasureString(dateString, dateFont);
             }
 
             // The date is inset 2 px from the area's bottom-right corner.
             int dateOffset = 2;
             Point destPoint = new Point(signatureArea.Area.Right - ((int)dateStringSize.Width + dateOffset),
                                          signatureArea.Area.Bottom - ((int)dateStringSize.Height + dateOffset));
-            canvas.DrawString(dateString, upShiftChrFont, Brushes.Black, destPoint);
-            upShiftChrFont.Dispose();
+            canvas.DrawString(dateString, dateFont, Brushes.Black, destPoint);
+            dateFont.Dispose();
         }
 
 

@@ -94,7 +94,7 @@ namespace selbeVio.eSign
         /// <returns>A Dictionary of startup arguments and values</returns>
         public static Dictionary<string, string> GetStartupOptions(NameValueCollection startupArguments)
         {
-            var signer = "";
+            var lowerKey = "";
             var startupOptions = new Dictionary<string, string>();
 
             foreach (string key in startupArguments.AllKeys)
@@ -103,9 +103,9 @@ namespace selbeVio.eSign
                 {
                     // Keys are matched case-insensitively. Signer, attribute and open are left to
                     // their own parsers.
-                    signer = key.ToLower();
+                    lowerKey = key.ToLower();
                     //signer and attribute will be processed differently
-                    if (signer != "signer" && signer != "attribute" && signer != "open")
+                    if (lowerKey != "signer" && lowerKey != "attribute" && lowerKey != "open")
                     {
                         foreach (string val in startupArguments.GetValues(key))
                         {

@@ -139,14 +139,14 @@ namespace selbeVio.eSign
             // raised by that binding are ignored and the handlers are then called once by hand.
             if (!_combosBinding && FormGroupComboBox.SelectedItem != null)
             {
-                var formSet = ((FormSetGroupModel)FormGroupComboBox.SelectedItem).formSets;
+                var formSets = ((FormSetGroupModel)FormGroupComboBox.SelectedItem).formSets;
 
                 _combosBinding = true;
-                FormSetComboBox.DataSource = formSet;
+                FormSetComboBox.DataSource = formSets;
                 FormSetComboBox.DisplayMember = "name";
                 FormSetComboBox.ValueMember = "id";
                 //Bind last selected formset for this group
-                var lastFormSet = formSet.FirstOrDefault(fs => fs.id == Settings.Default.LastFormSet);
+                var lastFormSet = formSets.FirstOrDefault(fs => fs.id == Settings.Default.LastFormSet);
                 if (lastFormSet != null)
                 {
                     FormSetComboBox.SelectedItem = lastFormSet;
