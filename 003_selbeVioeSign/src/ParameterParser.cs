@@ -36,7 +36,7 @@ namespace selbeVio.eSign
 
             // Per-argument logging happens only when QA level is 0 or higher, and Primary and
             // Secondary attribute values are masked.
-            if ((int)EsignEnvironment.QALevel > -1)
+            if (EsignEnvironment.QALevel > EsignEnvironment.QAMode.Disabled)
             {
                 for (int counter = 0; counter <= args.Count - 1; counter++)
                 {
