@@ -516,10 +516,10 @@ namespace selbeVio.eSign
             {
                 // The picture box gets its own copy because the caller disposes the original when
                 // its using block ends.
-                var b = (Bitmap) signatureImage.Clone();
+                var imageCopy = (Bitmap) signatureImage.Clone();
                 signaturePictureBox.Visible = true;
                 signaturePictureBox.BringToFront();
-                signaturePictureBox.Image = b;
+                signaturePictureBox.Image = imageCopy;
                 signaturePictureBox.Show();
             }
             catch (Exception ex)
