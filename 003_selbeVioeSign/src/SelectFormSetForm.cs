@@ -56,8 +56,7 @@ namespace selbeVio.eSign
                     // An unknown id or name from the request ends up in the catch below, and a
                     // name that matches nothing returns null; both fall through to automatic
                     // recognition.
-                    var formSet = await GetFormSetByIdOrName(EsignEnvironment.QueryStringParams["formset"]);
-                    SelectedFormSet = formSet;
+                    SelectedFormSet = await GetFormSetByIdOrName(EsignEnvironment.QueryStringParams["formset"]);
                 }
                 // Reached when there is no "formset" parameter, or it gave no form set.
                 if (SelectedFormSet == null)
@@ -66,8 +65,7 @@ namespace selbeVio.eSign
                     var formSetId = await RecognizeFormSet(_formsRecognition, _packageStream);
                     if (formSetId > 0)
                     {
-                        var formSet = await GetFormSetById(formSetId);
-                        SelectedFormSet = formSet;
+                        SelectedFormSet = await GetFormSetById(formSetId);
                     }
                 }
             }
@@ -141,14 +139,14 @@ namespace selbeVio.eSign
             // raised by that binding are ignored and the handlers are then called once by hand.
             if (!_combosBinding && FormGroupComboBox.SelectedItem != null)
             {
-                var formSet = ((FormSetGroupModel)FormGroupComboBox.SelectedItem).formSets;
+                var formSets = ((FormSetGroupModel)FormGroupComboBox.SelectedItem).formSets;
 
                 _combosBinding = true;
-                FormSetComboBox.DataSource = formSet;
+                FormSetComboBox.DataSource = formSets;
                 FormSetComboBox.DisplayMember = "name";
                 FormSetComboBox.ValueMember = "id";
                 //Bind last selected formset for this group
-                var lastFormSet = formSet.FirstOrDefault(fs => fs.id == Settings.Default.LastFormSet);
+                var lastFormSet = formSets.FirstOrDefault(fs => fs.id == Settings.Default.LastFormSet);
                 if (lastFormSet != null)
                 {
                     FormSetComboBox.SelectedItem = lastFormSet;

@@ -289,7 +289,7 @@ namespace selbeVio.eSign
 
         void ShowSelectSignatureDevice()
         {
-            DialogResult tdr;
+            DialogResult selectResult;
 
             // The user wants to switch the signature system.
             SelectSignatureDevice SelectSigDev = new SelectSignatureDevice(
@@ -305,9 +305,9 @@ namespace selbeVio.eSign
             // configured system is restarted even when the user backs out.
             do
             {
-                tdr = SelectSigDev.ShowDialog(MainForm.Default);
+                selectResult = SelectSigDev.ShowDialog(MainForm.Default);
 
-                if (tdr != DialogResult.OK)
+                if (selectResult != DialogResult.OK)
                 {
                     // Bring the configured signature system back up.
                     InitializeSignatureSystem();
@@ -471,13 +471,12 @@ namespace selbeVio.eSign
 
                 SignatureData = AcquisitionControl1.SignatureData;
 
-                // An image is only built on a tablet PC with non-empty data. The cast requires
-                // ActiveArea to be a FormArea, or it throws.
+                // An image is only built on a tablet PC with non-empty data.
                 if ((SignatureData.Length > 0) && AcquisitionControl1.IsTabletPC)
                 {
                     using(var signatureImage = SignatureBitmap(
                             new Rectangle(new Point(0, 0), signaturePictureBox.Size),
-                            ((FormArea) ActiveArea).Area.Width))
+                            ActiveArea.Area.Width))
                         {
                             // White becomes transparent so the stored signature bytes overlay the
                             // page without a white box.
@@ -517,10 +516,10 @@ namespace selbeVio.eSign
             {
                 // The picture box gets its own copy because the caller disposes the original when
                 // its using block ends.
-                var b = (Bitmap) signatureImage.Clone();
+                var imageCopy = (Bitmap) signatureImage.Clone();
                 signaturePictureBox.Visible = true;
                 signaturePictureBox.BringToFront();
-                signaturePictureBox.Image = b;
+                signaturePictureBox.Image = imageCopy;
                 signaturePictureBox.Show();
             }
             catch (Exception ex)
