@@ -322,7 +322,7 @@ namespace eSignPrinterInstaller
 			FileJanitor.CleanUpFiles(logfilePath, "log", 7, false);
 			// Every lifecycle step calls this method, so each step gets a new LogFile object at
 			// debug level.
-			mLog = new LogFile(logfilePath, (int)LogLevel.LOG_DEBUG, true);
+			mLog = new LogFile(logfilePath, LogLevel.LOG_DEBUG, true);
 		} // end SetupLogging...
 	}
 }
