@@ -39,14 +39,14 @@ namespace selbeVio.Common.Utilities
                 case StringUnit.Inch:
                     // 1 / 25.4 inches per millimetre. For example, 216 mm becomes about 8.50
                     // inches.
-                    width = Convert.ToSingle(Convert.ToSingle(width * 0.0393700787));
-                    height = Convert.ToSingle(Convert.ToSingle(height * 0.0393700787));
+                    width = Convert.ToSingle(width * 0.0393700787);
+                    height = Convert.ToSingle(height * 0.0393700787);
                     break;
                 case StringUnit.Pixel:
                     // 96 pixels per inch / 25.4 mm per inch. For example, 216 mm becomes about
                     // 816.4 pixels.
-                    width = Convert.ToSingle(Convert.ToSingle(width * 3.779527559));
-                    height = Convert.ToSingle(Convert.ToSingle(height * 3.779527559));
+                    width = Convert.ToSingle(width * 3.779527559);
+                    height = Convert.ToSingle(height * 3.779527559);
                     break;
                 case StringUnit.Document:
                     break;
@@ -57,7 +57,7 @@ namespace selbeVio.Common.Utilities
             }
 
 
-            return new RectangleF(origin.X, origin.Y, width, height); ;//left, top, (right - left), (bottom - top)]
+            return new RectangleF(origin.X, origin.Y, width, height); //left, top, (right - left), (bottom - top)]
 
         }
         /// <summary>
