@@ -51,7 +51,7 @@ namespace selbeVio.eSign.Launcher
 
             // Falls back to the first entry when no name was saved or it is no longer offered, so
             // the list must hold at least one application.
-            if (string.IsNullOrEmpty(Convert.ToString(Settings.Default.LastStartApplication)) || !ApplicationsComboBox.Items.Contains(Settings.Default.LastStartApplication))
+            if (string.IsNullOrEmpty(Settings.Default.LastStartApplication) || !ApplicationsComboBox.Items.Contains(Settings.Default.LastStartApplication))
                 ApplicationsComboBox.SelectedIndex = 0;
             else
                 ApplicationsComboBox.SelectedIndex = ApplicationsComboBox.Items.IndexOf(Settings.Default.LastStartApplication);
