@@ -22,13 +22,13 @@ namespace selbeVio.eSign.Launcher
         /// </summary>
         internal static void GetStartAppFromConfig(ref string applicationToStart, ref string argumentsToPass)
         {
-            Log.WriteEntry(2, "Enter GetStartAppFromConfig()");
+            Log.WriteEntry(LogType.LogDebug, "Enter GetStartAppFromConfig()");
             // GetLauncherSettingsNode may delete and recreate the file, or rewrite stale paths, as
             // a side effect of this read.
             XmlNodeList startAppNodes = GetStartApplicationNodeList(GetLauncherSettingsNode(new XmlDocument()));
             if (startAppNodes != null)
             {
-                Log.WriteEntry(3, $"Found {startAppNodes.Count} application(s) in the configuration file");
+                Log.WriteEntry(LogType.LogInfo, $"Found {startAppNodes.Count} application(s) in the configuration file");
                 // One entry is used directly; two or more make the user choose; zero leaves the
                 // inputs as they are.
                 if (startAppNodes.Count == 1)
@@ -51,9 +51,9 @@ namespace selbeVio.eSign.Launcher
                 }
             }
 
-            Log.WriteEntry(3, $"Start info file name is {applicationToStart}");
-            Log.WriteEntry(3, $"Start info arguments are {argumentsToPass}");
-            Log.WriteEntry(2, "Exit GetStartAppFromConfig()");
+            Log.WriteEntry(LogType.LogInfo, $"Start info file name is {applicationToStart}");
+            Log.WriteEntry(LogType.LogInfo, $"Start info arguments are {argumentsToPass}");
+            Log.WriteEntry(LogType.LogDebug, "Exit GetStartAppFromConfig()");
         }
 
         /// <summary>
@@ -65,12 +65,12 @@ namespace selbeVio.eSign.Launcher
         {
             var retval = Program.ExitCode.None;
 
-            Log.WriteEntry(2, "Enter AddStartAppToConfig()");
-            Log.WriteEntry(3, $"Application path={appPath}, arguments={appArgs}, display name={displayName}");
+            Log.WriteEntry(LogType.LogDebug, "Enter AddStartAppToConfig()");
+            Log.WriteEntry(LogType.LogInfo, $"Application path={appPath}, arguments={appArgs}, display name={displayName}");
 
             if (string.IsNullOrEmpty(appPath))
             {
-                Log.WriteEntry(3, "Application path is required");
+                Log.WriteEntry(LogType.LogInfo, "Application path is required");
                 retval = Program.ExitCode.ExitUnableToSaveConfig;
             }
             else
@@ -120,14 +120,14 @@ namespace selbeVio.eSign.Launcher
 
                     try
                     {
-                        Log.WriteEntry(3, "Saving configuration file...");
+                        Log.WriteEntry(LogType.LogInfo, "Saving configuration file...");
                         configXmlDocument.Save(AppConfigPath);
-                        Log.WriteEntry(3, "Save complete");
+                        Log.WriteEntry(LogType.LogInfo, "Save complete");
                         retval = Program.ExitCode.ExitNoError;
                     }
                     catch (Exception ex)
                     {
-                        Log.WriteEntry(1, $"Exception in GetStartAppFromConfig(): {ex}");
+                        Log.WriteEntry(LogType.LogAlways, $"Exception in GetStartAppFromConfig(): {ex}");
                         retval = Program.ExitCode.ExitUnableToSaveConfig;
                     }
                 }
@@ -137,8 +137,8 @@ namespace selbeVio.eSign.Launcher
                 }
             }
 
-            Log.WriteEntry(3, $"Exit code is {retval}");
-            Log.WriteEntry(2, "Exit AddStartAppToConfig()");
+            Log.WriteEntry(LogType.LogInfo, $"Exit code is {retval}");
+            Log.WriteEntry(LogType.LogDebug, "Exit AddStartAppToConfig()");
             return retval;
         }
 
@@ -150,8 +150,8 @@ namespace selbeVio.eSign.Launcher
         {
             var retval = Program.ExitCode.None;
 
-            Log.WriteEntry(2, "Enter RemoveStartAppFromConfig()");
-            Log.WriteEntry(3, $"Application path is {appPath}");
+            Log.WriteEntry(LogType.LogDebug, "Enter RemoveStartAppFromConfig()");
+            Log.WriteEntry(LogType.LogInfo, $"Application path is {appPath}");
             var configXmlDocument = new XmlDocument();
             // This first lookup only checks, or repairs, the file; the document is then loaded
             // again below so the removal works on a fresh copy.
@@ -174,14 +174,14 @@ namespace selbeVio.eSign.Launcher
 
                         try
                         {
-                            Log.WriteEntry(3, "Saving configuration file...");
+                            Log.WriteEntry(LogType.LogInfo, "Saving configuration file...");
                             configXmlDocument.Save(AppConfigPath);
-                            Log.WriteEntry(3, "Save complete");
+                            Log.WriteEntry(LogType.LogInfo, "Save complete");
                             retval = Program.ExitCode.ExitNoError;
                         }
                         catch (Exception ex)
                         {
-                            Log.WriteEntry(1, $"Exception in GetStartAppFromConfig(): {ex}");
+                            Log.WriteEntry(LogType.LogAlways, $"Exception in GetStartAppFromConfig(): {ex}");
                             retval = Program.ExitCode.ExitUnableToSaveConfig;
                         }
 
@@ -195,12 +195,12 @@ namespace selbeVio.eSign.Launcher
             }
             else
             {
-                Log.WriteEntry(3, "Configuration file not found");
+                Log.WriteEntry(LogType.LogInfo, "Configuration file not found");
                 retval = Program.ExitCode.ExitUnableToSaveConfig;
             }
 
-            Log.WriteEntry(3, $"Exit code is {retval}");
-            Log.WriteEntry(2, "Exit RemoveStartAppFromConfig()");
+            Log.WriteEntry(LogType.LogInfo, $"Exit code is {retval}");
+            Log.WriteEntry(LogType.LogDebug, "Exit RemoveStartAppFromConfig()");
             return retval;
         }
 
@@ -213,7 +213,7 @@ namespace selbeVio.eSign.Launcher
         {
             var retval = true;
 
-            Log.WriteEntry(2, "Enter CopyAppConfigFile()");
+            Log.WriteEntry(LogType.LogDebug, "Enter CopyAppConfigFile()");
 
             if (SharedTools.CreateDirectory(System.IO.Path.GetDirectoryName(AppConfigPath)) == true)
             {
@@ -223,7 +223,7 @@ namespace selbeVio.eSign.Launcher
                     {
                         using (var configFile = new StreamWriter(AppConfigPath, false))
                         {
-                            Log.WriteEntry(3, $"Copying configuration file to {AppConfigPath}");
+                            Log.WriteEntry(LogType.LogInfo, $"Copying configuration file to {AppConfigPath}");
                             configFile.Write(Properties.Resources.selbeVio_Launcher_exe);
                             configFile.Close();
                         }
@@ -242,18 +242,18 @@ namespace selbeVio.eSign.Launcher
                     }
                     catch (Exception ex)
                     {
-                        Log.WriteEntry(1, $"Exception creating configuration file at {AppConfigPath}: {ex}");
+                        Log.WriteEntry(LogType.LogAlways, $"Exception creating configuration file at {AppConfigPath}: {ex}");
                         retval = false;
                     }
                 }
                 else
                 {
-                    Log.WriteEntry(3, "Configuration file already exists");
+                    Log.WriteEntry(LogType.LogInfo, "Configuration file already exists");
                     SharedTools.ClearReadOnlyFlag(AppConfigPath);
                 }
             }
 
-            Log.WriteEntry(2, "Exit CopyAppConfigFile()");
+            Log.WriteEntry(LogType.LogDebug, "Exit CopyAppConfigFile()");
             return retval;
         }
 
@@ -320,19 +320,19 @@ namespace selbeVio.eSign.Launcher
 
                         if (string.IsNullOrEmpty(appPath) || System.IO.File.Exists(appPath) == false || appPath.Equals(invalidPath, StringComparison.InvariantCultureIgnoreCase))
                         {
-                            Log.WriteEntry(3, "Updating invalid eSign start menu path...");
+                            Log.WriteEntry(LogType.LogInfo, "Updating invalid eSign start menu path...");
                             node.Attributes["path"].Value = ClientEnvironment.GetStartMenuPath(ClientEnvironment.ClientApplication.eSignClient);
 
                             try
                             {
-                                Log.WriteEntry(3, "Saving configuration file...");
+                                Log.WriteEntry(LogType.LogInfo, "Saving configuration file...");
                                 // Saves after each repaired entry, so a failure partway still
                                 // keeps the earlier repairs.
                                 configXmlDocument.Save(AppConfigPath);
                             }
                             catch (Exception ex)
                             {
-                                Log.WriteEntry(1, "Exception saving configuration file: " + ex.Message);
+                                Log.WriteEntry(LogType.LogAlways, "Exception saving configuration file: " + ex.Message);
                             }
                         }
                     }

@@ -29,7 +29,7 @@ namespace selbeVio.eSign.Launcher
             }
             catch (Exception ex)
             {
-                mLogger.Write(3, $"Exception moving old log files: {ex.Message}");
+                mLogger.Write(LogType.LogInfo, $"Exception moving old log files: {ex.Message}");
             }
         }
 
@@ -55,7 +55,7 @@ namespace selbeVio.eSign.Launcher
             exceptionMessage.Append("Exception: ");
             exceptionMessage.Append(Environment.NewLine);
             exceptionMessage.Append(ex.ToString());
-            mLogger.Write(1, exceptionMessage.ToString());
+            mLogger.Write(LogType.LogAlways, exceptionMessage.ToString());
         }
     }
 }

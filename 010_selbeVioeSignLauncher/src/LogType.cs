@@ -1,7 +1,7 @@
 namespace selbeVio.eSign.Launcher
 {
     /// <summary>
-    /// The levels LauncherInstaller writes at, as the int levels Log.WriteEntry takes: always
+    /// The levels the launcher writes at, as the int levels Log.WriteEntry takes: always
     /// written, method entry and exit, and details.
     /// </summary>
     public static class LogType

@@ -13,10 +13,10 @@ namespace selbeVio.eSign.Launcher
 
         public PrintMonitor(string printerName)
         {
-            Log.WriteEntry(2, "Enter PrintMonitor.New()");
-            Log.WriteEntry(3, $"Printer name is {printerName}");
+            Log.WriteEntry(LogType.LogDebug, "Enter PrintMonitor.New()");
+            Log.WriteEntry(LogType.LogInfo, $"Printer name is {printerName}");
             mPrinterName = printerName;
-            Log.WriteEntry(2, "Exit PrintMonitor.New()");
+            Log.WriteEntry(LogType.LogDebug, "Exit PrintMonitor.New()");
         }
 
         public bool OpenPrinter()
@@ -24,14 +24,14 @@ namespace selbeVio.eSign.Launcher
             bool result = default;
             PRINTER_DEFAULTS printerDefaults = default;
 
-            Log.WriteEntry(2, "Enter PrintMonitor.OpenPrinter()");
+            Log.WriteEntry(LogType.LogDebug, "Enter PrintMonitor.OpenPrinter()");
 
             if (string.IsNullOrEmpty(mPrinterName) == false && mPrinterPtr == IntPtr.Zero)
             {
                 printerDefaults = new PRINTER_DEFAULTS();
                 // Access value used for the OpenPrinter call.
                 printerDefaults.DesiredAccess = 8;
-                Log.WriteEntry(3, "Opening printer...");
+                Log.WriteEntry(LogType.LogInfo, "Opening printer...");
                 SpoolerApi.OpenPrinter(mPrinterName, ref mPrinterPtr, printerDefaults);
             }
 
@@ -47,33 +47,33 @@ namespace selbeVio.eSign.Launcher
                 result = true;
             }
 
-            Log.WriteEntry(3, $"Is printer open {result.ToString()}");
-            Log.WriteEntry(2, "Exit PrintMonitor.OpenPrinter()");
+            Log.WriteEntry(LogType.LogInfo, $"Is printer open {result.ToString()}");
+            Log.WriteEntry(LogType.LogDebug, "Exit PrintMonitor.OpenPrinter()");
             return result;
         }
 
         public void ClosePrinter()
         {
-            Log.WriteEntry(2, "Enter PrintMonitor.ClosePrinter()");
+            Log.WriteEntry(LogType.LogDebug, "Enter PrintMonitor.ClosePrinter()");
 
             if (mPrinterPtr != IntPtr.Zero)
             {
                 if (SpoolerApi.ClosePrinter(mPrinterPtr.ToInt32()))
                 {
                     mPrinterPtr = IntPtr.Zero;
-                    Log.WriteEntry(3, "Printer closed");
+                    Log.WriteEntry(LogType.LogInfo, "Printer closed");
                 }
                 else
                 {
-                    Log.WriteEntry(3, "Printer close failed");
+                    Log.WriteEntry(LogType.LogInfo, "Printer close failed");
                 }
             }
             else
             {
-                Log.WriteEntry(3, "Printer is already closed");
+                Log.WriteEntry(LogType.LogInfo, "Printer is already closed");
             }
 
-            Log.WriteEntry(2, "Exit PrintMonitor.ClosePrinter()");
+            Log.WriteEntry(LogType.LogDebug, "Exit PrintMonitor.ClosePrinter()");
         }
 
         /// <summary>
@@ -88,19 +88,19 @@ namespace selbeVio.eSign.Launcher
             int bytesNeeded = default;
             IntPtr printerInfoPtr = default;
 
-            Log.WriteEntry(2, "Enter PrintMonitor.GetPrinterInfo()");
+            Log.WriteEntry(LogType.LogDebug, "Enter PrintMonitor.GetPrinterInfo()");
 
             if (OpenPrinter())
             {
                 call = Convert.ToInt64(SpoolerApi.GetPrinter(mPrinterPtr, 2, new IntPtr((void*)0), 0, ref bytesNeeded));
-                Log.WriteEntry(3, $"First call to GetPrinter returned {call.ToString()}");
+                Log.WriteEntry(LogType.LogInfo, $"First call to GetPrinter returned {call.ToString()}");
 
                 if (Information.Err().LastDllError == 122)
                 {
                     printerInfoPtr = Marshal.AllocHGlobal(bytesNeeded);
-                    Log.WriteEntry(3, $"Bytes needed {bytesNeeded}");
+                    Log.WriteEntry(LogType.LogInfo, $"Bytes needed {bytesNeeded}");
                     call = Convert.ToInt64(SpoolerApi.GetPrinter(mPrinterPtr, 2, printerInfoPtr, bytesNeeded, ref bytesNeeded));
-                    Log.WriteEntry(3, $"Second call to GetPrinter returned {call.ToString()}");
+                    Log.WriteEntry(LogType.LogInfo, $"Second call to GetPrinter returned {call.ToString()}");
 
                     if (call != 0)
                     {
@@ -112,8 +112,8 @@ namespace selbeVio.eSign.Launcher
                 }
             }
 
-            Log.WriteEntry(3, $"Got printer info {result.ToString()}");
-            Log.WriteEntry(2, "Exit PrintMonitor.GetPrinterInfo()");
+            Log.WriteEntry(LogType.LogInfo, $"Got printer info {result.ToString()}");
+            Log.WriteEntry(LogType.LogDebug, "Exit PrintMonitor.GetPrinterInfo()");
             return result;
         }
 

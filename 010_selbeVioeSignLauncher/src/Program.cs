@@ -41,8 +41,8 @@ namespace selbeVio.eSign.Launcher
                 if (isFirstInstance == true)
                 {
                     Log.Initialize();
-                    Log.WriteEntry(1, Environment.NewLine);
-                    Log.WriteEntry(1, $"Starting: selbeVio.eSign.Launcher; version: {Assembly.GetExecutingAssembly().GetName().Version.ToString()}");
+                    Log.WriteEntry(LogType.LogAlways, Environment.NewLine);
+                    Log.WriteEntry(LogType.LogAlways, $"Starting: selbeVio.eSign.Launcher; version: {Assembly.GetExecutingAssembly().GetName().Version.ToString()}");
                     ConfigReader.CopyAppConfigFile();
                     retval = RunFirstInstance(args);
                     // Released explicitly because this thread acquired ownership when it created
@@ -52,7 +52,7 @@ namespace selbeVio.eSign.Launcher
                 else
                 {
                     Log.Initialize();
-                    Log.WriteEntry(1, "An application instance is already running");
+                    Log.WriteEntry(LogType.LogAlways, "An application instance is already running");
                     retval = ExitCode.ExitSecondInstance;
                 }
             }
@@ -64,7 +64,7 @@ namespace selbeVio.eSign.Launcher
         {
             ExitCode retval = ExitCode.None;
 
-            Log.WriteEntry(2, "Enter RunFirstInstance()");
+            Log.WriteEntry(LogType.LogDebug, "Enter RunFirstInstance()");
 
             if (args.Length > 0)
             {
@@ -76,7 +76,7 @@ namespace selbeVio.eSign.Launcher
                     var values = startupArgs.GetValues(key);
 
                     for (int i = 0, loopTo = values.Length - 1; i <= loopTo; i++)
-                        Log.WriteEntry(3, $"startup key={key}, value={values[i]}");
+                        Log.WriteEntry(LogType.LogInfo, $"startup key={key}, value={values[i]}");
                 }
 
                 // The management commands AddStartApp and RemoveStartApp take precedence and never
@@ -100,7 +100,7 @@ namespace selbeVio.eSign.Launcher
                         // otherwise the original path is passed on.
                         for (int i = 1; i < 100; i++)
                         {
-                            Log.WriteEntry(3, $"Waiting for printer iteration {i}");
+                            Log.WriteEntry(LogType.LogInfo, $"Waiting for printer iteration {i}");
 
                             if (WaitForPrinter(outputFilePath))
                             {
@@ -133,8 +133,8 @@ namespace selbeVio.eSign.Launcher
                 }
             }
 
-            Log.WriteEntry(3, "Return code is " + retval);
-            Log.WriteEntry(2, "Exit RunFirstInstance()");
+            Log.WriteEntry(LogType.LogInfo, "Return code is " + retval);
+            Log.WriteEntry(LogType.LogDebug, "Exit RunFirstInstance()");
             return retval;
         }
 
@@ -145,7 +145,7 @@ namespace selbeVio.eSign.Launcher
             // value URL-encoded and joined by "&".
             var startInfoArgs = new StringBuilder("?");
 
-            Log.WriteEntry(2, "Enter LaunchStartApp()");
+            Log.WriteEntry(LogType.LogDebug, "Enter LaunchStartApp()");
 
             foreach (var key in startupArgs.AllKeys)
             {
@@ -177,7 +177,7 @@ namespace selbeVio.eSign.Launcher
 
             if (string.IsNullOrEmpty(startFile))
             {
-                Log.WriteEntry(3, $"Launching eSign from the start menu by default");
+                Log.WriteEntry(LogType.LogInfo, $"Launching eSign from the start menu by default");
                 startFile = ClientEnvironment.GetStartMenuPath(ClientEnvironment.ClientApplication.eSignClient);
             }
 
@@ -189,10 +189,10 @@ namespace selbeVio.eSign.Launcher
                 startArgs = string.Empty;
             }
 
-            Log.WriteEntry(3, "Start file name is " + startFile);
-            Log.WriteEntry(3, "Start arguments are " + startArgs);
+            Log.WriteEntry(LogType.LogInfo, "Start file name is " + startFile);
+            Log.WriteEntry(LogType.LogInfo, "Start arguments are " + startArgs);
             Process.Start(startFile, startArgs);
-            Log.WriteEntry(2, "Exit LaunchStartApp()");
+            Log.WriteEntry(LogType.LogDebug, "Exit LaunchStartApp()");
         }
 
         private static bool WaitForPrinter()
@@ -201,15 +201,15 @@ namespace selbeVio.eSign.Launcher
             int unchangedWaitCount = 0;
             DateTime begin = DateTime.Now;
 
-            Log.WriteEntry(2, "Enter WaitForPrinter()");
-            Log.WriteEntry(3, $"Max wait seconds is {MaxWaitSeconds}");
+            Log.WriteEntry(LogType.LogDebug, "Enter WaitForPrinter()");
+            Log.WriteEntry(LogType.LogInfo, $"Max wait seconds is {MaxWaitSeconds}");
 
             using (var printMonitor = new PrintMonitor(Properties.Settings.Default.PrinterName))
             {
                 while (DateTime.Now.Subtract(begin).TotalSeconds < MaxWaitSeconds)
                 {
                     int queueJobCount = printMonitor.QueueCount;
-                    Log.WriteEntry(3, $"There are {queueJobCount} documents in the print queue");
+                    Log.WriteEntry(LogType.LogInfo, $"There are {queueJobCount} documents in the print queue");
 
                     if (queueJobCount < 1)
                         unchangedWaitCount++;
@@ -226,9 +226,9 @@ namespace selbeVio.eSign.Launcher
                 }
             }
 
-            Log.WriteEntry(3, "Waited " + DateTime.Now.Subtract(begin).TotalSeconds + " seconds");
-            Log.WriteEntry(3, $"Done printing is {printDone}");
-            Log.WriteEntry(2, "Exit WaitForPrinter()");
+            Log.WriteEntry(LogType.LogInfo, "Waited " + DateTime.Now.Subtract(begin).TotalSeconds + " seconds");
+            Log.WriteEntry(LogType.LogInfo, $"Done printing is {printDone}");
+            Log.WriteEntry(LogType.LogDebug, "Exit WaitForPrinter()");
             return printDone;
         }
 
@@ -248,10 +248,10 @@ namespace selbeVio.eSign.Launcher
             // change.
             DateTime lastWriteTime = default;
 
-            Log.WriteEntry(2, "Enter WaitForPrinter()");
-            Log.WriteEntry(3, "Waiting for " + outputFilePath);
-            Log.WriteEntry(3, $"Max wait seconds is {maxWaitSeconds}");
-            Log.WriteEntry(3, $"Wait for changed timeout seconds is {checkPrinterSeconds}");
+            Log.WriteEntry(LogType.LogDebug, "Enter WaitForPrinter()");
+            Log.WriteEntry(LogType.LogInfo, "Waiting for " + outputFilePath);
+            Log.WriteEntry(LogType.LogInfo, $"Max wait seconds is {maxWaitSeconds}");
+            Log.WriteEntry(LogType.LogInfo, $"Wait for changed timeout seconds is {checkPrinterSeconds}");
 
             while (DateTime.Now.Subtract(begin).TotalSeconds < maxWaitSeconds)
             {
@@ -259,8 +259,8 @@ namespace selbeVio.eSign.Launcher
                 // two unchanged checks end the wait.
                 var outputInfo = new FileInfo(outputFilePath);
                 DateTime currentWriteTime = outputInfo.LastWriteTime;
-                Log.WriteEntry(3, $"File length: {(outputInfo.Exists ? outputInfo.Length : 0)}");
-                Log.WriteEntry(3, "LastWriteTime: " + currentWriteTime.ToString("yyyy'-'MM'-'dd' 'HH':'mm':'ss.fffffff"));
+                Log.WriteEntry(LogType.LogInfo, $"File length: {(outputInfo.Exists ? outputInfo.Length : 0)}");
+                Log.WriteEntry(LogType.LogInfo, "LastWriteTime: " + currentWriteTime.ToString("yyyy'-'MM'-'dd' 'HH':'mm':'ss.fffffff"));
 
                 if (currentWriteTime != lastWriteTime)
                 {
@@ -281,9 +281,9 @@ namespace selbeVio.eSign.Launcher
                 Thread.Sleep(checkPrinterSeconds * 1000);
             }
 
-            Log.WriteEntry(3, $"Waited {DateTime.Now.Subtract(begin).TotalSeconds} seconds");
-            Log.WriteEntry(3, $"Done printing is {printDone}");
-            Log.WriteEntry(2, "Exit WaitForPrinter()");
+            Log.WriteEntry(LogType.LogInfo, $"Waited {DateTime.Now.Subtract(begin).TotalSeconds} seconds");
+            Log.WriteEntry(LogType.LogInfo, $"Done printing is {printDone}");
+            Log.WriteEntry(LogType.LogDebug, "Exit WaitForPrinter()");
             return printDone;
         }
     }

@@ -23,8 +23,8 @@ namespace selbeVio.eSign.Launcher
             // Matches a percent sign, at least two name characters and one or more closing percent
             // signs, so a one-letter name such as %A% is left as is.
             Regex wildcardPattern = new Regex(@"\%[^\%]\w+\%+", RegexOptions.Singleline);
-            Log.WriteEntry(2, "Enter ConvertWildcard()");
-            Log.WriteEntry(3, "Input value is " + value);
+            Log.WriteEntry(LogType.LogDebug, "Enter ConvertWildcard()");
+            Log.WriteEntry(LogType.LogInfo, "Input value is " + value);
 
             // A null or empty input is returned unchanged.
             if (!string.IsNullOrEmpty(value))
@@ -41,8 +41,8 @@ namespace selbeVio.eSign.Launcher
                     returnValue = returnValue.Replace(envVar, Environment.GetEnvironmentVariable(envName));
                 }
             }
-            Log.WriteEntry(3, string.Format("Converted value is {0}", returnValue));
-            Log.WriteEntry(2, "Exit ConvertWildcard()");
+            Log.WriteEntry(LogType.LogInfo, string.Format("Converted value is {0}", returnValue));
+            Log.WriteEntry(LogType.LogDebug, "Exit ConvertWildcard()");
             return returnValue;
         }
 
@@ -56,7 +56,7 @@ namespace selbeVio.eSign.Launcher
         {
             string uniqueName = string.Empty;
             int count = 1;
-            Log.WriteEntry(2, "Enter CreateUniqueFileName()");
+            Log.WriteEntry(LogType.LogDebug, "Enter CreateUniqueFileName()");
             // assign folderPath to uniqueName plus filename
             uniqueName = Path.Combine(folderPath, fileName);
             // Suffixes start at 1 and always go on the original base name: if "doc.pdf" and
@@ -66,8 +66,8 @@ namespace selbeVio.eSign.Launcher
                 uniqueName = Path.Combine(folderPath, Path.GetFileNameWithoutExtension(fileName) + "_" + count.ToString() + Path.GetExtension(fileName));
                 count += 1;
             }
-            Log.WriteEntry(3, string.Format("File name is {0}", uniqueName));
-            Log.WriteEntry(2, "Exit CreateUniqueFileName()");
+            Log.WriteEntry(LogType.LogInfo, string.Format("File name is {0}", uniqueName));
+            Log.WriteEntry(LogType.LogDebug, "Exit CreateUniqueFileName()");
             return uniqueName;
         }
 
@@ -78,27 +78,27 @@ namespace selbeVio.eSign.Launcher
         /// <returns>Does the directory exist</returns>
         internal static bool CreateDirectory(string dirPath)
         {
-            Log.WriteEntry(2, "Enter CreateDirectory()");
-            Log.WriteEntry(3, string.Format("Direcotry path is {0}", dirPath));
+            Log.WriteEntry(LogType.LogDebug, "Enter CreateDirectory()");
+            Log.WriteEntry(LogType.LogInfo, string.Format("Direcotry path is {0}", dirPath));
 
             if (!Directory.Exists(dirPath))
             {
                 try
                 {
-                    Log.WriteEntry(3, "Creating directory...");
+                    Log.WriteEntry(LogType.LogInfo, "Creating directory...");
                     Directory.CreateDirectory(dirPath);
-                    Log.WriteEntry(3, "Directory created");
+                    Log.WriteEntry(LogType.LogInfo, "Directory created");
                 }
                 catch (Exception)
                 {
-                    Log.WriteEntry(1, "Exception in CreateDirectory() " + dirPath);
+                    Log.WriteEntry(LogType.LogAlways, "Exception in CreateDirectory() " + dirPath);
                 }
             }
             else
             {
-                Log.WriteEntry(3, "Directory exists");
+                Log.WriteEntry(LogType.LogInfo, "Directory exists");
             }
-            Log.WriteEntry(2, "Exit CreateDirectory()");
+            Log.WriteEntry(LogType.LogDebug, "Exit CreateDirectory()");
             // Creation errors are only logged, so callers learn of a failure through this check
             // returning false.
             return Directory.Exists(dirPath);
@@ -128,7 +128,7 @@ namespace selbeVio.eSign.Launcher
         {
             // Stays empty when the file is missing or the rename fails.
             string newName = string.Empty;
-            Log.WriteEntry(2, "Enter RenameFile()");
+            Log.WriteEntry(LogType.LogDebug, "Enter RenameFile()");
             // Make sure the input file exists before attempting to retrieve the info that we need.
             if (File.Exists(filePath))
             {
@@ -140,7 +140,7 @@ namespace selbeVio.eSign.Launcher
                 try
                 {
                     File.Delete(filePath);
-                    Log.WriteEntry(3, "New file name is " + newName);
+                    Log.WriteEntry(LogType.LogInfo, "New file name is " + newName);
                 }
                 catch(Exception ex)
                 {
@@ -150,14 +150,14 @@ namespace selbeVio.eSign.Launcher
                     ClearReadOnlyFlag(newName);
                     File.Delete(newName);
                     newName = string.Empty;
-                    Log.WriteEntry(3, "Rename failed: " + ex.Message);
+                    Log.WriteEntry(LogType.LogInfo, "Rename failed: " + ex.Message);
                 }
             }
             else
             {
-                Log.WriteEntry(3, "File not found");
+                Log.WriteEntry(LogType.LogInfo, "File not found");
             }
-            Log.WriteEntry(2, "Exit RenameFile()");
+            Log.WriteEntry(LogType.LogDebug, "Exit RenameFile()");
             return newName;
         }
 
