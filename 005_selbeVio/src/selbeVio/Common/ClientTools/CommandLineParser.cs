@@ -39,7 +39,7 @@ namespace selbeVio.Common.ClientTools
                 // Quotes are stripped before the parked escaped quotes are restored, so an escaped
                 // quote is never taken as a delimiter.
                 argSplit[i] = RemoveMatchingQuotes(argSplit[i]);
-                argSplit[i] = Convert.ToString(argSplit[i].Replace("\r", "\""));
+                argSplit[i] = argSplit[i].Replace("\r", "\"");
             }
 
             return argSplit;
@@ -88,7 +88,7 @@ namespace selbeVio.Common.ClientTools
                 if (IsAnOptionString(args[i]))
                 {
                     // The leading / or - is dropped, so /x and -x give the same name.
-                    argumentName = Convert.ToString(args[i].Substring(1));
+                    argumentName = args[i].Substring(1);
                     i++;
                     argumentList = new StringCollection();
 
@@ -104,7 +104,7 @@ namespace selbeVio.Common.ClientTools
                         while (i < args.Length)
                         {
                             if (IsAnOptionString(args[i])) break;
-                            argumentList.Add(Convert.ToString(args[i].Trim(new char[] { '\"' })));
+                            argumentList.Add(args[i].Trim(new char[] { '\"' }));
                             i++;
                         }
                     }

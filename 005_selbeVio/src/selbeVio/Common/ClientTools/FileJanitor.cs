@@ -89,9 +89,9 @@ namespace selbeVio.Common.ClientTools
             {
                 foreach (FileSystemInfo logFileInfo in logDir.GetFileSystemInfos($"*.{aFileExtention}"))
                 {
-                    DateTime logDate = Convert.ToDateTime(logFileInfo.LastWriteTime > logFileInfo.CreationTime
+                    DateTime logDate = logFileInfo.LastWriteTime > logFileInfo.CreationTime
                         ? logFileInfo.LastWriteTime
-                        : logFileInfo.CreationTime);
+                        : logFileInfo.CreationTime;
 
                     // With 120 days, a file last written on day 0 is deleted from day 121 onward.
                     // The times are compared by date only.

@@ -207,7 +207,7 @@ namespace selbeVio.Common.ClientTools
         public static WtsSessionInfo GetSessionInfo()
         {
             WtsSessionInfo retVal = new WtsSessionInfo();
-            int currentPid = Convert.ToInt32(GetCurrentProcessId());
+            int currentPid = GetCurrentProcessId();
             Int32 sessionId = 0;
             IntPtr serverHandle = IntPtr.Zero;
 
@@ -237,7 +237,7 @@ namespace selbeVio.Common.ClientTools
         public static String QuerySession(WTS_INFO_CLASS wtsInfoClass)
         {
             String retVal = String.Empty;
-            Int32 pid = Convert.ToInt32(GetCurrentProcessId());
+            Int32 pid = GetCurrentProcessId();
             Int32 sessionId = 0;
             UInt32 retLen = 0;
             IntPtr serverHandle = IntPtr.Zero;
