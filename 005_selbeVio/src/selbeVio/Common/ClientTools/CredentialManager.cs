@@ -56,9 +56,9 @@ namespace selbeVio.Common.ClientTools
 
                 // Fails with CryptographicException when the user or first active MAC differs from
                 // when it was saved.
-                var encryptedBuffer = Unprotect(credential.Password, GetMacAddress());
+                var jsonSecuredCredential = Unprotect(credential.Password, GetMacAddress());
 
-                var identiCred = DeserializeData<SecuredCredential>(encryptedBuffer);
+                var identiCred = DeserializeData<SecuredCredential>(jsonSecuredCredential);
 
                 return new SelbevioCredential(credential.Username, identiCred.Password, credential.Target);
             }
