@@ -135,8 +135,7 @@ namespace selbeVio.Common.ClientTools
             using (var stream = new MemoryStream(Encoding.UTF8.GetBytes(json)))
             {
                 var ser = new DataContractJsonSerializer(typeof(T));
-                var data = (T)ser.ReadObject(stream);
-                return data;
+                return (T)ser.ReadObject(stream);
             }
         }
 
