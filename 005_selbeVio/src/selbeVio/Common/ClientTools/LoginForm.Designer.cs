@@ -23,8 +23,8 @@ namespace selbeVio.Common.ClientTools
             }
         }
 
-        //NOTE: The following procedure is required by the Windows C# Designer
-        //It can be modified using the Windows C# Designer.  
+        //NOTE: The following procedure is required by the Windows Form Designer
+        //It can be modified using the Windows Form Designer.  
         //Do not modify it using the code editor.
         [System.Diagnostics.DebuggerStepThrough()]
         private void InitializeComponent()
