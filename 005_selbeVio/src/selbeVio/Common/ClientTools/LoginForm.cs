@@ -263,7 +263,7 @@ namespace selbeVio.Common.ClientTools
         private async void ListenerCallback(IAsyncResult result)
         {
             var listener = (HttpListener)result.AsyncState;
-            var jsonResult = new SSOLoginArgs();
+            var loginResult = new SSOLoginArgs();
             try
             {
                 //Call EndGetContext to complete the asynchronous operation.
@@ -287,8 +287,8 @@ namespace selbeVio.Common.ClientTools
 
                 // Read the tokens from the Redirect URL and instantiate a new LoginResult object.
                 var providerResult = await _oidcClient.ProcessResponseAsync(body, _authorizeState);
-                jsonResult.IsError = providerResult.IsError;
-                jsonResult.ErrorMessage = providerResult.Error;
+                loginResult.IsError = providerResult.IsError;
+                loginResult.ErrorMessage = providerResult.Error;
 
                 if (!providerResult.IsError)
                 {
@@ -297,25 +297,25 @@ namespace selbeVio.Common.ClientTools
                     SSOLogonEventArgs args = new SSOLogonEventArgs();
                     args.SSOProviderResult = providerResult;
                     OnSSOLogin?.Invoke(this, args);
-                    jsonResult.IsError = args.AuthenticationIsError;
-                    jsonResult.ErrorMessage = args.AuthenticationErrorMessage;
+                    loginResult.IsError = args.AuthenticationIsError;
+                    loginResult.ErrorMessage = args.AuthenticationErrorMessage;
                 }
                 else
                 {
-                    jsonResult.IsError = true;
-                    jsonResult.ErrorMessage = "OpenID Connect Error Response: " + body;
+                    loginResult.IsError = true;
+                    loginResult.ErrorMessage = "OpenID Connect Error Response: " + body;
                     return;
                 }
             }
             catch (Exception e)
             {
-                jsonResult.IsError = true;
-                jsonResult.ErrorMessage = e.Message;
+                loginResult.IsError = true;
+                loginResult.ErrorMessage = e.Message;
             }
             finally
             {
                 listener.Close();
-                SSOLoginComplete(this, jsonResult);
+                SSOLoginComplete(this, loginResult);
             }
         }
 
