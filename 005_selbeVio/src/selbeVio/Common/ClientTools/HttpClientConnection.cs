@@ -238,9 +238,9 @@ namespace selbeVio.Common.ClientTools
             {
                 // Note that we don't want the base Handler SendAsync)) to recognize this as a logon attempt.
                 string json = JsonConvert.SerializeObject(body, new IsoDateTimeConverter() );
-                StringContent conent = new StringContent(json, System.Text.Encoding.UTF8, "application/json");
+                StringContent content = new StringContent(json, System.Text.Encoding.UTF8, "application/json");
 
-                credentialLoginMessage.Content = conent;
+                credentialLoginMessage.Content = content;
                 credentialLoginMessage.Headers.Add("Selbevio-Client", ClientConnectionScope.ApplicationContext);
 
                 using (HttpResponseMessage response = await base.SendAsync(credentialLoginMessage, cancellationToken))
