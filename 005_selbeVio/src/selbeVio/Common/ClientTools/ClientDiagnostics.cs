@@ -43,7 +43,7 @@ namespace selbeVio.Common.ClientTools
             // is not blocked.
             SendDiagnosticsCompleteEventArgs Result = await Task.Run(async () =>
             {
-                SendDiagnosticsCompleteEventArgs E = new SendDiagnosticsCompleteEventArgs();
+                SendDiagnosticsCompleteEventArgs eventArgs = new SendDiagnosticsCompleteEventArgs();
 
                 StringCollection LogFiles = this.GetLogFiles(LogDirectories);
                 Stopwatch Timer = new Stopwatch();
@@ -51,10 +51,10 @@ namespace selbeVio.Common.ClientTools
                 Timer.Start();
 
                 ClientLicensing Licensing = new ClientLicensing(_log);
-                E.BytesSent = await Licensing.SendDiagnosticsAsync(applicationId, clientId, LogFiles, client);
+                eventArgs.BytesSent = await Licensing.SendDiagnosticsAsync(applicationId, clientId, LogFiles, client);
 
                 Timer.Stop();
-                E.ElapsedTime = Timer.Elapsed;
+                eventArgs.ElapsedTime = Timer.Elapsed;
 
                 // Deleting runs even when the upload failed and BytesSent is 0, so those copies
                 // are gone and the next run makes fresh ones from the originals.
@@ -70,7 +70,7 @@ namespace selbeVio.Common.ClientTools
                     }
                 }
 
-                return E;
+                return eventArgs;
             });
 
             // Milliseconds is only the component, so it is used only below one second; 2.5 s logs
