@@ -99,14 +99,14 @@ namespace selbeVio.Common.ClientTools
             {
                 byte[] DiagnosticData = File.ReadAllBytes(ZipResult.Item1);
 
-                var m = new DiagnosticsModel
+                var diagnostics = new DiagnosticsModel
                 {
                     applicationId = applicationID,
                     clientId = clientID,
                     fileData = DiagnosticData
                 };
 
-                using (var response = await client.PostAsJsonAsync("/api/client/store-diagnostics", m).ConfigureAwait(false))
+                using (var response = await client.PostAsJsonAsync("/api/client/store-diagnostics", diagnostics).ConfigureAwait(false))
                 {
                     if (response.IsSuccessStatusCode)
                     {
