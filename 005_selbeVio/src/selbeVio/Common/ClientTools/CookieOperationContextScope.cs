@@ -446,9 +446,7 @@ namespace selbeVio.Common.ClientTools
                 }
             }
 
-            cookieHeader = cookieLogText.ToString();
-
-            return cookieHeader;
+            return cookieLogText.ToString();
         }
 
         protected virtual void Dispose(bool disposing)
