@@ -56,9 +56,9 @@ namespace selbeVio.Common.ClientTools
 
                 // Fails with CryptographicException when the user or first active MAC differs from
                 // when it was saved.
-                var encryptedBuffer = Unprotect(credential.Password, GetMacAddress());
+                var jsonSecuredCredential = Unprotect(credential.Password, GetMacAddress());
 
-                var identiCred = DeserializeData<SecuredCredential>(encryptedBuffer);
+                var identiCred = DeserializeData<SecuredCredential>(jsonSecuredCredential);
 
                 return new SelbevioCredential(credential.Username, identiCred.Password, credential.Target);
             }
@@ -135,8 +135,7 @@ namespace selbeVio.Common.ClientTools
             using (var stream = new MemoryStream(Encoding.UTF8.GetBytes(json)))
             {
                 var ser = new DataContractJsonSerializer(typeof(T));
-                var data = (T)ser.ReadObject(stream);
-                return data;
+                return (T)ser.ReadObject(stream);
             }
         }
 
