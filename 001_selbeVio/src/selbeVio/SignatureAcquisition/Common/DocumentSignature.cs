@@ -119,8 +119,8 @@ namespace selbeVio.SignatureAcquisition.Common
             {
                 // Pixels are converted to PDF points, so the page matches the scan's physical
                 // size; for example, 2480 px at 300 dpi gives 2480 * 72 / 300 = 595.2 pt.
-                page.Width = bmp.Width * (72f / (float)bmp.HorizontalResolution);
-                page.Height = bmp.Height * (72f / (float)bmp.VerticalResolution);
+                page.Width = bmp.Width * (72f / bmp.HorizontalResolution);
+                page.Height = bmp.Height * (72f / bmp.VerticalResolution);
                 page.Canvas.DrawImage(pdfImage, 0, 0, page.Width, page.Height);
             }
 
