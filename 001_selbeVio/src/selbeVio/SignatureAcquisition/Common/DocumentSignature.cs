@@ -371,7 +371,7 @@ namespace selbeVio.SignatureAcquisition.Common
         /// </summary>
         public static string GetPdfImageHash(PDFFixedDocument pdfDoc)
         {
-            var csvBuilder = new System.Text.StringBuilder();
+            var hashBuilder = new System.Text.StringBuilder();
             foreach (PDFPage page in pdfDoc.Pages)
             {
                 PDFContentExtractor extractor = new PDFContentExtractor(page);
@@ -401,12 +401,12 @@ namespace selbeVio.SignatureAcquisition.Common
                         // PDF, so it depends on this encoder's output.
                         visualImage.Save(stream, PDFVisualImageSaveFormat.Tiff);
                         stream.Position = 0;
-                        csvBuilder.Append(GetImageHash(stream));
+                        hashBuilder.Append(GetImageHash(stream));
                     }
                 }
             }
 
-            return csvBuilder.ToString();
+            return hashBuilder.ToString();
         }
 
         private static string GetImageHash(Stream imageBytes)
