@@ -107,8 +107,8 @@ namespace selbeVio.SignatureAcquisition
                 {
                     Parent.WriteToLog(3, $"Trying tablet type: {TabletOptions[x, TABLET_TYPE_COLUMN]} on port {TabletOptions[x, COM_PORT_COLUMN]}");
 
-                    settingsModel.TabletType = (short)(TabletOptions[x, TABLET_TYPE_COLUMN]);
-                    settingsModel.TabletComPort = (short)(TabletOptions[x, COM_PORT_COLUMN]);
+                    settingsModel.TabletType = TabletOptions[x, TABLET_TYPE_COLUMN];
+                    settingsModel.TabletComPort = TabletOptions[x, COM_PORT_COLUMN];
 
                     SetTabletSettings(settingsModel);
                     // With TabletComTest on, setting TabletState to 1 tests the port. Reading back
@@ -302,7 +302,7 @@ namespace selbeVio.SignatureAcquisition
             // Pen width scales with how much the signature is enlarged onto the page. For example,
             // a 2400 pixel page and a 600 pixel area give 4 * 4 = 16. The cast truncates, so a
             // ratio under 0.25 (page 100, area 600 gives 0.67) becomes 0 and falls back to 2.
-            penWidth = (short)(4 * ((double)pagePixelWidth / (double)area.Width));
+            penWidth = (short)(4 * ((double)pagePixelWidth / area.Width));
             if (penWidth == 0)
                 penWidth = 2;
             
