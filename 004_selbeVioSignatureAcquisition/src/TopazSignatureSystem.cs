@@ -234,18 +234,15 @@ namespace selbeVio.SignatureAcquisition
 
         public void ShowImage(DisplayParameters @params)
         {
-            DisplayParameters displayParamaters;
             // Without initialization or display support this returns silently. The "Image not
             // specified" exception is thrown only when the pad would otherwise have drawn.
             if(SignatureSystemInitialized && DisplaySupport)
             {
-                displayParamaters = @params;
-
-                if (displayParamaters.Image != null)
+                if (@params.Image != null)
                 {
                     // Destination, mode and the image size are passed as shorts, so image
                     // dimensions must fit in a short.
-                    Parent.SigPlus.LCDWriteBitmap((short)displayParamaters.Destination, (short)displayParamaters.Mode, displayParamaters.XPos, displayParamaters.YPos, (short)displayParamaters.Image.Width, (short)displayParamaters.Image.Height, displayParamaters.Image.GetHbitmap().ToInt32());
+                    Parent.SigPlus.LCDWriteBitmap((short)@params.Destination, (short)@params.Mode, @params.XPos, @params.YPos, (short)@params.Image.Width, (short)@params.Image.Height, @params.Image.GetHbitmap().ToInt32());
                 }
                 else
                 {
