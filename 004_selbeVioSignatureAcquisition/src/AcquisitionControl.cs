@@ -158,7 +158,7 @@ namespace selbeVio.SignatureAcquisition
 			if (SignatureSystemInitialized && SignatureSystemType == SystemType.Topaz)
 			{
 				SigPlus.ClearTablet();
-				SigPlus.TabletState = Convert.ToInt16(false);
+				SigPlus.TabletState = 0;
 			}
 			if (SignatureSystemInitialized && SignatureSystemType == SystemType.TopazTablet)
 			{
