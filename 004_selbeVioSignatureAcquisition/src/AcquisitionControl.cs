@@ -65,7 +65,7 @@ namespace selbeVio.SignatureAcquisition
 				switch (mSignatureSystemType)
 				{
 					case SystemType.Topaz:
-						WriteToLog(3, "Setting signature system type to Topaz");
+						WriteToLog((int)LogLevel.Diagnostic, "Setting signature system type to Topaz");
 						mSignatureSystem = new TopazSignatureSystem(this);
 						SignaturePictureBox.Visible = false;
 						SigPlusGemView.Visible = false;
@@ -75,7 +75,7 @@ namespace selbeVio.SignatureAcquisition
 						break;
 
 					case SystemType.Verifast:
-						WriteToLog(3, "Setting signature system type to Verifast");
+						WriteToLog((int)LogLevel.Diagnostic, "Setting signature system type to Verifast");
 						mSignatureSystem = new VerifastSignatureSystem(this);
 						SignaturePictureBox.Visible = true;
 						SigPlusGemView.Visible = false;
@@ -83,7 +83,7 @@ namespace selbeVio.SignatureAcquisition
 						SignaturePictureBox.Dock = DockStyle.Fill;
 						break;
 					case SystemType.TopazTablet:
-						WriteToLog(3, "Setting signature system type to Topaz Tablet");
+						WriteToLog((int)LogLevel.Diagnostic, "Setting signature system type to Topaz Tablet");
 						mSignatureSystem = new TopazTabletCaptureSystem(this);
 						SignaturePictureBox.Visible = false;
 						SigPlus.Visible = false;

@@ -45,7 +45,7 @@ namespace selbeVio.SignatureAcquisition
 
         public void InitializeSignatureSystem(DataSet deviceSettings, bool simulateTablet = false)
         {
-            Parent.WriteToLog(2, "Enter InitializeSignatureSystem()");
+            Parent.WriteToLog((int)LogLevel.FullDebug, "Enter InitializeSignatureSystem()");
 
             mSimulateTablet = simulateTablet;
 
@@ -61,8 +61,8 @@ namespace selbeVio.SignatureAcquisition
             // Type 4 is the tablet type listed as "PC (Piezo)" in GetDescription. This is read
             // back from the control after initialization, including in simulation.
             IsTabletPC = Parent.SigPlus.TabletType == 4;
-            Parent.WriteToLog(3, $"SigPlus initialized: {SignatureSystemInitialized}");
-            Parent.WriteToLog(2, "Exit InitializeSignatureSystem()");
+            Parent.WriteToLog((int)LogLevel.Diagnostic, $"SigPlus initialized: {SignatureSystemInitialized}");
+            Parent.WriteToLog((int)LogLevel.FullDebug, "Exit InitializeSignatureSystem()");
         }
 
         public bool ConfigureSignatureSystem(string deviceSettingsPath)
@@ -71,7 +71,7 @@ namespace selbeVio.SignatureAcquisition
             const int COM_PORT_COLUMN = 1;
             bool tabletFound = false;
 
-            Parent.WriteToLog(2, "Enter ConfigureSignatureSystem()");
+            Parent.WriteToLog((int)LogLevel.FullDebug, "Enter ConfigureSignatureSystem()");
             
             DataSet ds = new DataSet();
             ds.ReadXml(deviceSettingsPath);
@@ -98,14 +98,14 @@ namespace selbeVio.SignatureAcquisition
                 // Message boxes are suppressed and the tablet is closed before probing, so a
                 // failed port neither pops up a dialog nor leaves a previous connection open.
                 // Multi-USB is enabled only for the duration of the scan.
-                Parent.WriteToLog(3, "Disabling tablet.");
+                Parent.WriteToLog((int)LogLevel.Diagnostic, "Disabling tablet.");
                 Parent.SigPlus.DisableMessageBoxes(1);
                 Parent.SigPlus.TabletState = 0;
                 Parent.SigPlus.SetMultiUsbEnable(true);
 
                 for (int x = 0; x <= TabletOptions.GetUpperBound(0); x++)
                 {
-                    Parent.WriteToLog(3, $"Trying tablet type: {TabletOptions[x, TABLET_TYPE_COLUMN]} on port {TabletOptions[x, COM_PORT_COLUMN]}");
+                    Parent.WriteToLog((int)LogLevel.Diagnostic, $"Trying tablet type: {TabletOptions[x, TABLET_TYPE_COLUMN]} on port {TabletOptions[x, COM_PORT_COLUMN]}");
 
                     settingsModel.TabletType = TabletOptions[x, TABLET_TYPE_COLUMN];
                     settingsModel.TabletComPort = TabletOptions[x, COM_PORT_COLUMN];
@@ -119,7 +119,7 @@ namespace selbeVio.SignatureAcquisition
 
                     if (Parent.SigPlus.TabletState == 1)
                     {
-                        Parent.WriteToLog(3, "Found tablet");
+                        Parent.WriteToLog((int)LogLevel.Diagnostic, "Found tablet");
 
                         /* Write settings to the device settings XML */
                         ds.Tables["Tablet"].Rows[0]["TabletType"] = settingsModel.TabletType.Value;
@@ -133,7 +133,7 @@ namespace selbeVio.SignatureAcquisition
             }
             catch (Exception ex)
             {
-                Parent.WriteToLog(1, $"Exception in ConfigureSignatureSystem(): {ex}");
+                Parent.WriteToLog((int)LogLevel.Error, $"Exception in ConfigureSignatureSystem(): {ex}");
             }
             finally
             {
@@ -144,7 +144,7 @@ namespace selbeVio.SignatureAcquisition
                 Parent.SigPlus.SetMultiUsbEnable(false);
             }
 
-            Parent.WriteToLog(2, "Exit ConfigureSignatureSystem()");
+            Parent.WriteToLog((int)LogLevel.FullDebug, "Exit ConfigureSignatureSystem()");
 
             return tabletFound;
         }
@@ -163,7 +163,7 @@ namespace selbeVio.SignatureAcquisition
             // initialized.
             if(SignatureSystemInitialized)
             {
-                Parent.WriteToLog(2, "Enter StartAcquisition()");
+                Parent.WriteToLog((int)LogLevel.FullDebug, "Enter StartAcquisition()");
                 ClearTablet();
                 Parent.SigPlus.EncryptionMode = 0;
                 SetTabletState(1);
@@ -179,7 +179,7 @@ namespace selbeVio.SignatureAcquisition
                 // acquisition completes within this call.
                 StartAcquiring?.Invoke(this, new StartAcquiringEventArgs());
                 DoneAcquiring?.Invoke(this, new DoneAcquiringEventArgs(true));
-                Parent.WriteToLog(2, "Exit StartAcquisition()");
+                Parent.WriteToLog((int)LogLevel.FullDebug, "Exit StartAcquisition()");
             }
         }
 
@@ -349,7 +349,7 @@ namespace selbeVio.SignatureAcquisition
             // second call is a no-op.
             if (SignatureSystemInitialized)
             {
-                Parent.WriteToLog(2, "Enter ShutDownSignatureSystem()");
+                Parent.WriteToLog((int)LogLevel.FullDebug, "Enter ShutDownSignatureSystem()");
 
                 if (DisplaySupport)
                 {
@@ -380,13 +380,13 @@ namespace selbeVio.SignatureAcquisition
                 SetTabletState(0);
                 SignatureSystemInitialized = false;
                 DisplaySupport = false;
-                Parent.WriteToLog(2, "Exit ShutDownSignatureSystem()");
+                Parent.WriteToLog((int)LogLevel.FullDebug, "Exit ShutDownSignatureSystem()");
             }
         }
 
         public string GetDescription(string deviceSettingsPath)
         {
-            Parent.WriteToLog(2, "Enter GetDescription()");
+            Parent.WriteToLog((int)LogLevel.FullDebug, "Enter GetDescription()");
 
             var tabletType = string.Empty;
             var modelNumber = "Unknown";
@@ -475,8 +475,8 @@ namespace selbeVio.SignatureAcquisition
             }
             
             string rtnValue = $"{modelNumber} - {connection} {comPort}";
-            Parent.WriteToLog(3, $"Tablet description: {rtnValue}");
-            Parent.WriteToLog(2, "Exit GetDescription()");
+            Parent.WriteToLog((int)LogLevel.Diagnostic, $"Tablet description: {rtnValue}");
+            Parent.WriteToLog((int)LogLevel.FullDebug, "Exit GetDescription()");
             return rtnValue;
         }
 
@@ -485,7 +485,7 @@ namespace selbeVio.SignatureAcquisition
             // SetTabletSettings can only turn DisplaySupport on, so it is reset first to avoid
             // carrying over the result of a previous load.
             DisplaySupport = false; /* default it to off.  finding the lcd-* string will turn this back on  */
-            Parent.WriteToLog(2,"Enter LoadSigPlus()");
+            Parent.WriteToLog((int)LogLevel.FullDebug,"Enter LoadSigPlus()");
 
             SigPlusSettingsModel settingsModel = GetSigPlusSettingsModel(signatureSystemSettings);
             SetTabletSettings(settingsModel);
@@ -494,7 +494,7 @@ namespace selbeVio.SignatureAcquisition
             // InitializeSignatureSystem.
             signatureSystemSettings.Dispose();
             
-            Parent.WriteToLog(2,"Exit LoadSigPlus()");
+            Parent.WriteToLog((int)LogLevel.FullDebug,"Exit LoadSigPlus()");
         }
 
         /// <summary>
@@ -503,7 +503,7 @@ namespace selbeVio.SignatureAcquisition
         /// </summary>
         private void SetTabletSettings(SigPlusSettingsModel settingsModel)
         {
-            Parent.WriteToLog(2, "Enter SetTabletSettings()");
+            Parent.WriteToLog((int)LogLevel.FullDebug, "Enter SetTabletSettings()");
             /* Now set the com port */
             if(settingsModel.TabletComPort != null)
             {
@@ -626,7 +626,7 @@ namespace selbeVio.SignatureAcquisition
                                         }
                                         catch (Exception ex)
                                         {
-                                            Parent.WriteToLog(3, $"Can't set tablet map: {ex}");
+                                            Parent.WriteToLog((int)LogLevel.Diagnostic, $"Can't set tablet map: {ex}");
                                         }
                                     }
                                 }
@@ -641,7 +641,7 @@ namespace selbeVio.SignatureAcquisition
             {
                 DisplaySupport = true;
             }
-            Parent.WriteToLog(2, "Exit SetTabletSettings()");
+            Parent.WriteToLog((int)LogLevel.FullDebug, "Exit SetTabletSettings()");
         }
 
         /// <summary>
@@ -651,7 +651,7 @@ namespace selbeVio.SignatureAcquisition
         /// </summary>
         SigPlusSettingsModel GetSigPlusSettingsModel(DataSet sigPlusSettings)
         {
-            Parent.WriteToLog(2, "Enter GetSigPlusSettingsModel()");
+            Parent.WriteToLog((int)LogLevel.FullDebug, "Enter GetSigPlusSettingsModel()");
             SigPlusSettingsModel rtnValue = new SigPlusSettingsModel();
 
             if(sigPlusSettings.Tables.Contains("Tablet"))
@@ -807,21 +807,21 @@ namespace selbeVio.SignatureAcquisition
                     // against the XML.
                     JavaScriptSerializer js = new JavaScriptSerializer();
                     string settingsJson = js.Serialize(rtnValue);
-                    Parent.WriteToLog(3, $"Settings model: {settingsJson}");
+                    Parent.WriteToLog((int)LogLevel.Diagnostic, $"Settings model: {settingsJson}");
                 }
                 else
                 {
-                    Parent.WriteToLog(2, "Signature system settings 'Tablet' table has no data");
+                    Parent.WriteToLog((int)LogLevel.FullDebug, "Signature system settings 'Tablet' table has no data");
                     throw new Exception("Signature system settings 'Tablet' table has no data");
                 }
             }
             else
             {
-                Parent.WriteToLog(2, "Signature system settings does not contain a 'Tablet' table");
+                Parent.WriteToLog((int)LogLevel.FullDebug, "Signature system settings does not contain a 'Tablet' table");
                 throw new Exception("Signature system settings does not contain a 'Tablet' table");
             }
                 
-            Parent.WriteToLog(2, "Exit GetSigPlusSettingsModel()");
+            Parent.WriteToLog((int)LogLevel.FullDebug, "Exit GetSigPlusSettingsModel()");
             return rtnValue;
         }
 
@@ -840,20 +840,20 @@ namespace selbeVio.SignatureAcquisition
         /// </summary>
         private void FakeInitializeTablet()
         {
-            Parent.WriteToLog(2, "Enter FakeInitializeTablet()");
+            Parent.WriteToLog((int)LogLevel.FullDebug, "Enter FakeInitializeTablet()");
             SignatureSystemInitialized = true;
             DisplaySupport = false;
-            Parent.WriteToLog(2, "Exit FakeInitializeTablet()");
+            Parent.WriteToLog((int)LogLevel.FullDebug, "Exit FakeInitializeTablet()");
         }
 
         private void InitializeTablet(DataSet deviceSettings)
         {
-            Parent.WriteToLog(2, "Enter InitializeTablet()");
+            Parent.WriteToLog((int)LogLevel.FullDebug, "Enter InitializeTablet()");
             LoadSigPlus(deviceSettings);
 
             try
             {
-                Parent.WriteToLog(3, "Attempting tablet activation.");
+                Parent.WriteToLog((int)LogLevel.Diagnostic, "Attempting tablet activation.");
                 // TabletComTest makes the state change verify the connection. It is turned off
                 // again once the tablet has answered.
                 Parent.SigPlus.TabletComTest = true;
@@ -862,7 +862,7 @@ namespace selbeVio.SignatureAcquisition
 
                 if (Parent.SigPlus.TabletState == 1)
                 {
-                    Parent.WriteToLog(3, "Found tablet");
+                    Parent.WriteToLog((int)LogLevel.Diagnostic, "Found tablet");
                     Parent.SigPlus.TabletComTest = false;
                     Parent.SigPlus.ClearTablet();
                     Parent.SigPlus.SigCompressionMode = 0;
@@ -887,7 +887,7 @@ namespace selbeVio.SignatureAcquisition
                         short imgWidth;
 
                         /* Clear the LCD */
-                        Parent.WriteToLog(3, "Setting up display...");
+                        Parent.WriteToLog((int)LogLevel.Diagnostic, "Setting up display...");
                         Parent.SigPlus.LCDRefresh(0, 0, 0, (short)Parent.SigPlus.TabletLogicalXSize, (short)Parent.SigPlus.TabletLogicalYSize);
                         imgHeight = Convert.ToInt16(Parent.SigPlus.GetLCDSize() >> 16);
                         imgWidth = Convert.ToInt16(Parent.SigPlus.GetLCDSize() & 0xffff);
@@ -916,7 +916,7 @@ namespace selbeVio.SignatureAcquisition
                 }
                 else
                 {
-                    Parent.WriteToLog(3, "Tablet not connected");
+                    Parent.WriteToLog((int)LogLevel.Diagnostic, "Tablet not connected");
                     SignatureSystemInitialized = false;
                     Parent.SigPlus.TabletComTest = false;
                     Parent.SigPlus.TabletState = 0;
@@ -927,10 +927,10 @@ namespace selbeVio.SignatureAcquisition
                 // Any exception during activation leaves the system uninitialized instead of
                 // propagating, and it is only logged.
                 SignatureSystemInitialized = false;
-                Parent.WriteToLog(1, $"Exception in InitializeSignatureSystem(): {ex}");
+                Parent.WriteToLog((int)LogLevel.Error, $"Exception in InitializeSignatureSystem(): {ex}");
             }
 
-            Parent.WriteToLog(2, "Exit InitializeTablet()");
+            Parent.WriteToLog((int)LogLevel.FullDebug, "Exit InitializeTablet()");
         }
 
         private void SetTabletState(short state)

@@ -144,7 +144,7 @@ namespace selbeVio.SignatureAcquisition
 				Parent.SigPlusGemView.SigCapture = true;
 			}
 
-			Log?.Write(3, $"Topaz Tablet Capture System initialized: {SignatureSystemInitialized}");
+			Log?.Write((int)LogLevel.Diagnostic, $"Topaz Tablet Capture System initialized: {SignatureSystemInitialized}");
 
 		}
 
