@@ -119,8 +119,8 @@ namespace selbeVio.SignatureAcquisition.Common
             {
                 // Pixels are converted to PDF points, so the page matches the scan's physical
                 // size; for example, 2480 px at 300 dpi gives 2480 * 72 / 300 = 595.2 pt.
-                page.Width = bmp.Width * (72f / (float)bmp.HorizontalResolution);
-                page.Height = bmp.Height * (72f / (float)bmp.VerticalResolution);
+                page.Width = bmp.Width * (72f / bmp.HorizontalResolution);
+                page.Height = bmp.Height * (72f / bmp.VerticalResolution);
                 page.Canvas.DrawImage(pdfImage, 0, 0, page.Width, page.Height);
             }
 
@@ -371,7 +371,7 @@ namespace selbeVio.SignatureAcquisition.Common
         /// </summary>
         public static string GetPdfImageHash(PDFFixedDocument pdfDoc)
         {
-            var csvBuilder = new System.Text.StringBuilder();
+            var hashBuilder = new System.Text.StringBuilder();
             foreach (PDFPage page in pdfDoc.Pages)
             {
                 PDFContentExtractor extractor = new PDFContentExtractor(page);
@@ -401,12 +401,12 @@ namespace selbeVio.SignatureAcquisition.Common
                         // PDF, so it depends on this encoder's output.
                         visualImage.Save(stream, PDFVisualImageSaveFormat.Tiff);
                         stream.Position = 0;
-                        csvBuilder.Append(GetImageHash(stream));
+                        hashBuilder.Append(GetImageHash(stream));
                     }
                 }
             }
 
-            return csvBuilder.ToString();
+            return hashBuilder.ToString();
         }
 
         private static string GetImageHash(Stream imageBytes)
