@@ -61,7 +61,7 @@ namespace selbeVio.Common.ImageProcessing
             else
             {
                 // Render the image natively.
-                result = PDF2Image_PDF4Net(pdfStream, pageNumber, 200);
+                result = PDF2Image_PDF4Net(pdfStream, pageNumber, DefaultResolution);
             }
             return result;
         }
