@@ -211,11 +211,11 @@ namespace selbeVio.Common.ImageProcessing
                         results.Image = null;
                         // Only 20, 10 and 0 take a step. Any other tolerance leaves the image null
                         // with nothing changed, so the loop would repeat forever.
-                        if (cmdObject.Tolerance == 20)
-                            cmdObject.Tolerance = 10;
-                        else if (cmdObject.Tolerance == 10)
-                            cmdObject.Tolerance = 0;
-                        else if (cmdObject.Tolerance == 0)
+                        if (cmdObject.Tolerance == mBorderToleranceHighQuality)
+                            cmdObject.Tolerance = mBorderToleranceMediumQuality;
+                        else if (cmdObject.Tolerance == mBorderToleranceMediumQuality)
+                            cmdObject.Tolerance = mBorderToleranceLowQuality;
+                        else if (cmdObject.Tolerance == mBorderToleranceLowQuality)
                             return;
                     }
                 } while (results.Image == null);
