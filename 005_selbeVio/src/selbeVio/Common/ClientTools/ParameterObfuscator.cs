@@ -32,7 +32,7 @@ namespace selbeVio.Common.ClientTools
                     obscuredParameters.Add(parameter);
                 }
             }
-            return "?" + string.Join("&", obscuredParameters.ToArray()); ;
+            return "?" + string.Join("&", obscuredParameters.ToArray());
         }
     }
 }
