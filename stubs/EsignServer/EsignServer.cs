@@ -1,4 +1,4 @@
-// Stand-in for the eSign server that the eSign client (003) and the client tools (005) talk to,
+// Stand-in for the eSign server that the eSign client (selbeVio.eSign) and the client tools (selbeVio.Common.ClientTools) talk to,
 // with a minimal OpenID provider for the client's SSO button. It listens on 127.0.0.1 only and
 // keeps everything in its data folder: form-set groups, form sets, forms and the client's web data
 // are read from JSON files there, saved packages and diagnostics zips are written there, and
